@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class BigPictureView : MonoBehaviour {
+    public UITexture Pic;
+    public GameObject PicBG;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class AboutView : MonoBehaviour {
+    public GameObject BackButton;
+    public GameObject ServiceAgreementBtn;
+    public GameObject ReportBtn;
+}

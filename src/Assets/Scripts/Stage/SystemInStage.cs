@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class SystemInStage : MonoBehaviour {
+    public UISprite BG;
+    public UILabel Message;
+
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class BehaviorPrefab : MonoBehaviour 
+{
+    public UILabel Name;
+    public UISprite Icon;
+    public UISprite Circle;
+    public UISprite CDCircle;
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public enum Constellations
+{
+	Aries,
+	Taurus,
+	Gemini,
+	Cancer,
+	Leo,
+	Virgo,
+	Libra,
+	Scorpio,
+	Sagittarius,
+	Capricorn,
+	Aquarius,
+	Pisces
+}
