@@ -35,7 +35,7 @@ public class MainSceneUI : MonoBehaviour {
     {
         NetworkManager.Instance.tmp = 0;
         AppController.Instance.UserCardDataList.Clear();
-        NetworkManager.Instance.SendType("Hot", TypeCallBack);
+        NetworkManager.Instance.SendType("Hot", TypeCallBack, ErrorCallBack);
     }
 
     public void OnClickShopButton()

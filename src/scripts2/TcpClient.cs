@@ -12,14 +12,4 @@ public struct Birth
 	public int Day;
 }
 
-public enum ShopType
-{
-	Avatar =0,
-	Record = 1,
-	Sticker =2,
-	Card =3,
-}
-
-public delegate void ChatCallback(string ComdID, int Errcode);
-
 public delegate void RoomCallback(int CmdID);

@@ -236,7 +236,7 @@ public class DataManager : MonoBehaviour {
             player.SetCart(itemID, itemNum, type);
         }
 
-        string imageHost = data.GetString("ImageHost");
+        ImageHost = data.GetString("ImageHost");
 
         bool bCanGetMoney = data.GetBoolean("bDailyBonus");
         AppController.Instance.CanGetMoney = bCanGetMoney;

@@ -6,7 +6,7 @@ public class MainShopController : MonoBehaviour {
 
     public AvatarShopController AvatarShop;
 
-    public static ShopType Type = ShopType.AvatarShop;
+    public static ShopType Type = ShopType.Avatar;
 
     private GameObject m_Model;
 
@@ -50,7 +50,7 @@ public class MainShopController : MonoBehaviour {
     {
         switch (Type)
         {
-            case ShopType.AvatarShop:
+            case ShopType.Avatar:
                 AvatarShop.gameObject.SetActive(true);
                 AvatarShop.MainShop = this;
                 AvatarShop.Go(m_Model,init);
@@ -93,7 +93,7 @@ public class MainShopController : MonoBehaviour {
     {
         switch (Type)
         {
-            case ShopType.AvatarShop:
+            case ShopType.Avatar:
                 AvatarShop.TryOnBack(BackMyCard);
                 break;
             default:

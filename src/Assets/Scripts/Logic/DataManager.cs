@@ -546,16 +546,6 @@ public class MessageInfo
     public int Type;                //消息类型 0-私聊（未开启聊天的消息条目）1-私聊（开启聊天的消息条目）2-系统提示消息 3-游戏内推荐消息
 }
 
-/// <summary>
-/// 关注状态
-/// </summary>
-public enum FollowStatus
-{
-    noFollow,       //未关注
-    doFollow,       //已关注
-    FollowEach      //互相关注
-}
-
 //关注玩家列表 型
 public class FollowInfo
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using JsonFx.Json;
 using System;
 using Random = UnityEngine.Random;
 
