@@ -350,7 +350,12 @@ namespace GameServer
             return E(Err.BadRequest);
         }
 
-        JsonObject Code(string phone) => new JsonObject { ["ErrorCode"] = 1, ["Vcode"] = st.NewCode(phone), ["Expiry"] = st.CodeExpiry };
+        JsonObject Code(string phone)
+        {
+            string code = st.NewCode(phone);
+            note = " code " + code + " for " + phone;
+            return new JsonObject { ["ErrorCode"] = 1, ["Vcode"] = code, ["Expiry"] = st.CodeExpiry };
+        }
 
         Account NewPlayer(JsonElement q)
         {

@@ -18,11 +18,13 @@ namespace UnityEngine
     {
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         readonly Task<(byte[] bytes, string error)> task;
+        readonly string url;
 
         public WWW(string url) : this(url, null) { }
 
         public WWW(string url, WWWForm form)
         {
+            this.url = url;
             task = Fetch(url, form);
         }
 
@@ -67,7 +69,15 @@ namespace UnityEngine
             }
         }
 
-        public Texture2D texture { get { return Texture2D.FromBytes(bytes); } }
+        public Texture2D texture
+        {
+            get
+            {
+                Texture2D t = Texture2D.FromBytes(bytes);
+                t.name = System.IO.Path.GetFileNameWithoutExtension(new Uri(url).AbsolutePath);
+                return t;
+            }
+        }
 
         public void Dispose() { }
     }
