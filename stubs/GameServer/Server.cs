@@ -91,7 +91,6 @@ namespace GameServer
         public void Dispose() => Stop();
 
         public int[] PushOnline() => Push.Online();                                  // players with a live push connection
-        public int WallOnline() => Wall.Online();                                    // logged-in wall connections
         public int PushTo(int playerID, int cmd = 2005) => Push.Notify(new[] { playerID }, cmd); // as a 1003 would
 
         internal static string Md5(string s)

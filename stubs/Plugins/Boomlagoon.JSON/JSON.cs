@@ -95,7 +95,6 @@ namespace Boomlagoon.JSON
         public string GetString(string key) { JSONValue v = GetValue(key); return v == null ? null : v.Str; }
         public double GetNumber(string key) { JSONValue v = GetValue(key); return v == null ? double.NaN : v.Number; }
         public bool GetBoolean(string key) { JSONValue v = GetValue(key); return v != null && v.Boolean; }
-        public JSONObject GetObject(string key) { JSONValue v = GetValue(key); return v == null ? null : v.Obj; }
         public JSONArray GetArray(string key) { JSONValue v = GetValue(key); return v == null ? null : v.Array; }
 
         // Null when the text is not a JSON object.
