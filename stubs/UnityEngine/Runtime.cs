@@ -56,6 +56,9 @@ namespace UnityEngine
         internal static string loadedLevelName = "";
         const double Eps = 1e-6;
 
+        // As in Unity, an exception escaping a script's own thread is logged and ends that thread, not the app.
+        static Engine() { System.Runtime.ExceptionServices.ExceptionHandling.SetUnhandledExceptionHandler(e => { Debug.LogException(e); return true; }); }
+
         // ---- registration ----
         internal static void RegisterRoot(GameObject go) { roots.Add(go); }
         internal static void UnregisterRoot(GameObject go) { roots.Remove(go); }
