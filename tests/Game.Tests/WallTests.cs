@@ -1,0 +1,111 @@
+// Jobs W1-W4: the chat wall, and the rules of its countdown and its end.
+using System.Collections.Concurrent;
+using System.Linq;
+using GameServer;
+using UnityEngine;
+using Xunit;
+
+public class WallTests
+{
+    static void OpenWall(Harness h)
+    {
+        h.SignIn();
+        h.Do("click ChatWallBtn");
+        h.Until(() => h.Shown("InputMenu/MessageValue") && !h.Shown("noperson"), "the wall's input");
+    }
+
+    // A flying label with this text on the wall.
+    static bool Posted(Harness h, string text)
+    {
+        return h.Do("show").Split('\n').Any(l => l.StartsWith("UI Root/PreParent/labelpre") && l.EndsWith("(Clone): label \"" + text + "\""));
+    }
+
+    [Fact]
+    public void W1_OpenConnectsAndOpensTheInputWithTheOnlineCount()
+    {
+        using Harness h = new Harness();
+        OpenWall(h);
+        Assert.Equal("WallScene", h.Scene);
+        Assert.Contains("UI Root/OnlineNum: label \"1\"", h.Do("show"));
+    }
+
+    [Fact]
+    public void W2_PostFliesAcrossAndAnEmptyPostSendsNothing()
+    {
+        using Harness h = new Harness();
+        ConcurrentQueue<string> log = new ConcurrentQueue<string>();
+        h.Server.Log = log.Enqueue;
+        h.Server.WallSpeed = 2;
+        OpenWall(h);
+        h.Do("click SendMessageButton");
+        h.Do("type MessageValue hello wall");
+        h.Do("click SendMessageButton");
+        h.Until(() => Posted(h, "hello wall"), "the relayed post");
+        Assert.Equal("", h.Get<UIInput>("MessageValue").value);
+        Transform label = h.Find("PreParent").transform.GetChild(0);
+        Assert.NotNull(label.GetComponent<DelteWallChat>());
+        float y = label.localPosition.y;
+        h.Wait(1);
+        Assert.True(label.localPosition.y < y - 200);
+        h.Wait(1);
+        Assert.True(label == null);
+        Assert.Single(log, l => l.Contains("posts"));
+    }
+
+    [Fact]
+    public void W3_EndCountsDownThenClosesTheInputAndShowsTxTPanel()
+    {
+        using Harness h = new Harness();
+        h.Server.WallDuration = 1;
+        OpenWall(h);
+        h.Until(() => h.Find("PreParent/TimekeepingLabel(Clone)") != null, "CMD_end");
+        h.Wait(5.5);
+        Assert.Equal("5", h.Get<UILabel>("TimekeepingLabel(Clone)").text);
+        Assert.True(h.Shown("InputMenu/MessageValue"));
+        h.Wait(6);
+        Assert.True(h.Shown("TxTPanel/TxtLabel"));
+        Assert.False(h.Shown("InputMenu/MessageValue") || h.Shown("PreParent"));
+        h.Do("click ExitButton");
+        h.Until(() => h.Scene == "MainScene", "MainScene");
+    }
+
+    [Fact]
+    public void W4_LostConnectionRetriesOrGoesBack()
+    {
+        using Harness h = new Harness();
+        OpenWall(h);
+        h.Server.Stop();
+        h.Until(() => h.Shown("NetClose/label"), "NetClose");
+        ConcurrentQueue<string> log = new ConcurrentQueue<string>();
+        using Server again = new Server(0, 0, 0, h.Server.WallPort) { Log = log.Enqueue };
+        again.Start();
+        h.Do("click RightButton");
+        Assert.False(h.Shown("NetClose/label"));
+        h.Until(() => log.Any(l => l.Contains("logged in")), "the login on the new connection");
+        h.Do("type MessageValue back again");
+        h.Do("click SendMessageButton");
+        h.Until(() => Posted(h, "back again"), "a post through the new connection");
+
+        again.Stop();
+        h.Until(() => h.Shown("NetClose/label"), "NetClose again");
+        h.Do("click LeftButton");
+        h.Until(() => h.Scene == "MainScene", "MainScene");
+    }
+
+    [Fact]
+    public void WallCountdownOpensTheInputOnlyWhenItRunsOut()
+    {
+        using Harness h = new Harness();
+        h.Server.WallOpenDelay = 3;
+        h.SignIn();
+        h.Do("click ChatWallBtn");
+        h.Until(() => h.Shown("noperson/Seconds") && h.Get<UILabel>("Seconds").text == "3", "the countdown");
+        Assert.Equal(new[] { "0", "0" }, new[] { h.Get<UILabel>("Hours").text, h.Get<UILabel>("Minutes").text });
+        h.Wait(2);
+        Assert.Equal("01", h.Get<UILabel>("Seconds").text);
+        Assert.False(h.Shown("InputMenu/MessageValue"));
+        h.Wait(1);
+        Assert.True(h.Shown("InputMenu/MessageValue"));
+        Assert.False(h.Shown("noperson"));
+    }
+}
