@@ -5,7 +5,7 @@ public static class Scenes
 {
     public static readonly string[] Later =
     {
-        "MessageScene", "SystemScene", "RoomListScene", "WallScene",
+        "MessageScene", "SystemScene", "RoomListScene",
         "UserListScene", "ShopScene", "ChatScene", "RoomScene",
     };
 
@@ -14,6 +14,7 @@ public static class Scenes
         EngineHost.RegisterScene("LoginScene", LoginScene.Create);
         EngineHost.RegisterScene("MainScene", MainScene.Create);
         EngineHost.RegisterScene("MyCardScene", MyCardScene.Create);
+        EngineHost.RegisterScene("WallScene", WallScene.Create);
         foreach (string name in Later)
         {
             string n = name;
