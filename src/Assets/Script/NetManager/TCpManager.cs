@@ -133,7 +133,7 @@ public class TCPManager : MonoBehaviour
 
     void HeartThread()
     {
-        while (!isClose)
+        while (!isClose && mHeartThread == Thread.CurrentThread)
         {
             Thread.Sleep(1000 * 30);
             if (mSocket != null && mSocket.Connected)
@@ -156,7 +156,7 @@ public class TCPManager : MonoBehaviour
 
     void SocketThread()
     {
-        while (!isClose)
+        while (!isClose && mThread == Thread.CurrentThread)
         {
             if (mSocket == null)
             {
