@@ -5,7 +5,7 @@ public static class Scenes
 {
     public static readonly string[] Later =
     {
-        "MessageScene", "SystemScene", "MyCardScene", "RoomListScene", "WallScene",
+        "MessageScene", "MyCardScene", "RoomListScene", "WallScene",
         "UserListScene", "ShopScene", "ChatScene", "RoomScene",
     };
 
@@ -13,6 +13,7 @@ public static class Scenes
     {
         EngineHost.RegisterScene("LoginScene", LoginScene.Create);
         EngineHost.RegisterScene("MainScene", MainScene.Create);
+        EngineHost.RegisterScene("SystemScene", SystemScene.Create);
         foreach (string name in Later)
         {
             string n = name;
