@@ -1,4 +1,5 @@
 // Jobs Z1-Z8: SystemScene; and the rules they rest on (what a log-out removes and keeps, the account panel's bound marks).
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -207,7 +208,10 @@ public class SystemTests
         Assert.False(PlayerPrefs.HasKey("LastLoginWay") || PlayerPrefs.HasKey("Mobile") || PlayerPrefs.HasKey("Password"));
         h.Until(() => !h.Server.PushOnline().Contains(10001), "push closed");
 
-        // signed in again within the old push thread's 2 s, then out again: one push connection at a time
+        // signed in again within the old push thread's 2 s, then out again: no second push thread left to fail
+        StringWriter errors = new StringWriter();
+        TextWriter stderr = Console.Error;
+        Console.SetError(errors);
         h.Wait(1.2);
         h.SignIn("13300000002");
         h.Until(() => h.Server.PushOnline().Contains(10002), "push handshake");
@@ -218,6 +222,8 @@ public class SystemTests
         h.Do("click ConfirmBox/EnterButton");
         h.Until(() => h.Scene == "LoginScene" && h.Server.PushOnline().Length == 0, "second log-out");
         Thread.Sleep(2500);
+        Console.SetError(stderr);
+        Assert.DoesNotContain("NullReferenceException", errors.ToString());
     }
 
     [Fact]
