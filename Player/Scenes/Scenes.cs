@@ -5,7 +5,7 @@ public static class Scenes
 {
     public static readonly string[] Later =
     {
-        "MessageScene", "SystemScene", "RoomListScene",
+        "MessageScene", "RoomListScene",
         "UserListScene", "ShopScene", "ChatScene", "RoomScene",
     };
 
@@ -15,6 +15,7 @@ public static class Scenes
         EngineHost.RegisterScene("MainScene", MainScene.Create);
         EngineHost.RegisterScene("MyCardScene", MyCardScene.Create);
         EngineHost.RegisterScene("WallScene", WallScene.Create);
+        EngineHost.RegisterScene("SystemScene", SystemScene.Create);
         foreach (string name in Later)
         {
             string n = name;
