@@ -114,18 +114,23 @@ public static class Commands
         return "";
     }
 
-    // An active object by name or by path (or the end of a path); the first in hierarchy order.
+    // An active object by name or by path (or the end of a path); the first in hierarchy order that is on the screen,
+    // else the first off it.
     public static GameObject Find(string name)
     {
+        GameObject off = null;
         foreach (GameObject go in EngineHost.AllObjects())
         {
             if (!go.activeInHierarchy) continue;
-            if (go.name == name) return go;
             string p = Path(go);
-            if (p == name || p.EndsWith("/" + name)) return go;
+            if (go.name != name && p != name && !p.EndsWith("/" + name)) continue;
+            if (OnScreen(go)) return go;
+            if (off == null) off = go;
         }
-        return null;
+        return off;
     }
+
+    static bool OnScreen(GameObject go) { return Math.Abs(go.transform.position.x) < 640 && !Clipped(go); }
 
     public static string Path(GameObject go)
     {
@@ -140,7 +145,7 @@ public static class Commands
         List<string> lines = new List<string>();
         foreach (GameObject go in EngineHost.AllObjects())
         {
-            if (!go.activeInHierarchy || Math.Abs(go.transform.position.x) >= 640 || Clipped(go)) continue;
+            if (!go.activeInHierarchy || !OnScreen(go)) continue;
             List<string> parts = new List<string>();
             string d = NGUIHost.Describe(go);
             if (d != null) parts.Add(d);

@@ -6,13 +6,15 @@ public static class Scenes
     public static readonly string[] Later =
     {
         "MessageScene", "SystemScene", "MyCardScene", "RoomListScene", "WallScene",
-        "UserListScene", "ShopScene", "ChatScene", "RoomScene",
+        "ShopScene", "RoomScene",
     };
 
     public static void RegisterAll()
     {
         EngineHost.RegisterScene("LoginScene", LoginScene.Create);
         EngineHost.RegisterScene("MainScene", MainScene.Create);
+        EngineHost.RegisterScene("UserListScene", UserListScene.Create);
+        EngineHost.RegisterScene("ChatScene", ChatScene.Create);
         foreach (string name in Later)
         {
             string n = name;

@@ -150,6 +150,7 @@ public class CardListController : MonoBehaviour {
         }
         else
             center = 0;
+        center = Math.Min(center, WhichOne);
 
         int amount = (bShow && !Single) ? (List.Count < 5 ? List.Count : 5) : 1;
         for (int i = 0; i < amount; i++)
