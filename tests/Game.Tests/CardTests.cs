@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using GameServer;
 using UnityEngine;
 using Xunit;
+using static CardSteps;
 
 public class CardTests
 {
@@ -19,33 +20,33 @@ public class CardTests
     public void U1_DraggingTheStripBrowsesTheCardsAndTheFollowButtonFollows()
     {
         using Harness h = new Harness();
-        Steps.ToCards(h);
+        ToCards(h);
         Assert.Equal("随便看看", Label(h, "TitleLabel"));
-        Assert.Equal("小红", Steps.Shown(h));
+        Assert.Equal("小红", Shown(h));
         Assert.Equal("6", Label(h, "FansCount"));
         Assert.Equal("取消关注", Label(h, "FollowLabel"));
-        Steps.Drag(h, -200, 2);
-        Assert.Equal("婷婷", Steps.Shown(h));
+        Drag(h, -200, 2);
+        Assert.Equal("婷婷", Shown(h));
         Assert.Equal("关注用户", Label(h, "FollowLabel"));
         Assert.Equal(2, AppController.Instance.TalvoToIndex);
-        Steps.Drag(h, 200);
-        Assert.Equal("阿杰", Steps.Shown(h));
+        Drag(h, 200);
+        Assert.Equal("阿杰", Shown(h));
         Assert.Equal("取消关注", Label(h, "FollowLabel"));
-        Steps.Drag(h, -50); // too short: the strip springs back
-        Assert.Equal("阿杰", Steps.Shown(h));
+        Drag(h, -50); // too short: the strip springs back
+        Assert.Equal("阿杰", Shown(h));
     }
 
     [Fact]
     public void U2_ChangeBtnBringsANewRandomBatch()
     {
         using Harness h = new Harness();
-        Steps.ToCards(h);
+        ToCards(h);
         UserCardData first = AppController.Instance.UserCardDataList[0];
         h.Do("click ChangeBtn");
         h.Until(() => AppController.Instance.CurCardType == "Random" && AppController.Instance.UserCardDataList.Count == 9, "212 Random");
         h.Wait(0.2);
         Assert.NotSame(first, AppController.Instance.UserCardDataList[0]);
-        Assert.Equal(AppController.Instance.UserCardDataList[0].player.GetNickname(), Steps.Shown(h));
+        Assert.Equal(AppController.Instance.UserCardDataList[0].player.GetNickname(), Shown(h));
     }
 
     [Fact]
@@ -54,24 +55,24 @@ public class CardTests
         using Harness h = new Harness();
         lock (h.Server.State.Lock)
             for (int i = 0; i < 100; i++) h.Server.State.NewAccount(1).Nickname = "P" + i;
-        Steps.ToCards(h);
+        ToCards(h);
         h.Do("click ListBtn");
         h.Wait(0.3);
-        GameObject[] rows = Steps.Children<UserList>(h, "UserListParent").Select(r => r.gameObject).ToArray();
+        GameObject[] rows = Children<UserList>(h, "UserListParent").Select(r => r.gameObject).ToArray();
         Assert.Equal(10, rows.Length);
         Assert.Equal("婷婷", rows[2].GetComponent<UserList>().NameLabel.text);
         NGUIHost.Click(rows[2]);
         h.Wait(0.3);
-        Assert.Equal("婷婷", Steps.Shown(h));
+        Assert.Equal("婷婷", Shown(h));
         Assert.Null(h.Find("ListObject"));
 
         h.Do("click ListBtn");
         for (int n = 20; n <= 100; n += 10)
         {
             h.Do("click LoadMoreBtn");
-            h.Until(() => Steps.Children<UserList>(h, "UserListParent").Length == n, n + " rows");
+            h.Until(() => Children<UserList>(h, "UserListParent").Length == n, n + " rows");
         }
-        Assert.Equal("P90", Steps.Children<UserList>(h, "UserListParent")[99].NameLabel.text);
+        Assert.Equal("P90", Children<UserList>(h, "UserListParent")[99].NameLabel.text);
         h.Do("click LoadMoreBtn");
         Assert.True(h.Shown("NoMore"));
         Assert.Null(h.Find("LoadMoreBtn"));
@@ -81,14 +82,14 @@ public class CardTests
     public void U4_SearchSuggestsNamesThenOpensTheExactCardAndBackReturnsToTheSearch()
     {
         using Harness h = new Harness();
-        Steps.ToCards(h);
+        ToCards(h);
         h.Do("click SearchBtn");
         h.Wait(0.3);
         h.Do("type SearchInput 小");
         h.Until(() => h.Find("NameParent/小雪") != null, "111 suggestions");
-        Assert.Equal(new[] { "小红", "小雪" }, Steps.Children<UILabel>(h, "NameParent").Select(l => l.text));
+        Assert.Equal(new[] { "小红", "小雪" }, Children<UILabel>(h, "NameParent").Select(l => l.text));
         h.Do("click 小雪");
-        h.Until(() => Steps.Shown(h) == "小雪", "111 exact");
+        h.Until(() => Shown(h) == "小雪", "111 exact");
         h.Wait(0.3);
         Assert.Equal("搜索", Label(h, "TitleLabel"));
         Assert.Null(h.Find("ListBtn"));
@@ -100,7 +101,7 @@ public class CardTests
         Assert.Null(h.Find("CardObject"));
         h.Do("click SearchBackBtn");
         h.Wait(0.3);
-        Assert.Equal("小红", Steps.Shown(h));
+        Assert.Equal("小红", Shown(h));
         Assert.Equal("随便看看", Label(h, "TitleLabel"));
     }
 
@@ -108,9 +109,9 @@ public class CardTests
     public void U5_FollowAndUnfollowFromACard()
     {
         using Harness h = new Harness();
-        Steps.ToCards(h);
-        Steps.Drag(h, -200, 2);
-        Assert.Equal(("婷婷", "2", "关注用户"), (Steps.Shown(h), Label(h, "FansCount"), Label(h, "FollowLabel")));
+        ToCards(h);
+        Drag(h, -200, 2);
+        Assert.Equal(("婷婷", "2", "关注用户"), (Shown(h), Label(h, "FansCount"), Label(h, "FollowLabel")));
         h.Do("click FollowBtn");
         Assert.Equal(("3", "取消关注"), (Label(h, "FansCount"), Label(h, "FollowLabel")));
         h.Until(() => Status(h, 10004) == "MutualFollow", "207");
@@ -123,8 +124,8 @@ public class CardTests
     public void U6_SayHiOpensTheChatWithThatPlayer()
     {
         using Harness h = new Harness();
-        Steps.ToCards(h);
-        Steps.Drag(h, -200);
+        ToCards(h);
+        Drag(h, -200);
         h.Do("click SayHiBtn");
         h.Until(() => h.Scene == "ChatScene" && h.Find("NameLabel") != null, "ChatScene");
         h.Wait(0.1);
@@ -136,8 +137,8 @@ public class CardTests
     public void U7_ReportAPlayerFromHisCard()
     {
         using Harness h = new Harness();
-        Steps.ToCards(h);
-        Steps.Drag(h, -200);
+        ToCards(h);
+        Drag(h, -200);
         h.Do("click ReportBtn");
         h.Wait(0.3);
         Assert.Null(h.Find("CardObject"));
@@ -154,14 +155,14 @@ public class CardTests
         Assert.Null(h.Find("ReportPanel"));
         h.Do("click FinishBtn");
         h.Wait(0.3);
-        Assert.Equal("阿杰", Steps.Shown(h));
+        Assert.Equal("阿杰", Shown(h));
     }
 
     [Fact]
     public void U8_BackGoesToMainScene()
     {
         using Harness h = new Harness();
-        Steps.ToCards(h);
+        ToCards(h);
         h.Do("click BackBtn");
         h.Until(() => h.Scene == "MainScene", "MainScene");
     }
@@ -174,9 +175,9 @@ public class CardTests
     public void FollowStatusChangesOnACard(int index, string name, string fans, string label, string fansAfter, string labelAfter, string status)
     {
         using Harness h = new Harness();
-        Steps.ToCards(h);
-        Steps.Drag(h, -200, index);
-        Assert.Equal((name, fans, label), (Steps.Shown(h), Label(h, "FansCount"), Label(h, "FollowLabel")));
+        ToCards(h);
+        Drag(h, -200, index);
+        Assert.Equal((name, fans, label), (Shown(h), Label(h, "FansCount"), Label(h, "FollowLabel")));
         h.Do("click FollowBtn");
         Assert.Equal((fansAfter, labelAfter), (Label(h, "FansCount"), Label(h, "FollowLabel")));
         h.Until(() => Status(h, AppController.Instance.UserCardDataList[index].player.GetPlayerID()) == status, "207");
@@ -186,15 +187,15 @@ public class CardTests
     public void CarouselStopsAtBothEndsOfTheList()
     {
         using Harness h = new Harness();
-        Steps.ToCards(h);
-        Steps.Drag(h, 200);
-        Assert.Equal(("小红", 0), (Steps.Shown(h), AppController.Instance.TalvoToIndex));
-        Steps.Drag(h, -200, 8);
-        Assert.Equal(("Mia", 8), (Steps.Shown(h), AppController.Instance.TalvoToIndex));
-        Steps.Drag(h, -200);
-        Assert.Equal(("Mia", 8), (Steps.Shown(h), AppController.Instance.TalvoToIndex));
-        Steps.Drag(h, 200, 4);
-        Assert.Equal("大伟", Steps.Shown(h));
+        ToCards(h);
+        Drag(h, 200);
+        Assert.Equal(("小红", 0), (Shown(h), AppController.Instance.TalvoToIndex));
+        Drag(h, -200, 8);
+        Assert.Equal(("Mia", 8), (Shown(h), AppController.Instance.TalvoToIndex));
+        Drag(h, -200);
+        Assert.Equal(("Mia", 8), (Shown(h), AppController.Instance.TalvoToIndex));
+        Drag(h, 200, 4);
+        Assert.Equal("大伟", Shown(h));
     }
 
     [Fact]
@@ -203,21 +204,21 @@ public class CardTests
         using Harness h = new Harness();
         lock (h.Server.State.Lock)
             for (int id = 10005; id <= 10010; id++) h.Server.State.Accounts.Remove(id);
-        Steps.ToCards(h);
+        ToCards(h);
         h.Do("click ListBtn");
         h.Wait(0.3);
-        NGUIHost.Click(Steps.Children<UserList>(h, "UserListParent")[2].gameObject);
+        NGUIHost.Click(Children<UserList>(h, "UserListParent")[2].gameObject);
         h.Wait(0.3);
-        Assert.Equal("婷婷", Steps.Shown(h));
-        Steps.Drag(h, -200);
-        Assert.Equal("婷婷", Steps.Shown(h));
-        Steps.Drag(h, 200, 2);
-        Assert.Equal("小红", Steps.Shown(h));
+        Assert.Equal("婷婷", Shown(h));
+        Drag(h, -200);
+        Assert.Equal("婷婷", Shown(h));
+        Drag(h, 200, 2);
+        Assert.Equal("小红", Shown(h));
     }
 }
 
 // What the card and chat tests share: the way to the cards, the cards on the screen, a swipe, the rows of a list.
-public static class Steps
+public static class CardSteps
 {
     // Signed in as 小明 (10001), MainScene's find button: the "Hot" cards, 小红 6 fans, 阿杰, 婷婷, Lily, 大伟, Tom, 小雪, 阿龙, Mia.
     public static void ToCards(Harness h)

@@ -5,13 +5,14 @@ using System.Linq;
 using System.Net.Http;
 using UnityEngine;
 using Xunit;
+using static CardSteps;
 
 public class ChatTests
 {
     // The chat with 小红 (10002), opened from her card.
     static void ToChat(Harness h)
     {
-        Steps.ToCards(h);
+        ToCards(h);
         SayHi(h);
     }
 
@@ -26,7 +27,7 @@ public class ChatTests
     // The bubbles in order, "> " for mine (right), "< " for the other's (left).
     static string[] Bubbles(Harness h)
     {
-        return Steps.Children<ChatItemView>(h, "ChatPanel").Select(v => (v.bLeft ? "< " : "> ") + v.ContentLabel.text).ToArray();
+        return Children<ChatItemView>(h, "ChatPanel").Select(v => (v.bLeft ? "< " : "> ") + v.ContentLabel.text).ToArray();
     }
 
     static void Send(Harness h, string text)
@@ -111,14 +112,13 @@ public class ChatTests
         h.Do("click BehaviorParent/2");
         Assert.EndsWith("送花之术!", Bubbles(h).Single());
         Assert.NotNull(h.Find("ChatPanel/2"));
-        h.Until(() => Chats(h).Length == 1, "208");
-        Assert.Equal(2, Chats(h)[0].ActionID);
-
         Assert.Equal((2, true), (chat.MyModel.ActionID, chat.MyModel.isMe));
         h.Wait(0.5);
         Assert.True(Vector3.Distance(new Vector3(0.15f, 0, 0), chat.MyModel.transform.position) < 0.01f);
         Assert.True(Vector3.Distance(new Vector3(-0.15f, 0, 0), chat.PVPModel.transform.position) < 0.01f);
         Assert.Equal(-500f, h.Find("ExpressionPanel").transform.position.y);
+        h.Until(() => Chats(h).Length == 1, "208");
+        Assert.Equal(2, Chats(h)[0].ActionID);
         h.Wait(2);
         Assert.True(Vector3.Distance(home, chat.MyModel.transform.position) < 0.01f);
     }
@@ -153,17 +153,17 @@ public class ChatTests
     public void C6_BackFromAChatOpenedOnASearchResultGoesBackToThatCard()
     {
         using Harness h = new Harness();
-        Steps.ToCards(h);
+        ToCards(h);
         h.Do("click SearchBtn");
         h.Do("type SearchInput 小雪");
         h.Do("click ConfirmBtn");
-        h.Until(() => Steps.Shown(h) == "小雪", "111 exact");
+        h.Until(() => Shown(h) == "小雪", "111 exact");
         SayHi(h);
         Assert.Equal("小雪", h.Get<UILabel>("NameLabel").text);
         h.Do("click BackButton");
         h.Until(() => h.Scene == "UserListScene" && h.Find("TitleLabel") != null, "UserListScene");
         h.Wait(0.1);
-        Assert.Equal(("搜索", "小雪"), (h.Get<UILabel>("TitleLabel").text, Steps.Shown(h)));
+        Assert.Equal(("搜索", "小雪"), (h.Get<UILabel>("TitleLabel").text, Shown(h)));
     }
 
     [Fact]
@@ -190,7 +190,7 @@ public class ChatTests
     {
         using Harness h = new Harness();
         ToChat(h);
-        BehaviorPrefab[] items = Steps.Children<BehaviorPrefab>(h, "BehaviorParent");
+        BehaviorPrefab[] items = Children<BehaviorPrefab>(h, "BehaviorParent");
         Assert.Equal(new[] { "拥抱", "送花", "拍头", "飞踢" }, items.Select(i => i.Name.text));
         Assert.Equal(new[] { "BH001", "BH002", "BH003", "BH004" }, items.Select(i => i.Icon.spriteName));
         Assert.Equal(new[] { "1", "2", "3", "4" }, items.Select(i => i.name));
