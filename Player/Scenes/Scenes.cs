@@ -6,7 +6,7 @@ public static class Scenes
     public static readonly string[] Later =
     {
         "MessageScene", "RoomListScene",
-        "UserListScene", "ShopScene", "ChatScene", "RoomScene",
+        "ShopScene", "RoomScene",
     };
 
     public static void RegisterAll()
@@ -16,6 +16,8 @@ public static class Scenes
         EngineHost.RegisterScene("MyCardScene", MyCardScene.Create);
         EngineHost.RegisterScene("WallScene", WallScene.Create);
         EngineHost.RegisterScene("SystemScene", SystemScene.Create);
+        EngineHost.RegisterScene("UserListScene", UserListScene.Create);
+        EngineHost.RegisterScene("ChatScene", ChatScene.Create);
         foreach (string name in Later)
         {
             string n = name;
