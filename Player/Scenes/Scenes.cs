@@ -6,7 +6,7 @@ public static class Scenes
     public static readonly string[] Later =
     {
         "MessageScene", "SystemScene", "RoomListScene", "WallScene",
-        "UserListScene", "ShopScene", "ChatScene", "RoomScene",
+        "UserListScene", "ChatScene", "RoomScene",
     };
 
     public static void RegisterAll()
@@ -14,6 +14,7 @@ public static class Scenes
         EngineHost.RegisterScene("LoginScene", LoginScene.Create);
         EngineHost.RegisterScene("MainScene", MainScene.Create);
         EngineHost.RegisterScene("MyCardScene", MyCardScene.Create);
+        EngineHost.RegisterScene("ShopScene", ShopScene.Create);
         foreach (string name in Later)
         {
             string n = name;

@@ -292,13 +292,13 @@ namespace GameServer
                         ["RoomID"] = r.RoomID, ["RoomName"] = r.Name, ["RoomOnline"] = r.Members.Count, ["RoomMax"] = r.Max,
                         ["RoomCoverSmall"] = r.CoverSmall, ["RoomBg"] = r.Bg, ["RoomCoverBig"] = r.CoverBig,
                     }).ToArray()) };
-                case 401: // cart delta
+                case 401: // cart: the item's quantity, as the client's own Player.SetCart keeps it (0 or less removes it)
                 {
                     int id = I(q, "ItemID"), n = I(q, "ItemNum");
                     string type = S(q, "ShopType") == "" ? "Avatar" : S(q, "ShopType");
                     var c = me.Cart.FirstOrDefault(x => x.ItemID == id && x.ShopType == type);
                     if (c == null) me.Cart.Add(c = new CartEntry { ItemID = id, ShopType = type });
-                    c.Num += n;
+                    c.Num = n;
                     if (c.Num <= 0) me.Cart.Remove(c);
                     return E(Err.Ok);
                 }

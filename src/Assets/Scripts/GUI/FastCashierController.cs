@@ -116,6 +116,7 @@ public class FastCashierController : MonoBehaviour {
             CartItemView cartItemView = go.GetComponent<CartItemView>();
 
             cartItemView.canMove = false;
+            cartItemView.TargetPos = go.transform.localPosition;
 
             cartItemView.Item = item;
             ItemInfo info = ConfigManager.Instance.ItemInfoDictionary[item.ID];
@@ -173,7 +174,7 @@ public class FastCashierController : MonoBehaviour {
             if (cv.transform.localPosition.y <= DeleteItemY)
             {
                 cv.TargetPos = new Vector3(cv.TargetPos.x, cv.TargetPos.y + 170f);
-                c.canMove = true;
+                cv.canMove = true;
             }
 
         }

@@ -707,13 +707,13 @@ public class AvatarShopController : MonoBehaviour
 		}
 
 	
-		if(ActivePanel == FacePanel)
+		if(ParentGo == FacePanel)
 		{
 			ActiveViewDic[ParentGo] = NudeFaceView;
 			ActiveViewDic[ParentGo].isClothing = true;
 			ActiveViewDic[ParentGo].Selected.SetActive(true);
 		}
-		else if(ActivePanel == HairPanel)
+		else if(ParentGo == HairPanel)
 		{
 			ActiveViewDic[ParentGo] = NudeHairView;
 			ActiveViewDic[ParentGo].isClothing = true;
