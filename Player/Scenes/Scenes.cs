@@ -6,7 +6,7 @@ public static class Scenes
     public static readonly string[] Later =
     {
         "MessageScene", "RoomListScene",
-        "ShopScene", "RoomScene",
+        "RoomScene",
     };
 
     public static void RegisterAll()
@@ -18,6 +18,7 @@ public static class Scenes
         EngineHost.RegisterScene("SystemScene", SystemScene.Create);
         EngineHost.RegisterScene("UserListScene", UserListScene.Create);
         EngineHost.RegisterScene("ChatScene", ChatScene.Create);
+        EngineHost.RegisterScene("ShopScene", ShopScene.Create);
         foreach (string name in Later)
         {
             string n = name;
