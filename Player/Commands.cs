@@ -114,17 +114,19 @@ public static class Commands
         return "";
     }
 
-    // An active object by name or by path (or the end of a path); the first in hierarchy order.
+    // An active object by name or by path (or the end of a path); of several, the nearest the middle of the screen
+    // (as a finger taps the card in front, not its neighbours), then the first in hierarchy order.
     public static GameObject Find(string name)
     {
+        GameObject found = null;
         foreach (GameObject go in EngineHost.AllObjects())
         {
             if (!go.activeInHierarchy) continue;
-            if (go.name == name) return go;
             string p = Path(go);
-            if (p == name || p.EndsWith("/" + name)) return go;
+            if (go.name != name && p != name && !p.EndsWith("/" + name)) continue;
+            if (found == null || Math.Abs(go.transform.position.x) < Math.Abs(found.transform.position.x)) found = go;
         }
-        return null;
+        return found;
     }
 
     public static string Path(GameObject go)
@@ -148,6 +150,7 @@ public static class Commands
             if (t != null) parts.Add("text \"" + t.text + "\"");
             Image img = go.GetComponent<Image>();
             if (img != null && img.sprite != null) parts.Add("image " + img.sprite.name);
+            if (go.GetComponent<Animator>() != null) parts.Add("animator");
             if (uguiClicks.ContainsKey(go)) parts.Add("button");
             if (parts.Count > 0) lines.Add(Path(go) + ": " + string.Join("; ", parts));
         }

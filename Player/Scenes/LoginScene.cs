@@ -117,8 +117,8 @@ public static class LoginScene
         dm.PVPFemale = Build.Model("PVPFemale", typeof(PlayerAnimCtrl));
         dm.MainMale = Build.Model("MainMale", typeof(PlayerAnimCtrl));
         dm.MainFemale = Build.Model("MainFemale", typeof(PlayerAnimCtrl));
-        dm.StageMale = Build.Model("StageMale", typeof(AudioSource), typeof(StageAnimEvents));
-        dm.StageFemale = Build.Model("StageFemale", typeof(AudioSource), typeof(StageAnimEvents));
+        dm.StageMale = Build.Model("StageMale", typeof(AudioSource), typeof(StageAnimEvents), typeof(StageShowClip));
+        dm.StageFemale = Build.Model("StageFemale", typeof(AudioSource), typeof(StageAnimEvents), typeof(StageShowClip));
         dm.StageMale.GetComponent<StageAnimEvents>().OvrCtrl = new AnimatorOverrideController();
         dm.StageFemale.GetComponent<StageAnimEvents>().OvrCtrl = new AnimatorOverrideController();
         dm.NoPersonPre = Build.Prefab("NoPerson");

@@ -5,14 +5,16 @@ public static class Scenes
 {
     public static readonly string[] Later =
     {
-        "MessageScene", "SystemScene", "MyCardScene", "RoomListScene", "WallScene",
-        "UserListScene", "ShopScene", "ChatScene", "RoomScene",
+        "MessageScene", "SystemScene", "MyCardScene", "WallScene",
+        "UserListScene", "ShopScene", "ChatScene",
     };
 
     public static void RegisterAll()
     {
         EngineHost.RegisterScene("LoginScene", LoginScene.Create);
         EngineHost.RegisterScene("MainScene", MainScene.Create);
+        EngineHost.RegisterScene("RoomListScene", RoomListScene.Create);
+        EngineHost.RegisterScene("RoomScene", RoomScene.Create);
         foreach (string name in Later)
         {
             string n = name;

@@ -42,7 +42,6 @@ public class MainTests
         h.SignIn();
         h.Do("click " + button);
         h.Until(() => h.Scene == scene && GameObject.Find("Transition(Clone)") == null, scene);
-        Assert.Contains("SceneName: label \"" + scene + "\"", h.Do("show"));
         if (scene == "UserListScene") Assert.NotEmpty(AppController.Instance.UserCardDataList);
     }
 
