@@ -114,20 +114,26 @@ public static class Commands
         return "";
     }
 
-    // An active object by name or by path (or the end of a path); the first in hierarchy order that is on the screen,
-    // else the first off it.
+    // An active object by name or by path (or the end of a path); of several, one on the screen before one off it, then
+    // the nearest the middle of the screen (as a finger taps the card in front, not its neighbours), then the first in
+    // hierarchy order.
     public static GameObject Find(string name)
     {
-        GameObject off = null;
+        GameObject found = null;
         foreach (GameObject go in EngineHost.AllObjects())
         {
             if (!go.activeInHierarchy) continue;
             string p = Path(go);
             if (go.name != name && p != name && !p.EndsWith("/" + name)) continue;
-            if (OnScreen(go)) return go;
-            if (off == null) off = go;
+            if (found == null || Nearer(go, found)) found = go;
         }
-        return off;
+        return found;
+    }
+
+    static bool Nearer(GameObject a, GameObject b)
+    {
+        if (OnScreen(a) != OnScreen(b)) return OnScreen(a);
+        return Math.Abs(a.transform.position.x) < Math.Abs(b.transform.position.x);
     }
 
     static bool OnScreen(GameObject go) { return Math.Abs(go.transform.position.x) < 640 && !Clipped(go); }
@@ -153,6 +159,7 @@ public static class Commands
             if (t != null) parts.Add("text \"" + t.text + "\"");
             Image img = go.GetComponent<Image>();
             if (img != null && img.sprite != null) parts.Add("image " + img.sprite.name);
+            if (go.GetComponent<Animator>() != null) parts.Add("animator");
             if (uguiClicks.ContainsKey(go)) parts.Add("button");
             if (parts.Count > 0) lines.Add(Path(go) + ": " + string.Join("; ", parts));
         }

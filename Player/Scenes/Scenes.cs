@@ -5,8 +5,7 @@ public static class Scenes
 {
     public static readonly string[] Later =
     {
-        "MessageScene", "RoomListScene",
-        "RoomScene",
+        "MessageScene",
     };
 
     public static void RegisterAll()
@@ -19,6 +18,8 @@ public static class Scenes
         EngineHost.RegisterScene("UserListScene", UserListScene.Create);
         EngineHost.RegisterScene("ChatScene", ChatScene.Create);
         EngineHost.RegisterScene("ShopScene", ShopScene.Create);
+        EngineHost.RegisterScene("RoomListScene", RoomListScene.Create);
+        EngineHost.RegisterScene("RoomScene", RoomScene.Create);
         foreach (string name in Later)
         {
             string n = name;
