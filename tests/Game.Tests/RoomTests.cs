@@ -1,6 +1,7 @@
 // Jobs R1-R4 and S1-S7: RoomListScene and RoomScene, with other members speaking the room protocol; then the rules they rest on.
 using System;
 using System.Buffers.Binary;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -308,6 +309,18 @@ public class RoomTests
         h.Do("click HeadBtn");
         h.Until(() => h.Scene == "UserListScene", "205 then the card");
         Assert.Equal((4, 10002), (AppController.Instance.TalvoToShowCard, AppController.Instance.StagePlayerCard.Single().player.GetPlayerID()));
+        h.Until(() => h.Get<UILabel>("UserCard(Clone)/NameLabel")?.text == "小红" && h.Get<UILabel>("TitleLabel").text == "查看卡牌", "the card");
+
+        // Back from the card enters the room again, on one connection that still carries the chat.
+        ConcurrentQueue<string> log = new ConcurrentQueue<string>();
+        h.Server.Log = l => log.Enqueue(l);
+        h.Do("click BackBtn");
+        h.Until(() => h.Scene == "RoomScene" && Lines(h).Length == 2, "back in the room");
+        Thread.Sleep(2500); // a connection left open would reconnect by now and push this one out
+        h.Do("type input 又回来了");
+        h.Do("click SendButton");
+        h.Until(() => h.Get<UIInput>("input").value == "", "2003");
+        Assert.Single(log, l => l.Contains("enters room"));
     }
 
     [Fact]

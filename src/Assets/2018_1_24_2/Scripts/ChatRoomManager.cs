@@ -87,7 +87,7 @@ public class ChatRoomManager : MonoBehaviour
     {
         if (_instance != null && _instance != this)
         {
-            Destroy(_instance.gameObject); // 释放对象。
+            _instance.Close(); // 释放对象。
         }
         _instance = this; // 新的对象实例。（非必需）
         DontDestroyOnLoad(gameObject);
