@@ -83,6 +83,27 @@ public static class Build
         return m;
     }
 
+    // The report panels (cards, chat, room, settings): SelectReport with its six reasons (Report0..Report5, the index sent)
+    // on report, ReportSucess on done; both go back to backPanel.
+    public static SelectReport Report(GameObject report, GameObject done, GameObject backPanel)
+    {
+        SelectReport sr = report.AddComponent<SelectReport>();
+        for (int i = 0; i < sr.Reports.Length; i++)
+        {
+            GameObject t = Obj("Report" + i, report, 0, 300 - 100 * i);
+            Box(t, 400, 80);
+            sr.Reports[i] = t.AddComponent<UIToggle>();
+        }
+        sr.BackBtn = Button("BackBtn", report, "返回", -250, 500);
+        sr.BackPanel = backPanel;
+        ReportSucess rs = sr.ReportSucessPanel = done.AddComponent<ReportSucess>();
+        rs.ReportPanel = sr;
+        Label("SucessLabel", done, "举报成功");
+        rs.BackBtn = Button("BackBtn", done, "返回", -250, 500);
+        rs.FinishBtn = Button("FinishBtn", done, "完成", 0, -300);
+        return sr;
+    }
+
     // Creates, under parent, one child per named field of c, named after the field, with what the field's type asks for.
     public static void Fields(Component c, GameObject parent, params string[] names)
     {

@@ -43,9 +43,9 @@ public static class ChatScene
         oc.ADDLabel = oc.ADDButton.GetComponentInChildren<UILabel>();
         oc.BlackLaebl = oc.BlackButton.GetComponentInChildren<UILabel>();
         oc.ReportButton.GetComponentInChildren<UILabel>().text = "举报";
-        oc.ReportPanel = UserListScene.Report(root, options, out ReportSucess done);
+        oc.ReportPanel = Build.Report(Build.Obj("ReportPanel", root), Build.Obj("ReportSucessPanel", root), options);
         cc.ReportPanel = oc.ReportPanel.gameObject;
-        cc.ReportSucessfulPanel = done.gameObject;
+        cc.ReportSucessfulPanel = oc.ReportPanel.ReportSucessPanel.gameObject;
         Build.Fill(cc, root);
     }
 

@@ -30,17 +30,8 @@ public static class RoomScene
         Build.Box(ss.MemberPrefab, 600, 120);
         Build.Fill(ss.MemberPrefab.AddComponent<StageMember>(), ss.MemberPrefab);
 
-        SelectReport sr = st.ReportPanel = ss.ReportPanel = report.AddComponent<SelectReport>();
-        for (int i = 0; i < sr.Reports.Length; i++)
-        {
-            sr.Reports[i] = Build.Obj("Report" + i, report, 0, 200 - 80 * i).AddComponent<UIToggle>();
-            Build.Box(sr.Reports[i].gameObject, 400, 60);
-        }
-        sr.BackPanel = set;
-        ReportSucess rs = st.ReportSucessPanel = sr.ReportSucessPanel = done.AddComponent<ReportSucess>();
-        rs.ReportPanel = sr;
-        Build.Fields(sr, report, "BackBtn");
-        Build.Fields(rs, done, "BackBtn", "FinishBtn");
+        SelectReport sr = st.ReportPanel = ss.ReportPanel = Build.Report(report, done, set);
+        st.ReportSucessPanel = sr.ReportSucessPanel;
 
         // The UIPanels whose depths StageController sets: each of the four panels, and two inside it.
         st.StageSettingUIPanel = set.GetComponent<UIPanel>();

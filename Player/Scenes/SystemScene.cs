@@ -57,7 +57,7 @@ public static class SystemScene
         Build.Fields(sc.AboutTalvoTo, sc.AboutTalvoTo.gameObject, "BackButton");
         Build.Label("Version", sc.AboutTalvoTo.gameObject, "TalvoTo 1.0");
 
-        sc.ReportPanel = Report(root, sc.AboutPanel.gameObject);
+        sc.ReportPanel = Build.Report(Build.Obj("ReportPanel", root), Build.Obj("ReportSucessPanel", root), sc.AboutPanel.gameObject);
         sc.ReportSucess = sc.ReportPanel.ReportSucessPanel;
 
         // The top bar's Back (to MainScene), after the panels, so a shown panel's own BackButton is found first.
@@ -70,25 +70,5 @@ public static class SystemScene
         UILabel l = Build.Button(name, parent, "未绑定", 0, y).GetComponentInChildren<UILabel>();
         l.name = name + "Label";
         return l;
-    }
-
-    // SelectReport with its six reasons (Reason0..Reason5, the index sent) and ReportSucess; Back returns to backPanel.
-    public static SelectReport Report(GameObject root, GameObject backPanel)
-    {
-        SelectReport report = Build.Obj("ReportPanel", root).AddComponent<SelectReport>();
-        for (int i = 0; i < report.Reports.Length; i++)
-        {
-            GameObject reason = Build.Obj("Reason" + i, report.gameObject, 0, 250 - 80 * i);
-            Build.Box(reason, 400, 60);
-            report.Reports[i] = reason.AddComponent<UIToggle>();
-        }
-        Build.Fields(report, report.gameObject, "BackBtn");
-        report.BackPanel = backPanel;
-
-        ReportSucess done = report.ReportSucessPanel = Build.Obj("ReportSucess", root).AddComponent<ReportSucess>();
-        done.ReportPanel = report;
-        Build.Fields(done, done.gameObject, "BackBtn", "FinishBtn");
-        Build.Label("ReportSucessLabel", done.gameObject, "举报成功");
-        return report;
     }
 }

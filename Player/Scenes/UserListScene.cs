@@ -61,26 +61,7 @@ public static class UserListScene
         sc.NameParent.transform.localPosition = new Vector3(0, 300, 0);
 
         tc.ChangeModelSprite = Build.Obj("ChangeModelSprite", root).AddComponent<UISprite>();
-        tc.ReportPanel = Report(root, cards, out tc.ReportSucessPanel);
-    }
-
-    // The report panels (also in ChatScene): six reasons, then the success panel; both go back to backPanel.
-    public static SelectReport Report(GameObject root, GameObject backPanel, out ReportSucess done)
-    {
-        SelectReport sr = Build.Obj("ReportPanel", root).AddComponent<SelectReport>();
-        for (int i = 0; i < sr.Reports.Length; i++)
-        {
-            GameObject t = Build.Obj("Report" + i, sr.gameObject, 0, 300 - 100 * i);
-            Build.Box(t, 400, 80);
-            sr.Reports[i] = t.AddComponent<UIToggle>();
-        }
-        sr.BackBtn = Build.Button("BackBtn", sr.gameObject, "返回", -250, 500);
-        sr.BackPanel = backPanel;
-        done = sr.ReportSucessPanel = Build.Obj("ReportSucessPanel", root).AddComponent<ReportSucess>();
-        done.ReportPanel = sr;
-        Build.Label("SucessLabel", done.gameObject, "举报成功");
-        done.BackBtn = Build.Button("BackBtn", done.gameObject, "返回", -250, 500);
-        done.FinishBtn = Build.Button("FinishBtn", done.gameObject, "完成", 0, -300);
-        return sr;
+        tc.ReportPanel = Build.Report(Build.Obj("ReportPanel", root), Build.Obj("ReportSucessPanel", root), cards);
+        tc.ReportSucessPanel = tc.ReportPanel.ReportSucessPanel;
     }
 }

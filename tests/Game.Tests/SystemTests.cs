@@ -158,16 +158,16 @@ public class SystemTests
         ToSystem(h);
         Open(h, "About");
         Open(h, "ReportBtn");
-        h.Do("click Reason2");
+        h.Do("click Report2");
         Assert.Equal("确认举报该软件吗？", Text(h, "ConfirmBox/NoticeLabel"));
         h.Do("click ConfirmBox/EnterButton");
-        h.Until(() => h.Shown("ReportSucess/FinishBtn") && !h.Shown("ReportPanel/Reason2"), "501");
+        h.Until(() => h.Shown("ReportSucessPanel/FinishBtn") && !h.Shown("ReportPanel/Report2"), "501");
         lock (h.Server.State.Lock)
         {
             Report r = h.Server.State.Reports.Single();
             Assert.Equal((3, 0, 2), (r.ReportType, r.ReportID, r.ReportReason));
         }
-        Open(h, "ReportSucess/FinishBtn");
+        Open(h, "ReportSucessPanel/FinishBtn");
         Assert.True(h.Shown("AboutPanel/ReportBtn"));
     }
 
