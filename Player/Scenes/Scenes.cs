@@ -5,7 +5,7 @@ public static class Scenes
 {
     public static readonly string[] Later =
     {
-        "MessageScene", "RoomListScene",
+        "RoomListScene",
         "ShopScene", "RoomScene",
     };
 
@@ -18,6 +18,7 @@ public static class Scenes
         EngineHost.RegisterScene("SystemScene", SystemScene.Create);
         EngineHost.RegisterScene("UserListScene", UserListScene.Create);
         EngineHost.RegisterScene("ChatScene", ChatScene.Create);
+        EngineHost.RegisterScene("MessageScene", MessageScene.Create);
         foreach (string name in Later)
         {
             string n = name;

@@ -43,6 +43,7 @@ namespace GameServer
                             lock (live) { if (!live.ContainsKey(id)) live[id] = new List<Conn>(); live[id].Add(c); }
                             c.Send(Be.Frame(2001));
                             server.Log($"PUSH 1001 player {id} logged in -> 2001");
+                            lock (server.State.Lock) if (server.State.Chats.Any(m => m.FromID == 0 && m.ToID == id && !m.Fetched)) c.Send(Be.Frame(2006)); // queued while away
                             break;
                         }
                         case 1002:

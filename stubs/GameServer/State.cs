@@ -134,6 +134,9 @@ namespace GameServer
                 }
                 Rooms[room.RoomID] = room;
             }
+            // system messages (from 0) waiting for a player: Type 1 or 3 a notice, 2 the chat wall's
+            foreach (var m in root["messages"]?.AsArray() ?? new JsonArray())
+                Chats.Add(new ChatItem { ToID = (int)m["to"], Type = (int)m["type"], Name = (string)m["name"], Content = (string)m["content"], HeadID = "", SendTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") });
         }
 
         public static void SetBirthday(Account a, string ymd)

@@ -432,14 +432,14 @@ public class DataManager : MonoBehaviour {
         beCoveredParts.Clear();
 
         // 加载套装或连衣裙
-        int SuitAvatarID = AvatarDic[ItemType.Suit.ToString()];
+        int SuitAvatarID = AvatarDic.ContainsKey(ItemType.Suit.ToString()) ? AvatarDic[ItemType.Suit.ToString()] : 0;
         if (SuitAvatarID != 0 && SuitAvatarID != GetNudeID(ItemType.Suit, isMale))
         {
             ChangeClothes(model, SuitAvatarID, false, false);
         }
         else if (!isMale)
         {
-            int DressAvatarID = AvatarDic[ItemType.Dress.ToString()];
+            int DressAvatarID = AvatarDic.ContainsKey(ItemType.Dress.ToString()) ? AvatarDic[ItemType.Dress.ToString()] : 0;
             if (DressAvatarID != 0 && DressAvatarID != GetNudeID(ItemType.Dress, false))
             {
                 ChangeClothes(model, DressAvatarID, false, false);

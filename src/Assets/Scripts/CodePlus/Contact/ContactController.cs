@@ -391,9 +391,10 @@ public class ContactController : MonoBehaviour
 	
 	private void GoChatStraight()
 	{
-		ChatController.ChatInfo=new UserCardData();
+		ChatController.ChatInfo=new UserCardData{ player=new Player() };
 		ChatController.ChatInfo.player.SetNickname("系统消息");
 		AppController.Instance.SetMessage(0, 0);
+		AppController.Instance.ChatFromTalvoTo = 2;
 		AppController.LoadLevel("ChatScene", false, false);
 	}
 	
