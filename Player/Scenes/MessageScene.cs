@@ -18,11 +18,11 @@ public static class MessageScene
         cc.MessageBtn = Tab("MessageBtn", main, "消息", -150, true);
         cc.ContactBtn = Tab("ContactBtn", main, "联系人", 150, false);
 
-        // The conversations scroll in a clipped window over the top rows (from y 350 down); a row's DeleteBtn waits past
-        // the screen's right edge until the row is dragged left.
+        // The conversations scroll in a clipped window over the top rows (from y 350 down, 366 after a delete moves a row
+        // up); a row's DeleteBtn waits past the screen's right edge until the row is dragged left.
         GameObject list = Build.Panel("MessageList", main);
         list.AddComponent<UIScrollView>().movement = UIScrollView.Movement.Vertical;
-        cc.MessageParent = Build.Obj("MessageParent", list, 0, -200);
+        cc.MessageParent = Build.Obj("MessageParent", list, 0, -216);
         cc.MessagePrefab = Row("MessagePrefab");
         cc.SystemMessagePrefab = Row("SystemMessagePrefab");
         cc.ScrollBar = Build.Obj("ScrollBar", main, 310, 0).AddComponent<UIScrollBar>();
