@@ -1,13 +1,8 @@
-// The scene registry the Player fills: one builder per scene name; the scenes of later issues are placeholders for now.
+// The scene registry the Player fills: one builder per scene name.
 using UnityEngine;
 
 public static class Scenes
 {
-    public static readonly string[] Later =
-    {
-        "MessageScene",
-    };
-
     public static void RegisterAll()
     {
         EngineHost.RegisterScene("LoginScene", LoginScene.Create);
@@ -20,19 +15,7 @@ public static class Scenes
         EngineHost.RegisterScene("ShopScene", ShopScene.Create);
         EngineHost.RegisterScene("RoomListScene", RoomListScene.Create);
         EngineHost.RegisterScene("RoomScene", RoomScene.Create);
-        foreach (string name in Later)
-        {
-            string n = name;
-            EngineHost.RegisterScene(n, () => Placeholder(n));
-        }
-    }
-
-    // A camera and the scene's name, so a way into the scene lands somewhere visible.
-    static void Placeholder(string name)
-    {
-        GameObject root = Build.Obj("UI Root");
-        Camera(root);
-        Build.Label("SceneName", root, name);
+        EngineHost.RegisterScene("MessageScene", MessageScene.Create);
     }
 
     public static Camera Camera(GameObject parent)
