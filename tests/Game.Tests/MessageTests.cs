@@ -144,8 +144,11 @@ public class MessageTests
         h.Wait(0.3);
         Assert.Equal("欢乐舞台", h.Get<UILabel>("PlayerInStage(Clone)/NameLabel").text);
         h.Do("click IntoBtn");
-        h.Until(() => h.Scene == "RoomScene", "RoomScene");
+        h.Until(() => h.Scene == "RoomScene" && GameObject.Find("Transition(Clone)") == null, "RoomScene");
         Assert.Contains(log, l => l.StartsWith("ROOM 1001 player 10001 '小明' enters room 1"));
+        Assert.Equal("欢乐舞台", h.Get<UILabel>("StageController/NameLabel").text);
+        h.Do("click BackButton");
+        h.Until(() => h.Scene == "MessageScene", "back from the room to where it was entered");
     }
 
     [Fact]
