@@ -189,9 +189,12 @@ public class SystemTests
         h.Do("click ConfirmBox/EnterButton");
         Assert.DoesNotContain(files, File.Exists);
         Assert.False(h.Shown("ConfirmBox/EnterButton"));
-        AppController.Instance.ReadChatMessage(); // what MessageScene lists (ContactController.LoadMessages)
-        Assert.Empty(AppController.Instance.ChatMessageInfos);
         Assert.Null(AppController.Instance.CheckChatList(10001, 10002));
+        h.Do("click BackButton");
+        h.Until(() => h.Scene == "MainScene" && h.Find("MessageBtn") != null, "MainScene");
+        h.Do("click MessageBtn");
+        h.Until(() => h.Scene == "MessageScene" && h.Get<UILabel>("NickNameLabel")?.text == "小明" && h.Find("LittleLoad") == null, "MessageScene");
+        Assert.Null(h.Find("MessagePrefab(Clone)"));
     }
 
     [Fact]
