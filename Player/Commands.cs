@@ -10,7 +10,7 @@ using UnityEngine.UI;
 
 public static class Commands
 {
-    public const string Help = "commands: show | click NAME | type NAME TEXT | drag NAME DX DY | touch NAME | key K | wait S | scene | quit";
+    public const string Help = "commands: show | click NAME | type NAME TEXT | drag NAME DX DY | touch NAME | key K | wait S | scene | quit (NAME#N: the N-th on the screen)";
 
     // True in the Player: frames keep to 50 a real second. Tests leave it false and run frames as fast as they can.
     public static bool Paced;
@@ -116,16 +116,22 @@ public static class Commands
 
     // An active object by name or by path (or the end of a path); of several, one on the screen before one off it, then
     // the nearest the middle of the screen (as a finger taps the card in front, not its neighbours), then the first in
-    // hierarchy order.
+    // hierarchy order. NAME#N is the N-th (from 1) of those on the screen, in show's order.
     public static GameObject Find(string name)
     {
+        int hash = name.LastIndexOf('#'), n = 0;
+        if (hash > 0 && int.TryParse(name.Substring(hash + 1), out n)) name = name.Substring(0, hash);
         GameObject found = null;
         foreach (GameObject go in EngineHost.AllObjects())
         {
             if (!go.activeInHierarchy) continue;
             string p = Path(go);
             if (go.name != name && p != name && !p.EndsWith("/" + name)) continue;
-            if (found == null || Nearer(go, found)) found = go;
+            if (n > 0)
+            {
+                if (OnScreen(go) && --n == 0) return go;
+            }
+            else if (found == null || Nearer(go, found)) found = go;
         }
         return found;
     }

@@ -83,8 +83,8 @@ public static class Build
         return m;
     }
 
-    // The report panels (cards, chat, room, settings): SelectReport with its six reasons (Report0..Report5, the index sent)
-    // on report, ReportSucess on done; both go back to backPanel.
+    // The report panels (cards, chat, room, settings): SelectReport with its six reasons (Report0..Report5, the index sent,
+    // one toggle group) on report, ReportSucess on done; both go back to backPanel.
     public static SelectReport Report(GameObject report, GameObject done, GameObject backPanel)
     {
         SelectReport sr = report.AddComponent<SelectReport>();
@@ -93,6 +93,7 @@ public static class Build
             GameObject t = Obj("Report" + i, report, 0, 300 - 100 * i);
             Box(t, 400, 80);
             sr.Reports[i] = t.AddComponent<UIToggle>();
+            sr.Reports[i].group = 1;
         }
         sr.BackBtn = Button("BackBtn", report, "返回", -250, 500);
         sr.BackPanel = backPanel;

@@ -61,7 +61,7 @@ public class CardTests
         GameObject[] rows = Children<UserList>(h, "UserListParent").Select(r => r.gameObject).ToArray();
         Assert.Equal(10, rows.Length);
         Assert.Equal("婷婷", rows[2].GetComponent<UserList>().NameLabel.text);
-        NGUIHost.Click(rows[2]);
+        Assert.Equal("", h.Do("click UserList(Clone)#3"));
         h.Wait(0.3);
         Assert.Equal("婷婷", Shown(h));
         Assert.Null(h.Find("ListObject"));
@@ -156,6 +156,24 @@ public class CardTests
         h.Do("click FinishBtn");
         h.Wait(0.3);
         Assert.Equal("阿杰", Shown(h));
+    }
+
+    [Fact]
+    public void U7_AfterACancelOnlyTheNewReasonIsReportedOnce()
+    {
+        using Harness h = new Harness();
+        ToCards(h);
+        h.Do("click ReportBtn");
+        h.Wait(0.3);
+        h.Do("click Report0");
+        h.Do("click CancelBtn");
+        h.Wait(0.3);
+        h.Do("click Report3");
+        h.Do("click ConfirmBox/EnterButton");
+        h.Until(() => h.Shown("ReportSucessPanel/FinishBtn"), "501");
+        h.Wait(0.5);
+        lock (h.Server.State.Lock) Assert.Equal(3, h.Server.State.Reports.Single().ReportReason);
+        Assert.Null(h.Find("ConfirmBox/EnterButton"));
     }
 
     [Fact]

@@ -43,11 +43,11 @@ public class ChatTests
     }
 
     // 小红 writes to 小明 as her client does: 208, then the server's push (what her 1003 makes it send).
-    static void FromXiaoHong(Harness h, string text)
+    static void FromXiaoHong(Harness h, string text, int action = 0)
     {
         h.Until(() => h.Server.PushOnline().Contains(10001), "push login");
         string json = "{\"RequestID\":208,\"FromID\":10002,\"ToID\":10001,\"Content\":\"" + Uri.EscapeDataString(text) +
-            "\",\"ActionID\":0,\"GiftID\":0,\"HeadID\":\"\",\"Name\":\"小红\"}";
+            "\",\"ActionID\":" + action + ",\"GiftID\":0,\"HeadID\":\"\",\"Name\":\"小红\"}";
         using HttpClient http = new HttpClient();
         http.PostAsync("http://127.0.0.1:" + h.Server.HttpPort + "/", new FormUrlEncodedContent(new Dictionary<string, string> { ["data"] = json }))
             .Result.EnsureSuccessStatusCode();
@@ -121,6 +121,24 @@ public class ChatTests
         Assert.Equal(2, Chats(h)[0].ActionID);
         h.Wait(2);
         Assert.True(Vector3.Distance(home, chat.MyModel.transform.position) < 0.01f);
+    }
+
+    [Fact]
+    public void C4_AReceivedActionMovesThePartnerToTheActorsPlaceAndTheNextOwnActionStillMovesMine()
+    {
+        using Harness h = new Harness();
+        ToChat(h);
+        PlayerAnimCtrl me = Camera.main.GetComponent<ChatController>().MyModel;
+        FromXiaoHong(h, "吃我一招送花之术!", 2);
+        h.Until(() => Bubbles(h).Length == 1, "2005 -> 209");
+        h.Wait(1);
+        Assert.True(Vector3.Distance(new Vector3(-0.15f, 0, 0), me.transform.position) < 0.01f);
+        h.Wait(5);
+        h.Do("click ExpressionButton");
+        h.Wait(0.5);
+        h.Do("click BehaviorParent/2");
+        h.Wait(1);
+        Assert.True(Vector3.Distance(new Vector3(0.15f, 0, 0), me.transform.position) < 0.01f);
     }
 
     [Fact]

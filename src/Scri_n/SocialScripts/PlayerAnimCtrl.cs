@@ -37,6 +37,8 @@ public class PlayerAnimCtrl : MonoBehaviour
 
     IEnumerator DoAction(BehaviorInfo info)
     {
+        //如动画事件（t = 0）晚一帧再定角色：调用方那时已设好 imBe
+        yield return null;
         ActionEffectInfo act = info.ActionInfo;
         //发起方用 My*，被动方用 Ene*
         bool actor = isMe != imBe;

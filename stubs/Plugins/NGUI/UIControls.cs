@@ -30,6 +30,9 @@ public class UIInput : MonoBehaviour
 public class UIToggle : MonoBehaviour
 {
     public static UIToggle current;
+    static readonly List<UIToggle> enabledToggles = new List<UIToggle>();
+    // Radio choices: switching a toggle of a group (not 0) on first switches the other toggles of that group off.
+    public int group;
     public List<EventDelegate> onChange = new List<EventDelegate>();
     bool mIsActive;
 
@@ -39,6 +42,8 @@ public class UIToggle : MonoBehaviour
         set
         {
             if (mIsActive == value) return;
+            if (value && group != 0)
+                foreach (UIToggle t in enabledToggles.ToArray()) if (t != this && t.group == group) t.value = false;
             mIsActive = value;
             UIToggle prev = current;
             current = this;
@@ -48,6 +53,8 @@ public class UIToggle : MonoBehaviour
     }
 
     void OnClick() { if (enabled) value = !value; }
+    void OnEnable() { enabledToggles.Add(this); }
+    void OnDisable() { enabledToggles.Remove(this); }
 }
 
 public class UIButton : MonoBehaviour
