@@ -92,7 +92,7 @@ public static class LoginScene
             parent.AddComponent<UIScrollView>().movement = UIScrollView.Movement.Vertical;
             GameObject col = Build.Obj("Collider" + cols[i], wheel, x, 0);
             Build.Box(col, 100, 60, true);
-            col.AddComponent<Rigidbody>();
+            col.AddComponent<Rigidbody>().isKinematic = true;
             cb.GetType().GetField(cols[i] + "Parent").SetValue(cb, parent);
             cb.GetType().GetField("Collider" + cols[i]).SetValue(cb, col.AddComponent<ColliderBirth>());
         }

@@ -217,7 +217,10 @@ namespace UnityEngine
         public void Stop() { playing = false; }
     }
 
-    public class Rigidbody : Component { }
+    public class Rigidbody : Component
+    {
+        public bool isKinematic { get; set; }
+    }
 
     public class Collider : Behaviour
     {

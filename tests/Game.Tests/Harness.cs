@@ -122,6 +122,9 @@ public sealed class Harness : IDisposable
         Assert.Fail("no " + column + " " + text);
     }
 
+    // Whole years from a birthday to today (one fewer while this year's birthday is still to come).
+    public static int Age(int year, int month, int day) { return DateTime.Today.Year - year - ((DateTime.Today.Month, DateTime.Today.Day).CompareTo((month, day)) < 0 ? 1 : 0); }
+
     public void Dispose()
     {
         EngineHost.Reset();

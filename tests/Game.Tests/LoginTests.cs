@@ -108,7 +108,7 @@ public class LoginTests
         h.Pick("Day", "29");
         h.Do("click SetAgePanel/EnterButton");
         h.Wait(0.5);
-        Assert.Equal(DateTime.Now.Year - 1996 + "  岁", h.Get<UILabel>("SetAgeButton").text);
+        Assert.Equal(Harness.Age(1996, 2, 29) + "  岁", h.Get<UILabel>("SetAgeButton").text);
         Assert.Equal(29, DataManager.player.GetBirthday().Day);
         Assert.False(h.Shown("SetAgePanel/EnterButton"));
 
@@ -121,6 +121,15 @@ public class LoginTests
         Assert.Equal(1996, DataManager.player.GetBirthday().Year);
         h.Do("click TipsEnterButton");
         Assert.Null(h.Find("Tips"));
+
+        // a birthday still to come this year: one year less
+        DateTime next = DateTime.Today.AddDays(1);
+        h.Pick("Year", "1996");
+        h.Pick("Month", next.ToString("MM"));
+        h.Pick("Day", next.ToString("dd"));
+        h.Do("click SetAgePanel/EnterButton");
+        h.Wait(0.5);
+        Assert.Equal(Harness.Age(1996, next.Month, next.Day) + "  岁", h.Get<UILabel>("SetAgeButton").text);
     }
 
     [Fact]

@@ -63,7 +63,7 @@ public class MyCardTests
     {
         using Harness h = ToMyCard();
         ToProfile(h);
-        Assert.Equal(("小明", "男", DateTime.Now.Year - 1995 + "", "双鱼座", "广东-深圳-南山区"),
+        Assert.Equal(("小明", "男", Harness.Age(1995, 3, 12) + "", "双鱼座", "广东-深圳-南山区"),
             (h.Get<UILabel>("NickName").text, h.Get<UILabel>("Gender").text, h.Get<UILabel>("Age").text, h.Get<UILabel>("Star").text, h.Get<UILabel>("Address").text));
         Assert.False(h.Shown("MainPanel/AvatarButton"));
     }
@@ -95,7 +95,12 @@ public class MyCardTests
         ToProfile(h);
         PickBirthday(h, "1990", "08", "23");
         Assert.False(h.Shown("ChooseBirthdayPanel/EnterButton"));
-        Assert.Equal((DateTime.Now.Year - 1990 + "", "处女座"), (h.Get<UILabel>("Age").text, h.Get<UILabel>("Star").text));
+        Assert.Equal((Harness.Age(1990, 8, 23) + "", "处女座"), (h.Get<UILabel>("Age").text, h.Get<UILabel>("Star").text));
+
+        // a birthday still to come this year: one year less
+        DateTime next = DateTime.Today.AddDays(1);
+        PickBirthday(h, "1990", next.ToString("MM"), next.ToString("dd"));
+        Assert.Equal(Harness.Age(1990, next.Month, next.Day) + "", h.Get<UILabel>("Age").text);
     }
 
     [Fact]
@@ -110,6 +115,13 @@ public class MyCardTests
         Assert.False(h.Shown("LocationPanel/BackButton"));
         Assert.Equal("浙江省-宁波市-海曙区", h.Get<UILabel>("Address").text);
         Assert.Equal("浙江省-宁波市-海曙区", DataManager.player.GetLocation());
+
+        // reopened after a district, Back closes the view
+        h.Do("click LocationButton");
+        h.Wait(0.5);
+        h.Do("click LocationPanel/BackButton");
+        h.Wait(0.5);
+        Assert.False(h.Shown("LocationPanel/BackButton"));
     }
 
     [Fact]
@@ -182,7 +194,7 @@ public class MyCardTests
     {
         Player p = new Player();
         p.SetBirthday(1990, month, firstDay);
-        Assert.Equal((sign, DateTime.Now.Year - 1990), (p.GetConstellation(), p.GetAge()));
+        Assert.Equal((sign, Harness.Age(1990, month, firstDay)), (p.GetConstellation(), p.GetAge()));
         p.SetBirthday(1990, month, firstDay - 1);
         Assert.Equal(signBefore, p.GetConstellation());
     }

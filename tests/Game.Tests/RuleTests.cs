@@ -12,11 +12,13 @@ public class RuleTests
         h.Do("click GOButton");
         h.Do("click RegisterBtn");
         h.Wait(0.5);
+        h.Do("click ReadToggle");
+        h.Do("type RegPwdInput 654321");
+        h.Do("click RegisterNextBtn");
+        Assert.Equal("您输入的验证码已过期，请重新获取", h.Tip); // an empty code before any was asked for
         h.Do("type MobileInput 13512345678");
         h.Do("click GetVCodeBtn");
         h.Until(() => PlayerPrefs.GetInt("Expiry") == 1, "103");
-        h.Do("click ReadToggle");
-        h.Do("type RegPwdInput 654321");
         h.Do("type VCodeInput 12");
         h.Do("click RegisterNextBtn");
         Assert.Equal("请输入正确的验证码", h.Tip);
@@ -84,8 +86,10 @@ public class RuleTests
         h.Do("click ForgotGetVCodeBtn");
         h.Until(() => h.Tip == "10002", "302 for an unknown phone");
         Assert.Contains("ForgotGetVCodeBtn: button\n", h.Do("show"));
-        h.Do("type ForgotVCodeInput 000000");
         h.Do("type ForgotPwdInput 123456");
+        h.Do("click ForgotNextBtn");
+        Assert.Equal("您输入的验证码已过期，请重新获取", h.Tip); // an empty code when none was given
+        h.Do("type ForgotVCodeInput 000000");
         h.Do("click ForgotNextBtn");
         Assert.Equal("您输入的验证码有误，请重新输入", h.Tip);
     }

@@ -68,6 +68,10 @@ public class SystemTests
         Assert.Equal("未绑定", Text(h, "PhoneLabel"));
         Open(h, "Phone");
 
+        // no code asked for yet: an empty code is no code
+        h.Do("type SetPassword 888888");
+        h.Do("click NextBtn");
+        Assert.Equal("您输入的验证码已过期，请重新获取", h.Tip);
         h.Do("type PhoneNumInput 1351234567");
         Assert.False(Enabled(h, "GetVCodeBtn"));
         h.Do("type PhoneNumInput 12312345678");

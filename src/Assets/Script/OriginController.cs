@@ -35,7 +35,10 @@ public class OriginController : MonoBehaviour {
 		setGameObjectName(this.name);
 
 		string Channel = AppController.CurrentChannel.ToString();
-		jo.Call("initMiStatInterface", MiId, MiKey, Channel);
+		if (Application.platform == RuntimePlatform.Android)
+		{
+			jo.Call("initMiStatInterface", MiId, MiKey, Channel);
+		}
 	}
 	
 	public void setGameObjectName(string Name,bool bThis = false) 

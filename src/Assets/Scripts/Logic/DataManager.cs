@@ -79,9 +79,11 @@ public class Player
         return Nickname;
     }
     //Age
-    void SetAge(int year)
+    void SetAge(int year, int month, int day)
     {
         Age = DateTime.Now.Year - year;
+        if (DateTime.Now.Month < month || (DateTime.Now.Month == month && DateTime.Now.Day < day))
+            Age--;
     }
     public int GetAge()
     {
@@ -107,7 +109,7 @@ public class Player
         Birthday.Year = year;
         Birthday.Month = month;
         Birthday.Day = day;
-        SetAge(year);
+        SetAge(year, month, day);
         SetConstellation(Birthday);
     }
     public Birth GetBirthday()

@@ -3,7 +3,7 @@ using System.Collections;
 
 public class BindingController : MonoBehaviour {
 
-    bool bExpiry = true;
+    bool bExpiry = false;
 
     public UIInput PhoneNumInput;
     public GameObject GetVCodeBtn;
@@ -47,13 +47,14 @@ public class BindingController : MonoBehaviour {
 
     void ClickNextBtn(GameObject go) {
         if (VcodeInput.value == PlayerPrefs.GetString("VCode")) {
-            StopCoroutine("RefreshVCode");
             if (!bExpiry) {
+                StopCoroutine("RefreshVCode");
                 AppController.Instance.ShowTips("您输入的验证码已过期，请重新获取");
                 GetVCodeBtn.GetComponent<UIButton>().isEnabled = true;
             } else if (SetPassword.value.Length < 6) {
                 AppController.Instance.ShowTips("密码过短，请输入至少6位的密码");
             }else {
+                StopCoroutine("RefreshVCode");
                 NetworkManager.Instance.SendBindPhoneRequest(SetPassword.value, BindSucess, BindFail);
             }
         } else if(VcodeInput.value.Length < 4){

@@ -84,8 +84,8 @@ public class SigninController : MonoBehaviour
     static string _3rdNickName;
     static int Platform = 0;
 
-    bool bExpiry = true;
-    bool bForgotExpiry = true;
+    bool bExpiry = false;
+    bool bForgotExpiry = false;
 
     void Start()
     {
@@ -451,9 +451,9 @@ public class SigninController : MonoBehaviour
 
         if (VCodeInput.value == PlayerPrefs.GetString("VCode"))
         {
-            StopCoroutine("RefreshVCode");
             if (!bExpiry)
             {
+                StopCoroutine("RefreshVCode");
                 AppController.Instance.ShowTips("您输入的验证码已过期，请重新获取");
                 GetVCodeBtn.GetComponent<UIButton>().isEnabled = true;
             }
@@ -463,6 +463,7 @@ public class SigninController : MonoBehaviour
             }
             else
             {
+                StopCoroutine("RefreshVCode");
                 PlayerPrefs.SetString("Password", RegPwdInput.value);
                 AppController.Instance.WaitMoveOutPanel(RegisterPanel, Vector3.zero, new Vector3(-650 * transform.root.localScale.x, 0, 0), 0.3f);
                 AppController.Instance.WaitMoveInPanel(SexPanel, new Vector3(650, 0, 0), Vector3.zero, 0.2f);
@@ -570,7 +571,7 @@ public class SigninController : MonoBehaviour
     {
         DataManager.player.SetBirthday(_setyear, _setmonth, _setday);
 
-        SetAgeButton.GetComponent<UILabel>().text = (System.DateTime.Now.Year - DataManager.player.GetBirthday().Year).ToString() + "  岁";
+        SetAgeButton.GetComponent<UILabel>().text = DataManager.player.GetAge().ToString() + "  岁";
     }
 
     void ClickGetPhotoBtn(GameObject go)
@@ -685,9 +686,9 @@ public class SigninController : MonoBehaviour
         UILabel GetVCodeLabel = ForgotGetVCodeBtn.transform.GetChild(0).GetComponent<UILabel>();
         if (ForgotVCodeInput.value == PlayerPrefs.GetString("VCode"))
         {
-            StopCoroutine("RefreshForgotVCode");
             if (!bForgotExpiry)
             {
+                StopCoroutine("RefreshForgotVCode");
                 AppController.Instance.ShowTips("您输入的验证码已过期，请重新获取");
                 ForgotGetVCodeBtn.GetComponent<UIButton>().isEnabled = true;
             }
@@ -697,7 +698,7 @@ public class SigninController : MonoBehaviour
             }
             else
             {               
-                
+                StopCoroutine("RefreshForgotVCode");
                 NetworkManager.Instance.SendSetNewPwd(PlayerPrefs.GetString("ForgotMobile"), ForgotPwdInput.value, SetNewPwdSuccess, SetNewPwdFail);
 
               
@@ -829,6 +830,7 @@ public class SigninController : MonoBehaviour
                 callIOS.getCircleImage(DestFilePath);
             }
         }
+        _www.Dispose();
     }
 
     public void thirdloginLogin(short errorcode)

@@ -36,6 +36,7 @@ public class LocationController : MonoBehaviour
         ChooseLocationFirstPanel.GetComponent<UIPanel>().clipOffset = Vector2.zero;
         ChooseLocationSecondPanel.SetActive(false);
         ChooseLocationThirdPanel.SetActive(false);
+        ActivePanel = 1;
 
     }
     //读取
@@ -117,7 +118,8 @@ public class LocationController : MonoBehaviour
         //关闭跳出上一界面的动画
         AppController.Instance.WaitMoveOutPanel(ChooseLocationFirstPanel, new Vector3(0, 0, 0), new Vector3(-650 * transform.root.localScale.x, ChooseLocationFirstPanel.transform.position.y, 0), 0.2f);
 
-        StartCoroutine(WaitForAddCity(go));
+        StopCoroutine("WaitForAddCity");
+        StartCoroutine("WaitForAddCity", go);
     }
     /// <summary>
     /// 等待添加市级预知
