@@ -1,8 +1,12 @@
 // Jobs C1-C6: ChatScene (private chat), and the rules they rest on: the chat store across a restart, the action list.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 using static CardSteps;
@@ -217,5 +221,30 @@ public class ChatTests
         Assert.All(items, i => Assert.True(i.CDCircle.gameObject.activeSelf && i.CDCircle.fillAmount < 1));
         h.Wait(5.5);
         Assert.All(items, i => Assert.False(i.CDCircle.gameObject.activeSelf));
+    }
+
+    [Fact]
+    public void SendWhileThePushChannelIsDownRunsNoNullSocket()
+    {
+        using Harness h = new Harness();
+        TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+        closed.Start();
+        TCPManager.m_ServerPort = ((IPEndPoint)closed.LocalEndpoint).Port;
+        closed.Stop();
+        ToChat(h);
+        StringWriter errors = new StringWriter();
+        TextWriter stderr = Console.Error;
+        Console.SetError(errors);
+        try
+        {
+            Send(h, "hello");
+            Thread.Sleep(500);
+            h.Wait(0.1);
+        }
+        finally
+        {
+            Console.SetError(stderr);
+        }
+        Assert.DoesNotContain("NullReferenceException", errors.ToString());
     }
 }

@@ -471,4 +471,29 @@ public class RoomTests
         h.Until(() => !StageSettingCtrl.StageMembers.Contains(10002), "2108");
         Assert.Equal(new[] { 10003 }, StageSettingCtrl.StageMembers);
     }
+
+    [Fact]
+    public void EnterRetriesAfterAnUnresolvableHost()
+    {
+        using Harness h = new Harness();
+        ToRooms(h);
+        AppController.Instance.RoomHost = "nohost.invalid";
+        h.Do("click EnterButton");
+        Thread.Sleep(500);
+        ChatRoomManager.m_ServerHost = "127.0.0.1";
+        h.Until(() => h.Scene == "RoomScene", "RoomScene on the next try");
+    }
+
+    [Fact]
+    public void ChatWhileTheRoomReconnectsShowsTheOwnLine()
+    {
+        using Harness h = new Harness();
+        ToRoom(h);
+        h.Server.Stop();
+        Thread.Sleep(300);
+        h.Do("type input 还在吗");
+        h.Do("click SendButton");
+        h.Wait(0.1);
+        Assert.Equal("小明: 还在吗", Lines(h).Last());
+    }
 }

@@ -1,5 +1,10 @@
 // Jobs B1-B3: start, push channel, scene change.
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
 using GameServer;
 using UnityEngine;
 using Xunit;
@@ -60,5 +65,37 @@ public class StartTests
         h.Wait(0.1);
         Assert.Equal("MainScene", h.Scene);
         Assert.Equal("RoomListScene", AppController.LastLevelName);
+    }
+
+    [Fact]
+    public void PushRetriesAfterAnUnresolvableHost()
+    {
+        using Harness h = new Harness();
+        TCPManager.m_ServerHost = "nohost.invalid";
+        h.SignIn();
+        Thread.Sleep(500);
+        TCPManager.m_ServerHost = "127.0.0.1";
+        h.Until(() => h.Server.PushOnline().Contains(10001), "push handshake on the next try");
+    }
+
+    [Fact]
+    public void PushKeySplitAcrossTwoReadsStillLogsIn()
+    {
+        using Harness h = new Harness();
+        TcpListener fake = new TcpListener(IPAddress.Loopback, 0);
+        fake.Start();
+        TCPManager.m_ServerPort = ((IPEndPoint)fake.LocalEndpoint).Port;
+        h.SignIn();
+        using Socket c = fake.AcceptSocket();
+        fake.Stop();
+        c.ReceiveTimeout = 5000;
+        byte[] key = { 0, 1, 0x07, 0xD7, 0, 4, 0, 0, 0x04, 0xD2 }; // 2007, key 1234
+        c.Send(key[..8]);
+        Thread.Sleep(100);
+        c.Send(key[8..]);
+        byte[] login = new byte[42];
+        for (int got = 0; got < login.Length;) got += c.Receive(login, got, login.Length - got, SocketFlags.None);
+        Assert.Equal(new byte[] { 0x03, 0xE9, 0, 36, 0, 0, 0x27, 0x11 }, login[2..10]); // 1001, player 10001
+        Assert.Equal(System.Convert.ToHexString(MD5.HashData(Encoding.ASCII.GetBytes("1234PRIVATE_KEY_PLACEHOLDER"))).ToLowerInvariant(), Encoding.ASCII.GetString(login, 10, 32));
     }
 }

@@ -1,6 +1,10 @@
 // Jobs W1-W4: the chat wall, and the rules of its countdown and its end.
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using GameServer;
 using UnityEngine;
 using Xunit;
@@ -18,6 +22,13 @@ public class WallTests
     static bool Posted(Harness h, string text)
     {
         return h.Do("show").Split('\n').Any(l => l.StartsWith("UI Root/PreParent/labelpre") && l.EndsWith("(Clone): label \"" + text + "\""));
+    }
+
+    // The texts of the flying labels, oldest first
+    static string[] Posts(Harness h)
+    {
+        GameObject p = h.Find("PreParent");
+        return p == null ? new string[0] : p.transform.Cast<Transform>().Where(t => t.name.EndsWith("(Clone)")).Select(t => t.GetComponent<UILabel>().text).ToArray();
     }
 
     [Fact]
@@ -107,5 +118,56 @@ public class WallTests
         h.Wait(1);
         Assert.True(h.Shown("InputMenu/MessageValue"));
         Assert.False(h.Shown("noperson"));
+    }
+
+    [Fact]
+    public void TheSamePostTwiceBeforeAFrameFliesTwice()
+    {
+        using Harness h = new Harness();
+        OpenWall(h);
+        for (int i = 0; i < 2; i++)
+        {
+            h.Do("type MessageValue 再来");
+            h.Do("click SendMessageButton");
+            Thread.Sleep(200); // one post a read
+        }
+        Thread.Sleep(1500); // both relayed (the server keeps the same text 1.2 s apart) before a frame takes the first
+        h.Until(() => Posts(h).Length == 2, "two flying labels");
+        Assert.Equal(new[] { "再来", "再来" }, Posts(h));
+        Assert.False(h.Shown("NetClose/label"));
+    }
+
+    [Fact]
+    public void AnUnresolvableHostShowsTheLostConnection()
+    {
+        using Harness h = new Harness();
+        ChatWallController.m_ServerHost = "nohost.invalid";
+        h.SignIn();
+        h.Do("click ChatWallBtn");
+        h.Until(() => h.Shown("NetClose/label"), "NetClose");
+    }
+
+    [Fact]
+    public void APostSplitAcrossTwoReadsKeepsItsCharacters()
+    {
+        using Harness h = new Harness();
+        TcpListener fake = new TcpListener(IPAddress.Loopback, 0);
+        fake.Start();
+        ChatWallController.m_ServerPort = ((IPEndPoint)fake.LocalEndpoint).Port;
+        h.SignIn();
+        h.Do("click ChatWallBtn");
+        h.Until(() => fake.Pending(), "the wall's connection");
+        using Socket c = fake.AcceptSocket();
+        fake.Stop();
+        c.Send(Encoding.UTF8.GetBytes("1234"));
+        c.Receive(new byte[64]); // the login
+        byte[] post = Encoding.UTF8.GetBytes("你好");
+        foreach (byte[] b in new[] { Encoding.UTF8.GetBytes("CMD_remind:0,1,20"), post[..4], post[4..] })
+        {
+            Thread.Sleep(100);
+            c.Send(b);
+        }
+        h.Until(() => string.Concat(Posts(h)).Length >= 2, "the post");
+        Assert.Equal("你好", string.Concat(Posts(h)));
     }
 }

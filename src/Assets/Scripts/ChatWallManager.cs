@@ -17,7 +17,7 @@ public delegate void ChatCallback(string data,int type);
 
 public class ChatWallManager : MonoBehaviour {
 
-    private Dictionary<string, int> TaskDictionary = new Dictionary<string, int>();
+    private List<KeyValuePair<string, int>> TaskDictionary = new List<KeyValuePair<string, int>>();
     private string m_ServerHost = string.Empty;
 
     private Socket mSocket;
@@ -27,6 +27,7 @@ public class ChatWallManager : MonoBehaviour {
 	private int m_OfferSet;
     private int mPlayerID;
 	byte[] RevBuff = new byte[2048];
+    Decoder RevDecoder = Encoding.UTF8.GetDecoder();
     
     string ReturnString;
     private string PriKey = "CHATWALL_PRIVATE_KEY";
@@ -74,17 +75,18 @@ public class ChatWallManager : MonoBehaviour {
 		{
             if (!Connect())
             {
-                TaskDictionary.Add("网络连接已中断", -1);
+                AddTask("网络连接已中断", -1);
                 Close();
                 return;
             }
 		}
 
-        while (mSocket.Connected)
+        while (mSocket != null && mSocket.Connected)
         {
             if (!Rev())
             {
-                mSocket.Close();
+                if (mSocket != null)
+                    mSocket.Close();
                 mSocket = null;
                 break;
             }
@@ -93,13 +95,14 @@ public class ChatWallManager : MonoBehaviour {
 
             }
         }
-        TaskDictionary.Add("网络连接已中断", -1);
+        AddTask("网络连接已中断", -1);
         isLogin = true;
 	}
 
     private bool Connect() {
 		Debug.Log("开始连接~~  IP:" + m_ServerHost + " 端口：" + m_ServerPort );
 		m_OfferSet = 0;
+        RevDecoder.Reset();
         mSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         System.Net.IPAddress resolvedAddress;
 		try{
@@ -107,14 +110,14 @@ public class ChatWallManager : MonoBehaviour {
             if (IPAddress.TryParse(m_ServerHost, out tmpAddress))
                 resolvedAddress = tmpAddress;
             else
-                resolvedAddress = Dns.GetHostEntry(m_ServerHost).AddressList[0];
+                resolvedAddress = Dns.GetHostAddresses(m_ServerHost, AddressFamily.InterNetwork)[0];
         } 
 		catch(Exception e)
 		{
-            
+            mSocket.Close();
 			mSocket = null;
 			Debug.LogError(e.ToString());
-			throw new Exception("IP Address Error");
+			return false;
 		}
         System.Net.IPEndPoint ipe = new System.Net.IPEndPoint(resolvedAddress, m_ServerPort);
 
@@ -126,6 +129,7 @@ public class ChatWallManager : MonoBehaviour {
         }
 		catch(Exception e)
 		{
+			mSocket.Close();
 			mSocket = null;
 			Debug.LogError(e.ToString());
 			return false;
@@ -167,10 +171,17 @@ public class ChatWallManager : MonoBehaviour {
             if (TaskDictionary.Count > 0)
             {
                 if (mChatCallback != null)
-                    mChatCallback(TaskDictionary.First().Key, TaskDictionary[TaskDictionary.First().Key]);
+                    mChatCallback(TaskDictionary[0].Key, TaskDictionary[0].Value);
 
-                TaskDictionary.Remove(TaskDictionary.First().Key);
+                TaskDictionary.RemoveAt(0);
             }
+        }
+    }
+    void AddTask(string data, int type)
+    {
+        lock (TaskDictionary)
+        {
+            TaskDictionary.Add(new KeyValuePair<string, int>(data, type));
         }
     }
     public void SendRequest(string data)
@@ -213,7 +224,9 @@ public class ChatWallManager : MonoBehaviour {
    
     private void Paser(byte[] bytes, int i)
     {
-        ReturnString = System.Text.Encoding.UTF8.GetString(bytes, 0, i);
+        char[] chars = new char[RevDecoder.GetCharCount(bytes, 0, i)];
+        RevDecoder.GetChars(bytes, 0, i, chars, 0);
+        ReturnString = new string(chars);
         Debug.Log("收到 ：" + ReturnString);
         if (isLogin)
         {
@@ -230,14 +243,14 @@ public class ChatWallManager : MonoBehaviour {
             }
             else if (s[0] == "CMD_end")
             {
-                TaskDictionary.Add(s[1], 3);
+                AddTask(s[1], 3);
             }
             else if (s[0] == "CMD_online")
             {
-                TaskDictionary.Add(s[1], 2);
+                AddTask(s[1], 2);
             }
             else
-                TaskDictionary.Add(ReturnString, 0);
+                AddTask(ReturnString, 0);
         }
 
 
@@ -245,9 +258,9 @@ public class ChatWallManager : MonoBehaviour {
     private void CalTime(string TimeAndNum)
     {
         string[] Data = TimeAndNum.Split(',');
-        mChatCallback(Data[0], 1);
-        mChatCallback(Data[1],2);
-        mChatCallback(Data[2], 4);
+        AddTask(Data[0], 1);
+        AddTask(Data[1], 2);
+        AddTask(Data[2], 4);
     }
 	private byte[] CalKey(string PubK){
 		MD5 MD5Cal = new MD5CryptoServiceProvider();

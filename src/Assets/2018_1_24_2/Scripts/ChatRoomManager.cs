@@ -266,15 +266,16 @@ public class ChatRoomManager : MonoBehaviour
         {
             if (!IPAddress.TryParse(m_ServerHost, out ip))
             {
-                ip = Dns.GetHostEntry(m_ServerHost).AddressList[0];
+                ip = Dns.GetHostAddresses(m_ServerHost, AddressFamily.InterNetwork)[0];
             }
         }
         catch (Exception e)
         {
+            mSocket.Close();
             mSocket = null;
 
             Debug.LogError(e.ToString());
-            throw new Exception("IP Address Error");
+            return false;
         }
 
         IPEndPoint IpEnd = new IPEndPoint(ip, m_ServerPort);
@@ -286,6 +287,7 @@ public class ChatRoomManager : MonoBehaviour
         }
         catch (Exception e)
         {
+            mSocket.Close();
             mSocket = null;
             Debug.LogError(e.ToString());
             return false;
@@ -382,14 +384,15 @@ public class ChatRoomManager : MonoBehaviour
             data.CopyTo(package, 6);
         }
        
-        if (mSocket.Connected)
+        Socket socket = mSocket;
+        if (socket != null && socket.Connected)
         {
-            IAsyncResult ar = mSocket.BeginSend(package, 0, package.Length, SocketFlags.None, new AsyncCallback(MyCallBack), mSocket);
+            IAsyncResult ar = socket.BeginSend(package, 0, package.Length, SocketFlags.None, new AsyncCallback(MyCallBack), socket);
             bool success = ar.AsyncWaitHandle.WaitOne(5000, true);
            
             if (!success)
             {
-                mSocket.Close();
+                socket.Close();
                 Debug.Log("Send Time Out");
             }
         }

@@ -187,13 +187,14 @@ public class TCPManager : MonoBehaviour
         try
         {
             if (IPAddress.TryParse(m_ServerHost, out ip) == false)
-                ip = Dns.GetHostEntry(m_ServerHost).AddressList[0];
+                ip = Dns.GetHostAddresses(m_ServerHost, AddressFamily.InterNetwork)[0];
         }
         catch (Exception e)
         {
+            mSocket.Close();
             mSocket = null;
             Debug.LogError(e.ToString());
-            throw new Exception("IP Address Error");
+            return false;
         }
         IPEndPoint ie = new IPEndPoint(ip, m_ServerPort);
 
@@ -205,13 +206,14 @@ public class TCPManager : MonoBehaviour
         }
         catch (Exception e)
         {
+            mSocket.Close();
             mSocket = null;
             Debug.LogError(e.ToString());
             return false;
         }
         if (mSocket.Connected)
         {
-            m_TaskList.Add(GetPlayerInfo);
+            AddTask(GetPlayerInfo);
         }
         return mSocket.Connected; 
     }
@@ -277,13 +279,14 @@ public class TCPManager : MonoBehaviour
         }
 
 
-        if (mSocket.Connected )
+        Socket socket = mSocket;
+        if (socket != null && socket.Connected )
         { 
-            IAsyncResult IAsyncResult =  mSocket.BeginSend(SendData, 0, SendData.Length, SocketFlags.None, MyCallBack, mSocket);
+            IAsyncResult IAsyncResult =  socket.BeginSend(SendData, 0, SendData.Length, SocketFlags.None, MyCallBack, socket);
             bool s = IAsyncResult.AsyncWaitHandle.WaitOne(5000, true);
             if (!s)
             {
-                mSocket.Close();
+                socket.Close();
                 Debug.Log("Send Time Out");
                 return;
             }
@@ -308,7 +311,7 @@ public class TCPManager : MonoBehaviour
 
             if (datalen + Offset + 2 > bytelen)
             {
-                int next = bytelen - Offset - 4;
+                int next = bytelen - Offset + 4;
                 Array.Copy(RevBuff, Offset - 4, RevBuff, 0, next);
                 return next;
             }
