@@ -57,12 +57,12 @@ namespace HTTP
 
             WWW www = null;
             bool ok = true;
+            url = Uri.EscapeUriString(url);
             while (ok)
             {
                 switch (m_eState)
                 {
                     case STATE.START:
-                        url = Uri.EscapeUriString(url);
                         www = form != null ? new WWW(url, form) : new WWW(url);
 
                         yield return www;

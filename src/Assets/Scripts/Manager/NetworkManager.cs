@@ -378,9 +378,7 @@ public class NetworkManager : MonoBehaviour
 
 		WWWForm dataForm = new WWWForm();
 		dataForm.AddField("data", data.ToString());
-		Request.SendRequest(ServerIP, dataForm, ChatCallBack, ErrorCallBack, callBack, errorCallBack);
-		ToPlayerIDList.Clear();
-		ToPlayerIDList.Add(ToPlayerID);
+		Request.SendRequest(ServerIP, dataForm, (dataStr, cb, ecb) => { ToPlayerIDList.Clear(); ToPlayerIDList.Add(ToPlayerID); ChatCallBack(dataStr, cb, ecb); }, ErrorCallBack, callBack, errorCallBack);
 	}
 
 	void ChatCallBack(string dataStr, Action callBack, Action<short> errorCallBack)
@@ -442,7 +440,7 @@ public class NetworkManager : MonoBehaviour
 			string HeadID = item.GetString("HeadID");
 			int Type = (int)item.GetNumber("Type");
 			if(ToID != DataManager.player.GetPlayerID())
-				return ;
+				continue ;
 
 			MessageInfo tempInfo = new MessageInfo
 			{
@@ -956,7 +954,7 @@ public class NetworkManager : MonoBehaviour
 			switch (state)
 			{
 				case "Black":
-					tempInfo.Status = FollowStatus.MutualFollow;
+					tempInfo.Status = FollowStatus.Black;
 					AppController.Instance.BlackList.Add(tempInfo);
 					break;
 			}
