@@ -74,6 +74,8 @@ public static class MainScene
 
     static Sprite Sprite(string name)
     {
-        return new Sprite { name = name };
+        Sprite s = UnityEngine.Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero);
+        s.name = name;
+        return s;
     }
 }

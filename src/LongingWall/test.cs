@@ -3,7 +3,7 @@ using System.Collections;
 
 public class test : MonoBehaviour {
 
-	void FixedUpdate () {
+	void Update () {
         if(Input.GetKeyDown(KeyCode.P))
         {
             

@@ -53,11 +53,11 @@ public class NewMessageView : MonoBehaviour {
     {
         if (bSetVoice)
         {
-            VoiceSprite.spriteName = VoiceSprite.spriteName == "UIPublic_SliderOff_BG" ? "UIPublic_SliderOn_BG" : "UIPublic_SliderOff_BG";
+            VoiceSprite.spriteName = PlayerPrefs.GetInt("Voice") == 1 ? "UIPublic_SliderOn_BG" : "UIPublic_SliderOff_BG";
         }
         else
         {
-            ShakeSprite.spriteName = ShakeSprite.spriteName == "UIPublic_SliderOff_BG" ? "UIPublic_SliderOn_BG" : "UIPublic_SliderOff_BG";
+            ShakeSprite.spriteName = PlayerPrefs.GetInt("Shake") == 1 ? "UIPublic_SliderOn_BG" : "UIPublic_SliderOff_BG";
         }
     }
 }

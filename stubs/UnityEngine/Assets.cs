@@ -137,7 +137,11 @@ namespace UnityEngine
         }
     }
 
-    public class Sprite : Object { }
+    public class Sprite : Object
+    {
+        Sprite() { }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite(); }
+    }
 
     public class Mesh : Object { }
 

@@ -47,6 +47,20 @@ public class CardTests
         h.Wait(0.2);
         Assert.NotSame(first, AppController.Instance.UserCardDataList[0]);
         Assert.Equal(AppController.Instance.UserCardDataList[0].player.GetNickname(), Shown(h));
+
+        // Pressed again, twice: still one "刷新中" loop, stepping every 0.1 s.
+        h.Do("click ChangeBtn");
+        h.Wait(0.05);
+        h.Do("click ChangeBtn");
+        UILabel label = h.Get<UILabel>("ChangeLabel");
+        int steps = 0;
+        for (int i = 0; i < 50; i++)
+        {
+            string was = label.text;
+            h.Wait(0.02);
+            if (label.text != was) steps++;
+        }
+        Assert.InRange(steps, 9, 11);
     }
 
     [Fact]

@@ -215,7 +215,13 @@ public class ChatTests
         h.Do("click BehaviorParent/1");
         h.Wait(1);
         Assert.All(items, i => Assert.True(i.CDCircle.gameObject.activeSelf && i.CDCircle.fillAmount < 1));
-        h.Wait(5.5);
+        h.Do("click ExpressionButton");
+        h.Wait(0.5);
+        h.Do("click BehaviorParent/2"); // still cooling down: nothing is sent
+        h.Wait(0.5);
+        Assert.Single(Bubbles(h));
+        Assert.All(items, i => Assert.InRange(i.CDCircle.fillAmount, 0.6f, 0.75f));
+        h.Wait(4.5);
         Assert.All(items, i => Assert.False(i.CDCircle.gameObject.activeSelf));
     }
 }

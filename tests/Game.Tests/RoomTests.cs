@@ -374,6 +374,11 @@ public class RoomTests
             EngineHost.Verbose = false;
             Console.SetOut(was);
         }
+        // The recording gone, its download fails: the spinner stops.
+        File.Delete(voice);
+        h.Do("click Icon");
+        Assert.NotNull(h.Find("TalkMessagePre(Clone)/Loading"));
+        h.Until(() => h.Find("TalkMessagePre(Clone)/Loading") == null, "the failed voice download");
     }
 
     [Fact]

@@ -226,6 +226,17 @@ public class ShopTests
         Assert.Equal("12010,16001,17001,0", Saved(h, Ming, "Hair", "Clothes", "Pants", "Suit"));
     }
 
+    // An item tried on and put in the cart, then another shelf opened: the fast cashier's delete still takes it off.
+    [Fact]
+    public void FastCashierDeleteTakesOffAnItemOfAClosedShelf()
+    {
+        using Harness h = ToShop();
+        Click(h, "8", "Suit/18001", "AddToCartButton", "4", "BackButton", "CartListPanel/FastCartItemPrefab(Clone)/DeleteButton");
+        FastCashierController fc = h.Find("FastCashier").GetComponent<FastCashierController>();
+        Assert.Equal(("0", "2000"), (fc.TotalPriceLabel.text, fc.RestGoldLabel.text));
+        Assert.True(PartShown(h, "Pants"));
+    }
+
     // Reset-all from another shelf (3-B.17): the hat is taken off without marking the face shelf's bare face as the hat's.
     [Fact]
     public void ResetAllFromAnotherShelfKeepsEachShelfsMark()

@@ -14,6 +14,15 @@ public class WallTests
         h.Until(() => h.Shown("InputMenu/MessageValue") && !h.Shown("noperson"), "the wall's input");
     }
 
+    // The wall opening in this many seconds: the countdown shows them.
+    static void ToCountdown(Harness h, int delay, string seconds)
+    {
+        h.Server.WallOpenDelay = delay;
+        h.SignIn();
+        h.Do("click ChatWallBtn");
+        h.Until(() => h.Shown("noperson/Seconds") && h.Get<UILabel>("Seconds").text == seconds, "the countdown");
+    }
+
     // A flying label with this text on the wall.
     static bool Posted(Harness h, string text)
     {
@@ -62,7 +71,7 @@ public class WallTests
         h.Wait(5.5);
         Assert.Equal("5", h.Get<UILabel>("TimekeepingLabel(Clone)").text);
         Assert.True(h.Shown("InputMenu/MessageValue"));
-        h.Wait(6);
+        h.Wait(5); // closed once "10" has counted down to "0"
         Assert.True(h.Shown("TxTPanel/TxtLabel"));
         Assert.False(h.Shown("InputMenu/MessageValue") || h.Shown("PreParent"));
         h.Do("click ExitButton");
@@ -96,16 +105,37 @@ public class WallTests
     public void WallCountdownOpensTheInputOnlyWhenItRunsOut()
     {
         using Harness h = new Harness();
-        h.Server.WallOpenDelay = 3;
-        h.SignIn();
-        h.Do("click ChatWallBtn");
-        h.Until(() => h.Shown("noperson/Seconds") && h.Get<UILabel>("Seconds").text == "3", "the countdown");
-        Assert.Equal(new[] { "0", "0" }, new[] { h.Get<UILabel>("Hours").text, h.Get<UILabel>("Minutes").text });
+        ToCountdown(h, 3, "3");
+        UILabel[] clock = { h.Get<UILabel>("Hours"), h.Get<UILabel>("Minutes") };
+        Assert.Equal(new[] { "0", "0" }, clock.Select(l => l.text));
         h.Wait(2);
         Assert.Equal("01", h.Get<UILabel>("Seconds").text);
         Assert.False(h.Shown("InputMenu/MessageValue"));
         h.Wait(1);
         Assert.True(h.Shown("InputMenu/MessageValue"));
         Assert.False(h.Shown("noperson"));
+
+        // The countdown is over: no negative hours or minutes, and the input is not opened again a minute on.
+        Transform menu = h.Find("InputMenu").transform;
+        h.Wait(0.5);
+        for (int i = 0; i < 3000; i++)
+        {
+            h.Wait(0.02);
+            Assert.Equal(0f, menu.localPosition.y);
+        }
+        Assert.Equal(new[] { "0", "0" }, clock.Select(l => l.text));
+    }
+
+    [Fact]
+    public void WallCountdownCarriesAnHourOverIntoTheMinutes()
+    {
+        using Harness h = new Harness();
+        ToCountdown(h, 3601, "1");
+        string Clock() { return string.Join(":", new[] { "Hours", "Minutes", "Seconds" }.Select(n => h.Get<UILabel>(n).text)); }
+        Assert.Equal("1:0:1", Clock());
+        h.Wait(1.5);
+        Assert.Equal("0:59:00", Clock());
+        h.Wait(1);
+        Assert.Equal("0:59:59", Clock());
     }
 }

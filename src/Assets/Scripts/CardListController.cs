@@ -403,8 +403,8 @@ public class CardListController : MonoBehaviour {
         bChange = true;
         iTween.MoveTo(ChangeBtn, iTween.Hash("x",335f,"time",0.3f,"islocal", true));
         Invoke("ChangeCard", 0.4f);
-        StopCoroutine(RefreshLabel());
-        StartCoroutine(RefreshLabel());
+        StopCoroutine("RefreshLabel");
+        StartCoroutine("RefreshLabel");
     }
 
     IEnumerator RefreshLabel()

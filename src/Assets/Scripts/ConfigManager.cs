@@ -68,7 +68,7 @@ public class ConfigManager : MonoBehaviour
 	{
 		if(_instance != null && _instance != this)
 		{
-			Destroy(_instance);
+			Destroy(_instance.gameObject);
 		}
 		_instance = this;
 		DontDestroyOnLoad(this.gameObject);

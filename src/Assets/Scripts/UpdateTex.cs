@@ -20,7 +20,7 @@ public class UpdateTex : MonoBehaviour {
 		gameObject.SetActive (false);
 	}
 
-	void FixedUpdate () {
+	void Update () {
 		if (Input.GetMouseButtonDown (0)) {
 				PosStart = Input.mousePosition;
 		} 

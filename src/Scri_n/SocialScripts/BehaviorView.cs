@@ -16,6 +16,7 @@ public class BehaviorView : MonoBehaviour
     private List<UISprite> ActionIconList = new List<UISprite>();
 
     public bool isActing = false;
+    private bool isCooling = false;
 
     private int sp;
 
@@ -61,6 +62,10 @@ public class BehaviorView : MonoBehaviour
 
     private void OnClickBehavior(GameObject go)
     {
+        if (isCooling)
+        {
+            return;
+        }
         MainController.OnClickExpression(null);
         int n = int.Parse(go.name);
         BehaviorInfo info = AppController.Instance.BehaviorDictionary[n];
@@ -186,6 +191,7 @@ public class BehaviorView : MonoBehaviour
     private IEnumerator StartCountDown()
     {
         float curCd = CDTime;
+        isCooling = true;
         foreach (UISprite s in ActionIconList)
         {
             s.gameObject.SetActive(true);
@@ -206,6 +212,7 @@ public class BehaviorView : MonoBehaviour
         {
             s.gameObject.SetActive(false);
         }
+        isCooling = false;
     }
 
     private void ChangeCallBack()

@@ -64,7 +64,7 @@ public class AvatarItemView : MonoBehaviour
         TargetQuaternion = Quaternion.Euler(0, b_Rotate ? 180 : 0, 0);
         transform.localRotation = Quaternion.Lerp(transform.localRotation, TargetQuaternion, RotateSpeed * Time.deltaTime);
 
-        if (Mathf.Abs(Mathf.Abs(transform.localRotation.y) - TargetQuaternion.y) <= (90f))
+        if (Mathf.Abs(Mathf.Abs(transform.localRotation.y) - TargetQuaternion.y) <= (90f / 180f))
         {
             if (isTry && Menu.activeSelf != b_Rotate)
             {

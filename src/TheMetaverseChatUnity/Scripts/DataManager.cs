@@ -104,7 +104,7 @@ public class DataManager : MonoBehaviour {
     {
         if (_instance != null && _instance != this)
         {
-            Destroy(_instance);
+            Destroy(_instance.gameObject);
         }
         _instance = this;
         DontDestroyOnLoad(gameObject);
@@ -650,7 +650,7 @@ public class DataManager : MonoBehaviour {
                     }
                     if (!item.Parts.Contains(type))
                     {
-                        if (!g.activeSelf)
+                        if (!loadAll && !g.activeSelf)
                         {
                             g.SetActive(true);
                         }

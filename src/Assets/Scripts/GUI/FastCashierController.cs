@@ -160,7 +160,7 @@ public class FastCashierController : MonoBehaviour {
             {
                 if (view.isClothing)
                 {
-                    ShoppingCartController.Instance.MainShop.AvatarShop.TakeOff(view.CancelButton);
+                    ShoppingCartController.Instance.MainShop.AvatarShop.TakeOff(view.gameObject);
                 }
 
                 CartViewList.Remove(view);
@@ -200,7 +200,7 @@ public class FastCashierController : MonoBehaviour {
 
         if (CartDic.Count > 2)
         {
-            CartListBackButton.transform.localPosition = new Vector3(110f, DeleteItemY);
+            CartListBackButton.transform.localPosition = new Vector3(110f, -170f * CartDic.Count);
         }
         else
         {

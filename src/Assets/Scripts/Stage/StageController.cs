@@ -95,6 +95,7 @@ public class StageController : MonoBehaviour {
         if (www.error != null) {
 			tex.mainTexture = failDownPic;
             pic.isTrue = false;
+            www.Dispose();
             yield break;
         }
 
@@ -128,7 +129,7 @@ public class StageController : MonoBehaviour {
     }
 
 
-	void FixedUpdate () {
+	void Update () {
         if (Input.GetKeyUp(KeyCode.P)) {
             Color randomColor = new Color();
             switch (UnityEngine.Random.Range(0,4)) {

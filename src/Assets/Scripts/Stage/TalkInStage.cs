@@ -34,6 +34,8 @@ public class TalkInStage : MonoBehaviour {
             if (www.error != null) {
                 NGUIDebug.Log("木有down下来 ： " + www.error);
                 istrue = false;
+                Loading.SetActive(false);
+                www.Dispose();
                 yield break;
             }
             byte[] bytes = www.bytes;                           // 获取字节流

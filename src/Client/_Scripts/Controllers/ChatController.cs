@@ -385,7 +385,7 @@ public class ChatController : MonoBehaviour
 
 	private void ErrorCallBack(short errorcode)
 	{
-		Debug.Log(errorcode);
+		AppController.Instance.ShowTips(ConfigManager.Instance.ErrorDictionary[errorcode]);
 	}
 
 	private void AddTotalChat()

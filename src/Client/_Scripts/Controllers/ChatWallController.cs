@@ -111,7 +111,7 @@ public class ChatWallController : MonoBehaviour
 	{
 		yield return new WaitForFixedUpdate();
 		int SurplusTime = int.Parse(TimekeepingLabel.text);
-		while (SurplusTime >= 0)
+		while (SurplusTime > 0)
 		{
 			SurplusTime--;
 			yield return new WaitForSeconds(1f);
@@ -176,13 +176,16 @@ public class ChatWallController : MonoBehaviour
 				if (iMinutes <= 0 && iHours <= 0)
 				{
 					CanInPut();
+					yield break;
 				}
 				iMinutes--;
 				Minutes.text = iMinutes.ToString();
-				if (iMinutes <= 0)
+				if (iMinutes < 0)
 				{
 					iHours--;
 					Hours.text = iHours.ToString();
+					iMinutes = 59;
+					Minutes.text = iMinutes.ToString();
 				}
 				iSeconds = 60;
 			}

@@ -80,7 +80,8 @@ public class OptionController : MonoBehaviour
 
 	private void BlackCallBack()
 	{
-		AppController.Instance.ShowTips("拉黑" + (ChatController.ChatInfo.player.GetGender() == 1 ? "他" : "她") + "了！ 从今以后形同陌路");
+		if (AppController.Instance.Followstate == "Black")
+			AppController.Instance.ShowTips("拉黑" + (ChatController.ChatInfo.player.GetGender() == 1 ? "他" : "她") + "了！ 从今以后形同陌路");
 		BlackLaebl.text = AppController.Instance.Followstate == "Black"
 			? "从黑名单中释放"
 			: "加入黑名单";

@@ -88,6 +88,10 @@ public class ContactController : MonoBehaviour
 	
 	private void ChangePanel (GameObject go)
 	{
+		if((go == MessageBtn.gameObject) == bMessage)
+		{
+			return;
+		}
 		ContactParent.SetActive(bMessage);
 		MessageParent.SetActive(!bMessage);
 		ContactBtn.SetSelect(bMessage);
@@ -281,7 +285,7 @@ public class ContactController : MonoBehaviour
 				Vector3 vec2 = child.transform.localPosition;
 				if(vec2.y > y)
 				{
-					child.transform.localPosition = child.transform.localPosition + new Vector3(0f,-156f);
+					child.transform.localPosition = child.transform.localPosition + new Vector3(0f,-140f);
 				}
 			}
 			view.transform.localPosition = new Vector3(0f,350f);
@@ -290,7 +294,7 @@ public class ContactController : MonoBehaviour
 		{
 			foreach(Transform child in MessageParent.transform)
 			{
-				child.transform.localPosition = child.transform.localPosition+new Vector3(0f,-156f);
+				child.transform.localPosition = child.transform.localPosition+new Vector3(0f,-140f);
 			}
 			GameObject go;
 			if(PlayerID>0)

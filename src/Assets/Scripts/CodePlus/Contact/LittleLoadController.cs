@@ -10,6 +10,7 @@ public class LittleLoadController : MonoBehaviour
 	{
 		stop=false;
 		gameObject.SetActive(true);
+		StopCoroutine("Rotate");
 		StartCoroutine("Rotate");
 	}
 	public void Stop()
