@@ -508,7 +508,7 @@ public class NetworkManager : MonoBehaviour
 	{
 		if (_instance != null && _instance != this)
 		{
-			Destroy(_instance);
+			Destroy(_instance.gameObject);
 		}
 		_instance = this;
 		DontDestroyOnLoad(this.gameObject);
