@@ -1,4 +1,4 @@
-// Stand-in for the game's HTTP API: answers every RequestID of PROTOCOL.md §1 from the in-memory state.
+// Stand-in for the game's HTTP API: answers every RequestID from the in-memory state.
 using System;
 using System.Collections.Generic;
 using System.Linq;

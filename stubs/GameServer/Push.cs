@@ -1,4 +1,4 @@
-// Stand-in for the game's push TCP server (PROTOCOL.md §2): key 2007, login 1001, heartbeat, 1003 → 2005 to the recipients.
+// Stand-in for the game's push TCP server: key 2007, login 1001, heartbeat, 1003 → 2005 to the recipients.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Stand-in for the game's stage-room TCP server (PROTOCOL.md §3): enter, members, chat relay, the stage queue.
+// Stand-in for the game's stage-room TCP server: enter, members, chat relay, the stage queue.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -212,7 +212,7 @@ namespace GameServer
             ["RoomBg"] = r.Bg, ["RoomCoverBig"] = r.CoverBig, ["RoomCoverSmall"] = r.CoverSmall,
         };
 
-        // The sign-in / register answer (PROTOCOL.md §1.4)
+        // The sign-in / register answer
         public JsonObject SignIn(Account a, string imageHost)
         {
             var o = new JsonObject

@@ -1,4 +1,4 @@
-// Stand-in for the game's chat-wall TCP server (PROTOCOL.md §4): unframed text, one message per write, spaced apart.
+// Stand-in for the game's chat-wall TCP server: unframed text, one message per write, spaced apart.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

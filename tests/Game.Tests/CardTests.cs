@@ -1,4 +1,4 @@
-// Jobs U1-U8: UserListScene (cards), and the rules they rest on: follow status on a card, the carousel.
+// UserListScene (cards), and the rules it rests on: follow status on a card, the carousel.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -17,7 +17,7 @@ public class CardTests
     }
 
     [Fact]
-    public void U1_DraggingTheStripBrowsesTheCardsAndTheFollowButtonFollows()
+    public void DraggingTheStripBrowsesTheCardsAndTheFollowButtonFollows()
     {
         using Harness h = new Harness();
         ToCards(h);
@@ -37,7 +37,7 @@ public class CardTests
     }
 
     [Fact]
-    public void U2_ChangeBtnBringsANewRandomBatch()
+    public void ChangeBtnBringsANewRandomBatch()
     {
         using Harness h = new Harness();
         ToCards(h);
@@ -64,7 +64,7 @@ public class CardTests
     }
 
     [Fact]
-    public void U3_ListRowsOpenTheirCardAndLoadMoreStopsAt100()
+    public void ListRowsOpenTheirCardAndLoadMoreStopsAt100()
     {
         using Harness h = new Harness();
         lock (h.Server.State.Lock)
@@ -93,7 +93,7 @@ public class CardTests
     }
 
     [Fact]
-    public void U4_SearchSuggestsNamesThenOpensTheExactCardAndBackReturnsToTheSearch()
+    public void SearchSuggestsNamesThenOpensTheExactCardAndBackReturnsToTheSearch()
     {
         using Harness h = new Harness();
         ToCards(h);
@@ -120,7 +120,7 @@ public class CardTests
     }
 
     [Fact]
-    public void U5_FollowAndUnfollowFromACard()
+    public void FollowAndUnfollowFromACard()
     {
         using Harness h = new Harness();
         ToCards(h);
@@ -135,7 +135,7 @@ public class CardTests
     }
 
     [Fact]
-    public void U6_SayHiOpensTheChatWithThatPlayer()
+    public void SayHiOpensTheChatWithThatPlayer()
     {
         using Harness h = new Harness();
         ToCards(h);
@@ -148,7 +148,7 @@ public class CardTests
     }
 
     [Fact]
-    public void U7_ReportAPlayerFromHisCard()
+    public void ReportAPlayerFromHisCard()
     {
         using Harness h = new Harness();
         ToCards(h);
@@ -173,7 +173,7 @@ public class CardTests
     }
 
     [Fact]
-    public void U7_AfterACancelOnlyTheNewReasonIsReportedOnce()
+    public void AfterACancelOnlyTheNewReasonIsReportedOnce()
     {
         using Harness h = new Harness();
         ToCards(h);
@@ -191,7 +191,7 @@ public class CardTests
     }
 
     [Fact]
-    public void U8_BackGoesToMainScene()
+    public void BackGoesToMainScene()
     {
         using Harness h = new Harness();
         ToCards(h);

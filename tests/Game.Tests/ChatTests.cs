@@ -1,4 +1,4 @@
-// Jobs C1-C6: ChatScene (private chat), and the rules they rest on: the chat store across a restart, the action list.
+// ChatScene (private chat), and the rules it rests on: the chat store across a restart, the action list.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -59,7 +59,7 @@ public class ChatTests
     }
 
     [Fact]
-    public void C1_SendShowsARightBubbleAndTheServerKeepsItForTheReceiver()
+    public void SendShowsARightBubbleAndTheServerKeepsItForTheReceiver()
     {
         using Harness h = new Harness();
         List<string> log = new List<string>();
@@ -80,7 +80,7 @@ public class ChatTests
     }
 
     [Fact]
-    public void C2_AMessagePushedWhileTheChatIsOpenShowsAsALeftBubble()
+    public void AMessagePushedWhileTheChatIsOpenShowsAsALeftBubble()
     {
         using Harness h = new Harness();
         ToChat(h);
@@ -92,7 +92,7 @@ public class ChatTests
     }
 
     [Fact]
-    public void C3_ReopeningTheChatShowsTheEarlierMessages()
+    public void ReopeningTheChatShowsTheEarlierMessages()
     {
         using Harness h = new Harness();
         ToChat(h);
@@ -104,7 +104,7 @@ public class ChatTests
     }
 
     [Fact]
-    public void C4_AnActionSendsAChatLineWithItsIdAndRunsItsAnimation()
+    public void AnActionSendsAChatLineWithItsIdAndRunsItsAnimation()
     {
         using Harness h = new Harness();
         ToChat(h);
@@ -128,7 +128,7 @@ public class ChatTests
     }
 
     [Fact]
-    public void C4_AReceivedActionMovesThePartnerToTheActorsPlaceAndTheNextOwnActionStillMovesMine()
+    public void AReceivedActionMovesThePartnerToTheActorsPlaceAndTheNextOwnActionStillMovesMine()
     {
         using Harness h = new Harness();
         ToChat(h);
@@ -146,7 +146,7 @@ public class ChatTests
     }
 
     [Fact]
-    public void C5_OptionsFollowBlacklistAndReport()
+    public void OptionsFollowBlacklistAndReport()
     {
         using Harness h = new Harness();
         ToChat(h);
@@ -172,7 +172,7 @@ public class ChatTests
     }
 
     [Fact]
-    public void C6_BackFromAChatOpenedOnASearchResultGoesBackToThatCard()
+    public void BackFromAChatOpenedOnASearchResultGoesBackToThatCard()
     {
         using Harness h = new Harness();
         ToCards(h);

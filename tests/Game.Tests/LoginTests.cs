@@ -1,4 +1,4 @@
-// Jobs L1-L8: LoginScene.
+// LoginScene.
 using System;
 using UnityEngine;
 using Xunit;
@@ -6,7 +6,7 @@ using Xunit;
 public class LoginTests
 {
     [Fact]
-    public void L1_SignInWithItsThreeMistakes()
+    public void SignInWithItsThreeMistakes()
     {
         using Harness h = new Harness();
         h.Do("click GOButton");
@@ -32,7 +32,7 @@ public class LoginTests
     }
 
     [Fact]
-    public void L2_SecondStartSignsInByItself()
+    public void SecondStartSignsInByItself()
     {
         using Harness h = new Harness();
         h.SignIn("13300000002");
@@ -42,7 +42,7 @@ public class LoginTests
     }
 
     [Fact]
-    public void L3_RegisterThenSignInWithTheNewPhone()
+    public void RegisterThenSignInWithTheNewPhone()
     {
         using Harness h = new Harness();
         h.Do("click GOButton");
@@ -97,7 +97,7 @@ public class LoginTests
     }
 
     [Fact]
-    public void L4_BirthdayWheelTakesAValidDateAndRefusesAnImpossibleOne()
+    public void BirthdayWheelTakesAValidDateAndRefusesAnImpossibleOne()
     {
         using Harness h = new Harness();
         h.ToDataPanel("13912345679");
@@ -133,7 +133,7 @@ public class LoginTests
     }
 
     [Fact]
-    public void L5_ForgotPasswordSetsANewOne()
+    public void ForgotPasswordSetsANewOne()
     {
         using Harness h = new Harness();
         h.Do("click GOButton");
@@ -157,7 +157,7 @@ public class LoginTests
     }
 
     [Fact]
-    public void L6_QQSignInRegistersANewAccountThenSignsInAKnownOne()
+    public void QQSignInRegistersANewAccountThenSignsInAKnownOne()
     {
         using Harness h = new Harness();
         h.Do("click GOButton");
@@ -181,7 +181,7 @@ public class LoginTests
     }
 
     [Fact]
-    public void L7_HeadPhotoFromThePhone()
+    public void HeadPhotoFromThePhone()
     {
         using Harness h = new Harness();
         h.ToDataPanel("13912345680");
@@ -195,7 +195,7 @@ public class LoginTests
     }
 
     [Fact]
-    public void L8_NewVersionTipsOnlyOnTheFirstStart()
+    public void NewVersionTipsOnlyOnTheFirstStart()
     {
         using Harness h = new Harness();
         Assert.True(h.Shown("NewVersionTip/GOButton"));

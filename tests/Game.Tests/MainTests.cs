@@ -1,4 +1,4 @@
-// Jobs M1-M3: MainScene.
+// MainScene.
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -7,7 +7,7 @@ using Xunit;
 public class MainTests
 {
     [Fact]
-    public void M1_RedPacketPaysOnce()
+    public void RedPacketPaysOnce()
     {
         using Harness h = new Harness();
         h.SignIn();
@@ -36,7 +36,7 @@ public class MainTests
     [InlineData("ShopBtn", "MyCardScene")]
     [InlineData("StageBtn", "RoomListScene")]
     [InlineData("ChatWallBtn", "WallScene")]
-    public void M2_WaysOutOfMainScene(string button, string scene)
+    public void WaysOutOfMainScene(string button, string scene)
     {
         using Harness h = new Harness();
         h.SignIn();
@@ -46,7 +46,7 @@ public class MainTests
     }
 
     [Fact]
-    public void M3_BuildingsAndMascot()
+    public void BuildingsAndMascot()
     {
         using Harness h = new Harness();
         h.SignIn();

@@ -1,4 +1,4 @@
-// Jobs G1-G4: MessageScene (conversations and contacts), and the rules they rest on: the order by time, unread counts.
+// MessageScene (conversations and contacts), and the rules it rests on: the order by time, unread counts.
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
@@ -44,7 +44,7 @@ public class MessageTests
     }
 
     [Fact]
-    public void G1_RowsOpenTheirChatAndANewMessagePutsItsRowOnTop()
+    public void RowsOpenTheirChatAndANewMessagePutsItsRowOnTop()
     {
         using Harness h = new Harness();
         h.SignIn();
@@ -66,7 +66,7 @@ public class MessageTests
     }
 
     [Fact]
-    public void G2_DraggingARowLeftShowsDeleteBtnWhichRemovesTheConversation()
+    public void DraggingARowLeftShowsDeleteBtnWhichRemovesTheConversation()
     {
         using Harness h = new Harness();
         h.SignIn();
@@ -85,7 +85,7 @@ public class MessageTests
     }
 
     [Fact]
-    public void G3_TheSystemRowOpensTheSystemChatAndAWallRowOpensWallScene()
+    public void TheSystemRowOpensTheSystemChatAndAWallRowOpensWallScene()
     {
         using Harness h = new Harness();
         h.SignIn();
@@ -106,7 +106,7 @@ public class MessageTests
     }
 
     [Fact]
-    public void G4_ContactsFriendsToTheirCardStagesIntoTheRoomBlacklistRemoved()
+    public void ContactsFriendsToTheirCardStagesIntoTheRoomBlacklistRemoved()
     {
         using Harness h = new Harness();
         ConcurrentQueue<string> log = new ConcurrentQueue<string>();

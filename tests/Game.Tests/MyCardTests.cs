@@ -1,4 +1,4 @@
-// Jobs Y1-Y8: MyCardScene; then the rules they rest on (age and constellation from a birthday, the location string).
+// MyCardScene; then the rules it rests on (age and constellation from a birthday, the location string).
 using System;
 using System.IO;
 using cn.sharesdk.unity3d;
@@ -44,7 +44,7 @@ public class MyCardTests
     }
 
     [Fact]
-    public void Y1_OverviewAndItsButtons()
+    public void OverviewAndItsButtons()
     {
         using Harness h = ToMyCard();
         Assert.Equal("2000", h.Get<UILabel>("Fcoin").text);
@@ -59,7 +59,7 @@ public class MyCardTests
     }
 
     [Fact]
-    public void Y2_ProfilePanel()
+    public void ProfilePanel()
     {
         using Harness h = ToMyCard();
         ToProfile(h);
@@ -69,7 +69,7 @@ public class MyCardTests
     }
 
     [Fact]
-    public void Y3_Nickname()
+    public void Nickname()
     {
         using Harness h = ToMyCard();
         ToProfile(h);
@@ -89,7 +89,7 @@ public class MyCardTests
     }
 
     [Fact]
-    public void Y4_Birthday()
+    public void Birthday()
     {
         using Harness h = ToMyCard();
         ToProfile(h);
@@ -104,7 +104,7 @@ public class MyCardTests
     }
 
     [Fact]
-    public void Y5_Location()
+    public void Location()
     {
         using Harness h = ToMyCard();
         ToProfile(h);
@@ -125,7 +125,7 @@ public class MyCardTests
     }
 
     [Fact]
-    public void Y6_BackFromTheProfileSavesItForTheNextSignIn()
+    public void BackFromTheProfileSavesItForTheNextSignIn()
     {
         using Harness h = ToMyCard();
         ToProfile(h);
@@ -143,7 +143,7 @@ public class MyCardTests
     }
 
     [Fact]
-    public void Y7_HeadPhoto()
+    public void HeadPhoto()
     {
         using Harness h = ToMyCard();
         ToProfile(h);
@@ -155,7 +155,7 @@ public class MyCardTests
     }
 
     [Fact]
-    public void Y8_CardPreviewFlipsAndShares()
+    public void CardPreviewFlipsAndShares()
     {
         using Harness h = ToMyCard();
         h.Do("click PreviewButton");

@@ -1,4 +1,4 @@
-// Jobs R1-R4 and S1-S7: RoomListScene and RoomScene, with other members speaking the room protocol; then the rules they rest on.
+// RoomListScene and RoomScene, with other members speaking the room protocol; then the rules they rest on.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Concurrent;
@@ -15,7 +15,7 @@ using Xunit;
 
 public class RoomTests
 {
-    // Another member of room 1: speaks PROTOCOL.md §3 and keeps every frame the server sends it.
+    // Another member of room 1: speaks the room protocol and keeps every frame the server sends it.
     sealed class Member : IDisposable
     {
         public readonly int Id;
@@ -155,7 +155,7 @@ public class RoomTests
     static int[] InRoom(Harness h, int room) { lock (h.Server.State.Lock) return h.Server.State.Rooms[room].Members.Keys.ToArray(); }
 
     [Fact]
-    public void R1_CardsSlideInAndTheCardInFrontDrivesTheFollowButton()
+    public void CardsSlideInAndTheCardInFrontDrivesTheFollowButton()
     {
         using Harness h = new Harness();
         h.SignIn();
@@ -175,7 +175,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void R2_FollowButtonFollowsTheRoomInFront()
+    public void FollowButtonFollowsTheRoomInFront()
     {
         using Harness h = new Harness();
         ToRooms(h);
@@ -187,7 +187,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void R3_ListShowsRowsWithLikeMarksAndGoesBackToTheCards()
+    public void ListShowsRowsWithLikeMarksAndGoesBackToTheCards()
     {
         using Harness h = new Harness();
         ToRooms(h);
@@ -202,7 +202,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void R4_EnterByCardAndByRow()
+    public void EnterByCardAndByRow()
     {
         using Harness h = new Harness();
         ToRooms(h);
@@ -222,7 +222,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void S1_RoomNameBackgroundAndHistory()
+    public void RoomNameBackgroundAndHistory()
     {
         using Harness h = new Harness();
         ToRoom(h);
@@ -232,7 +232,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void S2_ChatWithTheOtherMembers()
+    public void ChatWithTheOtherMembers()
     {
         using Harness h = new Harness();
         ToRoom(h);
@@ -248,7 +248,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void S3_GoOnStageAfterTheOtherAndWatchIt()
+    public void GoOnStageAfterTheOtherAndWatchIt()
     {
         using Harness h = new Harness();
         ToRoom(h);
@@ -272,7 +272,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void S4_MembersAndTheirCards()
+    public void MembersAndTheirCards()
     {
         using Harness h = new Harness();
         ToRoom(h);
@@ -324,7 +324,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void S5_ReportTheRoom()
+    public void ReportTheRoom()
     {
         using Harness h = new Harness();
         ToRoom(h);
@@ -344,7 +344,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void S6_PictureAndVoiceLines()
+    public void PictureAndVoiceLines()
     {
         using Harness h = new Harness();
         ToRoom(h);
@@ -382,7 +382,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void S7_BackClosesTheRoomAndARoomCanBeEnteredAgain()
+    public void BackClosesTheRoomAndARoomCanBeEnteredAgain()
     {
         using Harness h = new Harness();
         ToRoom(h);

@@ -1,4 +1,4 @@
-// The rules the jobs rest on: verification-code checks, the date check, the error-code paths.
+// The rules the scenes rest on: verification-code checks, the date check, the error-code paths.
 using UnityEngine;
 using Xunit;
 

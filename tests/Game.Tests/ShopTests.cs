@@ -1,4 +1,4 @@
-// Jobs P1-P6: ShopScene; then the rules they rest on (covered parts, totals and the coin check, the saved avatar, the kept cart).
+// ShopScene; then the rules it rests on (covered parts, totals and the coin check, the saved avatar, the kept cart).
 using System;
 using System.IO;
 using System.Linq;
@@ -51,7 +51,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void P1_ShelvesByCategoryAndGender()
+    public void ShelvesByCategoryAndGender()
     {
         using (Harness h = ToShop())
         {
@@ -75,7 +75,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void P2_WearTakeOffAndResetAll()
+    public void WearTakeOffAndResetAll()
     {
         using Harness h = ToShop();
         Click(h, "2", "Hair/12009");
@@ -90,7 +90,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void P3_TryOnAndCancel()
+    public void TryOnAndCancel()
     {
         using Harness h = ToShop();
         Click(h, "8", "Suit/18001");
@@ -102,7 +102,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void P4_CartAddOpenDeleteBuy()
+    public void CartAddOpenDeleteBuy()
     {
         using Harness h = ToShop();
         Click(h, "8", "Suit/18002", "AddToCartButton", "6", "Clothes/16002", "AddToCartButton");
@@ -128,7 +128,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void P5_LeaveThroughTheFastCashier()
+    public void LeaveThroughTheFastCashier()
     {
         using Harness h = ToShop();
         Click(h, "Face/4002", "BackButton");
@@ -143,7 +143,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void P6_PhotoIsShared()
+    public void PhotoIsShared()
     {
         using Harness h = ToShop();
         Click(h, "DownloadBtn");
@@ -203,7 +203,7 @@ public class ShopTests
         Assert.Contains("Cart/BuyButton: button\n", h.Do("show"));
     }
 
-    // The fast cashier's own totals and coin check; a removed row closes up the list (3-B.13); leaving without buying saves nothing.
+    // The fast cashier's own totals and coin check; a removed row closes up the list; leaving without buying saves nothing.
     [Fact]
     public void FastCashierTotalsRowsAndLeavingWithoutBuying()
     {
@@ -237,7 +237,7 @@ public class ShopTests
         Assert.True(PartShown(h, "Pants"));
     }
 
-    // Reset-all from another shelf (3-B.17): the hat is taken off without marking the face shelf's bare face as the hat's.
+    // Reset-all from another shelf: the hat is taken off without marking the face shelf's bare face as the hat's.
     [Fact]
     public void ResetAllFromAnotherShelfKeepsEachShelfsMark()
     {

@@ -1,4 +1,4 @@
-// Jobs B1-B3: start, push channel, scene change.
+// Start, push channel, scene change.
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -12,7 +12,7 @@ using Xunit;
 public class StartTests
 {
     [Fact]
-    public void B1_StartOpensLoginSceneWithManagersKeptAcrossScenes()
+    public void StartOpensLoginSceneWithManagersKeptAcrossScenes()
     {
         using Harness h = new Harness();
         Assert.Equal("LoginScene", h.Scene);
@@ -31,7 +31,7 @@ public class StartTests
     }
 
     [Fact]
-    public void B2_PushMakesTheClientFetchAndStoreNewMessages()
+    public void PushMakesTheClientFetchAndStoreNewMessages()
     {
         using Harness h = new Harness();
         h.SignIn();
@@ -48,7 +48,7 @@ public class StartTests
     }
 
     [Fact]
-    public void B3_LoadLevelKeepsTheLastSceneAndShowsTheTransition()
+    public void LoadLevelKeepsTheLastSceneAndShowsTheTransition()
     {
         using Harness h = new Harness();
         h.SignIn();

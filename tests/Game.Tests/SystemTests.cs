@@ -1,4 +1,4 @@
-// Jobs Z1-Z8: SystemScene; and the rules they rest on (what a log-out removes and keeps, the account panel's bound marks).
+// SystemScene; and the rules it rests on (what a log-out removes and keeps, the account panel's bound marks).
 using System;
 using System.IO;
 using System.Linq;
@@ -26,7 +26,7 @@ public class SystemTests
     static bool Enabled(Harness h, string name) { return h.Get<UIButton>(name).isEnabled; }
 
     [Fact]
-    public void Z1_PanelsOpenAndBackReturns()
+    public void PanelsOpenAndBackReturns()
     {
         using Harness h = new Harness();
         h.SignIn();
@@ -52,7 +52,7 @@ public class SystemTests
     }
 
     [Fact]
-    public void Z2_BindAPhoneWithItsMistakes()
+    public void BindAPhoneWithItsMistakes()
     {
         using Harness h = new Harness();
         lock (h.Server.State.Lock)
@@ -100,7 +100,7 @@ public class SystemTests
     }
 
     [Fact]
-    public void Z3_BindQQ()
+    public void BindQQ()
     {
         using Harness h = new Harness();
         h.SignIn();
@@ -116,7 +116,7 @@ public class SystemTests
     }
 
     [Fact]
-    public void Z4_NoticeSwitchesAreRememberedAcrossAStart()
+    public void NoticeSwitchesAreRememberedAcrossAStart()
     {
         using Harness h = new Harness();
         h.SignIn();
@@ -136,7 +136,7 @@ public class SystemTests
     }
 
     [Fact]
-    public void Z5_FeedbackAndItsEmptyText()
+    public void FeedbackAndItsEmptyText()
     {
         using Harness h = new Harness();
         h.SignIn();
@@ -155,7 +155,7 @@ public class SystemTests
     }
 
     [Fact]
-    public void Z6_ReportTheApp()
+    public void ReportTheApp()
     {
         using Harness h = new Harness();
         h.SignIn();
@@ -176,7 +176,7 @@ public class SystemTests
     }
 
     [Fact]
-    public void Z7_ClearChatHistory()
+    public void ClearChatHistory()
     {
         using Harness h = new Harness();
         h.SignIn();
@@ -202,7 +202,7 @@ public class SystemTests
     }
 
     [Fact]
-    public void Z8_LogOutThenSignInRightAfter()
+    public void LogOutThenSignInRightAfter()
     {
         using Harness h = new Harness();
         h.SignIn();

@@ -1,4 +1,4 @@
-// Jobs W1-W4: the chat wall, and the rules of its countdown and its end.
+// The chat wall, and the rules of its countdown and its end.
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
@@ -41,7 +41,7 @@ public class WallTests
     }
 
     [Fact]
-    public void W1_OpenConnectsAndOpensTheInputWithTheOnlineCount()
+    public void OpenConnectsAndOpensTheInputWithTheOnlineCount()
     {
         using Harness h = new Harness();
         OpenWall(h);
@@ -50,7 +50,7 @@ public class WallTests
     }
 
     [Fact]
-    public void W2_PostFliesAcrossAndAnEmptyPostSendsNothing()
+    public void PostFliesAcrossAndAnEmptyPostSendsNothing()
     {
         using Harness h = new Harness();
         ConcurrentQueue<string> log = new ConcurrentQueue<string>();
@@ -73,7 +73,7 @@ public class WallTests
     }
 
     [Fact]
-    public void W3_EndCountsDownThenClosesTheInputAndShowsTxTPanel()
+    public void EndCountsDownThenClosesTheInputAndShowsTxTPanel()
     {
         using Harness h = new Harness();
         h.Server.WallDuration = 1;
@@ -90,7 +90,7 @@ public class WallTests
     }
 
     [Fact]
-    public void W4_LostConnectionRetriesOrGoesBack()
+    public void LostConnectionRetriesOrGoesBack()
     {
         using Harness h = new Harness();
         OpenWall(h);
