@@ -5,7 +5,8 @@ using Boomlagoon.JSON;
 
 public class DataManager : MonoBehaviour {
 
-    private static DataManager _instance;             public static DataManager Instance
+    private static DataManager _instance;
+    public static DataManager Instance
     {
         get { return _instance; }
         set { _instance = value; }
@@ -19,7 +20,13 @@ public class DataManager : MonoBehaviour {
     /// 男士动作列表
     /// </summary>
     public Dictionary<string, AnimationClip> MaleAnimDic;
-    public List<AnimationClip> FAnimation = new List<AnimationClip>();             public List<AnimationClip> FBAnimation = new List<AnimationClip>();             public List<AnimationClip> MAnimation = new List<AnimationClip>();             public List<AnimationClip> MBAnimation = new List<AnimationClip>();             public List<GameObject> PVPEffect = new List<GameObject>();             public List<GameObject> PVPItem = new List<GameObject>();             /// <summary>
+    public List<AnimationClip> FAnimation = new List<AnimationClip>();
+    public List<AnimationClip> FBAnimation = new List<AnimationClip>();
+    public List<AnimationClip> MAnimation = new List<AnimationClip>();
+    public List<AnimationClip> MBAnimation = new List<AnimationClip>();
+    public List<GameObject> PVPEffect = new List<GameObject>();
+    public List<GameObject> PVPItem = new List<GameObject>();
+    /// <summary>
     /// 女士动作列表
     /// </summary>
     public Dictionary<string, AnimationClip> FemaleAnimDic;
@@ -66,7 +73,8 @@ public class DataManager : MonoBehaviour {
     /// <summary>
     /// 聊天室列表
     /// </summary>
-    public List<ChatRoom> ChatRoomList = new List<ChatRoom>();     /// <summary>
+    public List<ChatRoom> ChatRoomList = new List<ChatRoom>();
+    /// <summary>
     /// 被衣物遮盖的身体部位
     /// </summary>
     private List<ItemType> beCoveredParts = new List<ItemType>();
