@@ -136,20 +136,20 @@ public class DataManager : MonoBehaviour {
         int hasMoblieAuth = (int)data.GetNumber("BindMoblie");
         if (hasMoblieAuth == 1)
         {
-            AppController.Instance.Bind.Add(0);
+            AppController.Instance.Bind.Add((int)ThirdParty.Phone);
             AppController.Instance.PhoneNum = data.GetString("Moblie");
         }
 
         int hasQQAuth = (int)data.GetNumber("BindQQ");
         if (hasQQAuth == 1)
         {
-            AppController.Instance.Bind.Add(1);
+            AppController.Instance.Bind.Add((int)ThirdParty.QQ);
         }
 
         int hasWeChatAuth = (int)data.GetNumber("BindWechat");
         if (hasWeChatAuth == 1)
         {
-            AppController.Instance.Bind.Add(3);
+            AppController.Instance.Bind.Add((int)ThirdParty.WeChat);
         }
     }
 
