@@ -622,8 +622,8 @@ public class DataManager : MonoBehaviour {
             }
             else
             {
-                PlayerAnimCtrl ctrl2 = model.GetComponent<PlayerAnimCtrl>();
-                ctrl2.OvrAnimCtrl["WA000"] = Resources.Load<AnimationClip>("Action/" + item.ItemID);
+                PlayerAnimCtrl animCtrl = model.GetComponent<PlayerAnimCtrl>();
+                animCtrl.OvrAnimCtrl["WA000"] = Resources.Load<AnimationClip>("Action/" + item.ItemID);
             }
         }
         else
@@ -639,8 +639,8 @@ public class DataManager : MonoBehaviour {
             {
                 if (beCoveredParts.Contains(item.Type))
                 {
-                    int PlayerAvatarChange = GetNudeID(ItemType.Clothes, gender == 1 ? true : false);
-                    ChangeClothes(model, PlayerAvatarChange, false, false);
+                    int nudeClothesID = GetNudeID(ItemType.Clothes, gender == 1 ? true : false);
+                    ChangeClothes(model, nudeClothesID, false, false);
                     ActiveAllParts();
                     beCoveredParts.Clear();
                 }
