@@ -135,7 +135,7 @@ public class AvatarShopController : MonoBehaviour
 		List<CartItem> list = DataManager.player.GetCartList();
 		foreach (CartItem item in list)
 		{
-			if ((int)item.Type != 0)
+			if (item.Type != ShopType.Avatar)
 			{
 				continue;
 			}
