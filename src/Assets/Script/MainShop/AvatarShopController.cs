@@ -230,8 +230,8 @@ public class AvatarShopController : MonoBehaviour
 	
 	private void AllReset(GameObject go)
 	{
-		List<GameObject> list1 = new List<GameObject>();
-		List<GameObject> list2 = new List<GameObject>();
+		List<GameObject> changeList = new List<GameObject>();
+		List<GameObject> takeOffList = new List<GameObject>();
 		foreach (AvatarItemView item in ActiveViewDic.Values)
 		{
 			if (item == null)
@@ -241,79 +241,79 @@ public class AvatarShopController : MonoBehaviour
 			int ID = DataManager.player.GetAvatarID(item.item.Type.ToString());
 			if (item.item.ID != ID)
 			{
-				GameObject go1 = null;
+				GameObject panel = null;
 				switch (item.item.Type)
 				{
 					case ItemType.Face:
-						go1 = FacePanel;
+						panel = FacePanel;
 						break;
 					case ItemType.Action:
-						go1 = ActionPanel;
+						panel = ActionPanel;
 						break;
 					case ItemType.Hair:
-						go1 = HairPanel;
+						panel = HairPanel;
 						break;
 					case ItemType.Mustache:
-						go1 = MustachePanel;
+						panel = MustachePanel;
 						break;
 					case ItemType.Dress:
-						go1 = DressPanel;
+						panel = DressPanel;
 						break;
 					case ItemType.Hat:
-						go1 = HatPanel;
+						panel = HatPanel;
 						break;
 					case ItemType.Glasses:
-						go1 = GlassesPanel;
+						panel = GlassesPanel;
 						break;
 					case ItemType.Clothes:
-						go1 = ClothesPanel;
+						panel = ClothesPanel;
 						break;
 					case ItemType.Pants:
-						go1 = PantsPanel;
+						panel = PantsPanel;
 						break;
 					case ItemType.Suit:
-						go1 = SuitPanel;
+						panel = SuitPanel;
 						break;
 					default:
 						break;
 				}
 				if (item.item.Type == ItemType.Action)
 				{
-					list2.Add(ActionReset);
+					takeOffList.Add(ActionReset);
 				}
 				if (ID == 0 || ID == DataManager.Instance.GetNudeID(item.item.Type,DataManager.player.IsMale()))
 				{
 					switch (item.item.Type)
 					{
 						case ItemType.Action:
-							list2.Add(ActionReset);
+							takeOffList.Add(ActionReset);
 							break;
 						case ItemType.Clothes:
-							list2.Add(ClothesReset);
+							takeOffList.Add(ClothesReset);
 							break;
 						case ItemType.Dress:
-							list2.Add(DressReset);
+							takeOffList.Add(DressReset);
 							break;
 						case ItemType.Face:
-							list2.Add(FaceReset);
+							takeOffList.Add(FaceReset);
 							break;
 						case ItemType.Glasses:
-							list2.Add(GlassesReset);
+							takeOffList.Add(GlassesReset);
 							break;
 						case ItemType.Hair:
-							list2.Add(HairReset);
+							takeOffList.Add(HairReset);
 							break;
 						case ItemType.Hat:
-							list2.Add(HatReset);
+							takeOffList.Add(HatReset);
 							break;
 						case ItemType.Mustache:
-							list2.Add(MustacheReset);
+							takeOffList.Add(MustacheReset);
 							break;
 						case ItemType.Pants:
-							list2.Add(PantsReset);
+							takeOffList.Add(PantsReset);
 							break;
 						case ItemType.Suit:
-							list2.Add(SuitReset);
+							takeOffList.Add(SuitReset);
 							break;
 						default:
 							break;
@@ -321,7 +321,7 @@ public class AvatarShopController : MonoBehaviour
 					continue;
 				}
 
-				foreach (var view in ViewDic[go1])
+				foreach (var view in ViewDic[panel])
 				{
 					if (view == null)
 					{
@@ -329,20 +329,20 @@ public class AvatarShopController : MonoBehaviour
 					}
 					if (view.item.ID == ID)
 					{
-						list1.Add(view.gameObject);
+						changeList.Add(view.gameObject);
 						break;
 					}
 				}
 				
 			}
 		}
-		for (int i = 0; i < list1.Count; i++)
+		for (int i = 0; i < changeList.Count; i++)
 		{
-			ChangeClothes(list1[i]);
+			ChangeClothes(changeList[i]);
 		}
-		for (int i = 0; i < list2.Count; i++)
+		for (int i = 0; i < takeOffList.Count; i++)
 		{
-			TakeOff(list2[i]);
+			TakeOff(takeOffList[i]);
 		}
 		TryOnDictionary.Clear();
 		MainShop.ResetModel();
@@ -361,58 +361,58 @@ public class AvatarShopController : MonoBehaviour
 			ActiveSprite.SetActive(false);
 			ActivePanel.SetActive(false);
 		}
-		GameObject go2 = null;
+		GameObject panel = null;
 		switch (go.name)
 		{
 			case "0":
 				ActiveButton = FaceButton;
 				ActiveSprite = FaceActive;
-				go2 = FacePanel;
+				panel = FacePanel;
 				break;
 			case "1":
 				ActiveButton = ActionButton;
 				ActiveSprite = ActionActive;
-				go2 = ActionPanel;
+				panel = ActionPanel;
 				break;
 			case "2":
 				ActiveButton = HairButton;
 				ActiveSprite = HairActive;
-				go2 = HairPanel;
+				panel = HairPanel;
 				break;
 			case "3_M":
 				ActiveButton = MustacheButton;
 				ActiveSprite = MustacheActive;
-				go2 = MustachePanel;
+				panel = MustachePanel;
 				break;
 			case "3_F":
 				ActiveButton = DressButton;
 				ActiveSprite = DressActive;
-				go2 = DressPanel;
+				panel = DressPanel;
 				break;
 			case "4":
 				ActiveButton = HatButton;
 				ActiveSprite = HatActive;
-				go2 = HatPanel;
+				panel = HatPanel;
 				break;
 			case "5":
 				ActiveButton = GlassesButton;
 				ActiveSprite = GlassesActive;
-				go2 = GlassesPanel;
+				panel = GlassesPanel;
 				break;
 			case "6":
 				ActiveButton = ClothesButton;
 				ActiveSprite = ClothesActive;
-				go2 = ClothesPanel;
+				panel = ClothesPanel;
 				break;
 			case "7":
 				ActiveButton = PantsButton;
 				ActiveSprite = PantsActive;
-				go2 = PantsPanel;
+				panel = PantsPanel;
 				break;
 			case "8":
 				ActiveButton = SuitButton;
 				ActiveSprite = SuitActive;
-				go2 = SuitPanel;
+				panel = SuitPanel;
 				break;
 			default:
 				break;
@@ -422,14 +422,14 @@ public class AvatarShopController : MonoBehaviour
 		MovingTarget = new Vector3(ActiveButton.transform.localPosition.x, -100);
 		ActiveButton.SetActive(false);
 		ActiveSprite.SetActive(true);
-		ActivePanel = go2;
+		ActivePanel = panel;
 		ActivePanel.SetActive(true);
 		if (PrepareDic[go])
 		{
 			return;
 		}
 		PrepareDic[go] = true;
-		StartCoroutine(GenerateItem(go2));
+		StartCoroutine(GenerateItem(panel));
 	}
 	
 	private IEnumerator GenerateItem(GameObject parent)
