@@ -436,9 +436,9 @@ public class AvatarShopController : MonoBehaviour
 	{
 		parent.SetActive(true);
 		LoadingSprite.SetActive(true);
-		int num = 1;
-		int num2 = 0;
-		int num3 = 70;
+		int column = 1;
+		int posX = 0;
+		int posY = 70;
 		ItemType type = ItemType.Face;
 		
 		if (ActiveButton != null)
@@ -461,7 +461,7 @@ public class AvatarShopController : MonoBehaviour
 			if(current.Show == 1)
 				continue;
 			GameObject gameObject = NGUITools.AddChild(parent, this.ItemPrefab);
-			gameObject.transform.localPosition = new Vector3((float)num2, (float)num3);
+			gameObject.transform.localPosition = new Vector3(posX, posY);
 			AvatarItemView item = gameObject.GetComponent<AvatarItemView>();
 			gameObject.name = current.ID.ToString();
 			item.item = current;
@@ -512,16 +512,16 @@ public class AvatarShopController : MonoBehaviour
 				list.Add(item);
 				ViewDic.Add(parent, list);
 			}
-			num++;
-			if (num < 3)
+			column++;
+			if (column < 3)
 			{
-				num2 += 210;
+				posX += 210;
 			}
 			else
 			{
-				num2 = -210;
-				num3 -= 150;
-				num = 0;
+				posX = -210;
+				posY -= 150;
+				column = 0;
 				yield return new WaitForSeconds(0.01f);
 			}
 		}
