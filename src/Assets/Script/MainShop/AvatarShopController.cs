@@ -460,10 +460,10 @@ public class AvatarShopController : MonoBehaviour
 				continue;
 			if(current.Show == 1)
 				continue;
-			GameObject gameObject = NGUITools.AddChild(parent, this.ItemPrefab);
-			gameObject.transform.localPosition = new Vector3(posX, posY);
-			AvatarItemView item = gameObject.GetComponent<AvatarItemView>();
-			gameObject.name = current.ID.ToString();
+			GameObject go = NGUITools.AddChild(parent, this.ItemPrefab);
+			go.transform.localPosition = new Vector3(posX, posY);
+			AvatarItemView item = go.GetComponent<AvatarItemView>();
+			go.name = current.ID.ToString();
 			item.item = current;
 			item.NameLabel.text = current.Name;
 			
@@ -484,7 +484,7 @@ public class AvatarShopController : MonoBehaviour
 			{
 				item.isTry = false;
 				item.PriceLabel.gameObject.SetActive(false);
-				UIEventListener.Get(gameObject).onClick = ChangeClothes;
+				UIEventListener.Get(go).onClick = ChangeClothes;
 				if (DataManager.player.GetAvatarID(current.Type.ToString()) == current.ID)
 				{
 					item.isClothing = true;
@@ -497,7 +497,7 @@ public class AvatarShopController : MonoBehaviour
 				item.isTry = true;
 				item.HaveLabel.SetActive(false);
 				item.PriceLabel.text = current.Price.ToString();
-				UIEventListener.Get(gameObject).onClick = TryChangeClothes;
+				UIEventListener.Get(go).onClick = TryChangeClothes;
 			}
 			
 			UIEventListener.Get(item.CancelButton).onClick = CancelTryChange;
