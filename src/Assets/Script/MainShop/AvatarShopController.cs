@@ -532,15 +532,15 @@ public class AvatarShopController : MonoBehaviour
 	{
 		if (ActiveViewDic.ContainsKey(parent))
 		{
-			 AvatarItemView view2 = ActiveViewDic[parent];
-			if (view2 != null)
+			 AvatarItemView oldView = ActiveViewDic[parent];
+			if (oldView != null)
 			{
-				view2.Selected.SetActive(false);
-				if (view2.isTry)
+				oldView.Selected.SetActive(false);
+				if (oldView.isTry)
 				{
-					view2.BackRotate();
+					oldView.BackRotate();
 				}
-				view2.isClothing = false;
+				oldView.isClothing = false;
 			}
 			ActiveViewDic[parent] = view;
 		}
@@ -581,7 +581,7 @@ public class AvatarShopController : MonoBehaviour
 	public void TryOnBack(System.Action CallBack)
 	{
 		m_TryOnCallBack = CallBack;
-		bool b = true;
+		bool allBought = true;
 		foreach (AvatarItemView view in TryOnDictionary.Values)
 		{
 			if (view == null)
@@ -590,27 +590,27 @@ public class AvatarShopController : MonoBehaviour
 			}
 			if (view.isTry || !(DataManager.player.HaveItem(view.item.ID)))
 			{
-				b = false;
+				allBought = false;
 				break;
 			}
 		}
-		if (b)
+		if (allBought)
 		{
 			Dictionary<string,int> dic = DataManager.player.GetAvatarDic();
-			List<ItemType> List = new List<ItemType>();
+			List<ItemType> nudeTypes = new List<ItemType>();
 			foreach (string S in dic.Keys)
             {
-				List.Add(ConfigManager.Instance.SwitchItemType(S));
+				nudeTypes.Add(ConfigManager.Instance.SwitchItemType(S));
             }
 
 
 			foreach (KeyValuePair<ItemType, int> I in ClothingDic)
             {
 				DataManager.player.SetAvatar(I.Key.ToString(), I.Value);
-				if(List.Contains(I.Key))
-					List.Remove(I.Key);
+				if(nudeTypes.Contains(I.Key))
+					nudeTypes.Remove(I.Key);
             } 
-			foreach (ItemType T in List)
+			foreach (ItemType T in nudeTypes)
             {
                 DataManager.player.SetAvatar(T.ToString(),DataManager.Instance.GetNudeID(T,DataManager.player.IsMale()));
             }
