@@ -300,10 +300,10 @@ public class ShoppingCartController : MonoBehaviour
         newFX.transform.position = From.transform.position;
         newFX.transform.localScale = Vector3.one;
 
-        FXAddCartView as3d = newFX.GetComponent<FXAddCartView>();
-        as3d.Target = Target;
-        as3d.Sprite.atlas = From.atlas;
-        as3d.Sprite.spriteName = From.spriteName;
+        FXAddCartView fxView = newFX.GetComponent<FXAddCartView>();
+        fxView.Target = Target;
+        fxView.Sprite.atlas = From.atlas;
+        fxView.Sprite.spriteName = From.spriteName;
 
     }
 
