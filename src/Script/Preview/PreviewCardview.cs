@@ -135,7 +135,7 @@ public class PreviewCardview : MonoBehaviour
       OriginController.Instance.setGameObjectName(name, true);
       if (Application.platform == RuntimePlatform.Android)
       {
-         OriginController.Instance.jo.Call("transferPicToCamera", new object[] { FilePath });
+         OriginController.Instance.jo.Call("transferPicToCamera", FilePath);
       }
       else if (Application.platform == RuntimePlatform.IPhonePlayer)
       {
