@@ -269,11 +269,11 @@ public class FastCashierController : MonoBehaviour {
 
     private void BuyCallBack()
     {
-        List<CartItem> PlayerCartDic = DataManager.player.GetCartList();
+        List<CartItem> PlayerCartList = DataManager.player.GetCartList();
 
         foreach (CartItem c in CartDic.Values)
         {
-            foreach (CartItem cm in PlayerCartDic)
+            foreach (CartItem cm in PlayerCartList)
             {
                 if (cm.ID == c.ID && cm.Type == c.Type)
                 {
