@@ -5,7 +5,8 @@ using Boomlagoon.JSON;
 
 public class DataManager : MonoBehaviour {
 
-    private static DataManager _instance;             public static DataManager Instance
+    private static DataManager _instance;
+    public static DataManager Instance
     {
         get { return _instance; }
         set { _instance = value; }
@@ -19,7 +20,13 @@ public class DataManager : MonoBehaviour {
     /// 男士动作列表
     /// </summary>
     public Dictionary<string, AnimationClip> MaleAnimDic;
-    public List<AnimationClip> FAnimation = new List<AnimationClip>();             public List<AnimationClip> FBAnimation = new List<AnimationClip>();             public List<AnimationClip> MAnimation = new List<AnimationClip>();             public List<AnimationClip> MBAnimation = new List<AnimationClip>();             public List<GameObject> PVPEffect = new List<GameObject>();             public List<GameObject> PVPItem = new List<GameObject>();             /// <summary>
+    public List<AnimationClip> FAnimation = new List<AnimationClip>();
+    public List<AnimationClip> FBAnimation = new List<AnimationClip>();
+    public List<AnimationClip> MAnimation = new List<AnimationClip>();
+    public List<AnimationClip> MBAnimation = new List<AnimationClip>();
+    public List<GameObject> PVPEffect = new List<GameObject>();
+    public List<GameObject> PVPItem = new List<GameObject>();
+    /// <summary>
     /// 女士动作列表
     /// </summary>
     public Dictionary<string, AnimationClip> FemaleAnimDic;
@@ -66,7 +73,8 @@ public class DataManager : MonoBehaviour {
     /// <summary>
     /// 聊天室列表
     /// </summary>
-    public List<ChatRoom> ChatRoomList = new List<ChatRoom>();     /// <summary>
+    public List<ChatRoom> ChatRoomList = new List<ChatRoom>();
+    /// <summary>
     /// 被衣物遮盖的身体部位
     /// </summary>
     private List<ItemType> beCoveredParts = new List<ItemType>();
@@ -96,7 +104,6 @@ public class DataManager : MonoBehaviour {
     /// 是否在旋转模型
     /// </summary>
     public static bool isRotating;
-    private static Dictionary<string, int> eb;
 
     
 
@@ -128,20 +135,20 @@ public class DataManager : MonoBehaviour {
         int hasMoblieAuth = (int)data.GetNumber("BindMoblie");
         if (hasMoblieAuth == 1)
         {
-            AppController.Instance.Bind.Add(0);
+            AppController.Instance.Bind.Add((int)ThirdParty.Phone);
             AppController.Instance.PhoneNum = data.GetString("Moblie");
         }
 
         int hasQQAuth = (int)data.GetNumber("BindQQ");
         if (hasQQAuth == 1)
         {
-            AppController.Instance.Bind.Add(1);
+            AppController.Instance.Bind.Add((int)ThirdParty.QQ);
         }
 
         int hasWeChatAuth = (int)data.GetNumber("BindWechat");
         if (hasWeChatAuth == 1)
         {
-            AppController.Instance.Bind.Add(3);
+            AppController.Instance.Bind.Add((int)ThirdParty.WeChat);
         }
     }
 
@@ -615,8 +622,8 @@ public class DataManager : MonoBehaviour {
             }
             else
             {
-                PlayerAnimCtrl ctrl2 = model.GetComponent<PlayerAnimCtrl>();
-                ctrl2.OvrAnimCtrl["WA000"] = Resources.Load<AnimationClip>("Action/" + item.ItemID);
+                PlayerAnimCtrl animCtrl = model.GetComponent<PlayerAnimCtrl>();
+                animCtrl.OvrAnimCtrl["WA000"] = Resources.Load<AnimationClip>("Action/" + item.ItemID);
             }
         }
         else
@@ -632,8 +639,8 @@ public class DataManager : MonoBehaviour {
             {
                 if (beCoveredParts.Contains(item.Type))
                 {
-                    int PlayerAvatarChange = GetNudeID(ItemType.Clothes, gender == 1 ? true : false);
-                    ChangeClothes(model, PlayerAvatarChange, false, false);
+                    int nudeClothesID = GetNudeID(ItemType.Clothes, gender == 1 ? true : false);
+                    ChangeClothes(model, nudeClothesID, false, false);
                     ActiveAllParts();
                     beCoveredParts.Clear();
                 }

@@ -135,7 +135,7 @@ public class AvatarShopController : MonoBehaviour
 		List<CartItem> list = DataManager.player.GetCartList();
 		foreach (CartItem item in list)
 		{
-			if ((int)item.Type != 0)
+			if (item.Type != ShopType.Avatar)
 			{
 				continue;
 			}
@@ -230,8 +230,8 @@ public class AvatarShopController : MonoBehaviour
 	
 	private void AllReset(GameObject go)
 	{
-		List<GameObject> list1 = new List<GameObject>();
-		List<GameObject> list2 = new List<GameObject>();
+		List<GameObject> changeList = new List<GameObject>();
+		List<GameObject> takeOffList = new List<GameObject>();
 		foreach (AvatarItemView item in ActiveViewDic.Values)
 		{
 			if (item == null)
@@ -241,79 +241,79 @@ public class AvatarShopController : MonoBehaviour
 			int ID = DataManager.player.GetAvatarID(item.item.Type.ToString());
 			if (item.item.ID != ID)
 			{
-				GameObject go1 = null;
+				GameObject panel = null;
 				switch (item.item.Type)
 				{
 					case ItemType.Face:
-						go1 = FacePanel;
+						panel = FacePanel;
 						break;
 					case ItemType.Action:
-						go1 = ActionPanel;
+						panel = ActionPanel;
 						break;
 					case ItemType.Hair:
-						go1 = HairPanel;
+						panel = HairPanel;
 						break;
 					case ItemType.Mustache:
-						go1 = MustachePanel;
+						panel = MustachePanel;
 						break;
 					case ItemType.Dress:
-						go1 = DressPanel;
+						panel = DressPanel;
 						break;
 					case ItemType.Hat:
-						go1 = HatPanel;
+						panel = HatPanel;
 						break;
 					case ItemType.Glasses:
-						go1 = GlassesPanel;
+						panel = GlassesPanel;
 						break;
 					case ItemType.Clothes:
-						go1 = ClothesPanel;
+						panel = ClothesPanel;
 						break;
 					case ItemType.Pants:
-						go1 = PantsPanel;
+						panel = PantsPanel;
 						break;
 					case ItemType.Suit:
-						go1 = SuitPanel;
+						panel = SuitPanel;
 						break;
 					default:
 						break;
 				}
 				if (item.item.Type == ItemType.Action)
 				{
-					list2.Add(ActionReset);
+					takeOffList.Add(ActionReset);
 				}
 				if (ID == 0 || ID == DataManager.Instance.GetNudeID(item.item.Type,DataManager.player.IsMale()))
 				{
 					switch (item.item.Type)
 					{
 						case ItemType.Action:
-							list2.Add(ActionReset);
+							takeOffList.Add(ActionReset);
 							break;
 						case ItemType.Clothes:
-							list2.Add(ClothesReset);
+							takeOffList.Add(ClothesReset);
 							break;
 						case ItemType.Dress:
-							list2.Add(DressReset);
+							takeOffList.Add(DressReset);
 							break;
 						case ItemType.Face:
-							list2.Add(FaceReset);
+							takeOffList.Add(FaceReset);
 							break;
 						case ItemType.Glasses:
-							list2.Add(GlassesReset);
+							takeOffList.Add(GlassesReset);
 							break;
 						case ItemType.Hair:
-							list2.Add(HairReset);
+							takeOffList.Add(HairReset);
 							break;
 						case ItemType.Hat:
-							list2.Add(HatReset);
+							takeOffList.Add(HatReset);
 							break;
 						case ItemType.Mustache:
-							list2.Add(MustacheReset);
+							takeOffList.Add(MustacheReset);
 							break;
 						case ItemType.Pants:
-							list2.Add(PantsReset);
+							takeOffList.Add(PantsReset);
 							break;
 						case ItemType.Suit:
-							list2.Add(SuitReset);
+							takeOffList.Add(SuitReset);
 							break;
 						default:
 							break;
@@ -321,7 +321,7 @@ public class AvatarShopController : MonoBehaviour
 					continue;
 				}
 
-				foreach (var view in ViewDic[go1])
+				foreach (var view in ViewDic[panel])
 				{
 					if (view == null)
 					{
@@ -329,20 +329,20 @@ public class AvatarShopController : MonoBehaviour
 					}
 					if (view.item.ID == ID)
 					{
-						list1.Add(view.gameObject);
+						changeList.Add(view.gameObject);
 						break;
 					}
 				}
 				
 			}
 		}
-		for (int i = 0; i < list1.Count; i++)
+		for (int i = 0; i < changeList.Count; i++)
 		{
-			ChangeClothes(list1[i]);
+			ChangeClothes(changeList[i]);
 		}
-		for (int i = 0; i < list2.Count; i++)
+		for (int i = 0; i < takeOffList.Count; i++)
 		{
-			TakeOff(list2[i]);
+			TakeOff(takeOffList[i]);
 		}
 		TryOnDictionary.Clear();
 		MainShop.ResetModel();
@@ -361,58 +361,58 @@ public class AvatarShopController : MonoBehaviour
 			ActiveSprite.SetActive(false);
 			ActivePanel.SetActive(false);
 		}
-		GameObject go2 = null;
+		GameObject panel = null;
 		switch (go.name)
 		{
 			case "0":
 				ActiveButton = FaceButton;
 				ActiveSprite = FaceActive;
-				go2 = FacePanel;
+				panel = FacePanel;
 				break;
 			case "1":
 				ActiveButton = ActionButton;
 				ActiveSprite = ActionActive;
-				go2 = ActionPanel;
+				panel = ActionPanel;
 				break;
 			case "2":
 				ActiveButton = HairButton;
 				ActiveSprite = HairActive;
-				go2 = HairPanel;
+				panel = HairPanel;
 				break;
 			case "3_M":
 				ActiveButton = MustacheButton;
 				ActiveSprite = MustacheActive;
-				go2 = MustachePanel;
+				panel = MustachePanel;
 				break;
 			case "3_F":
 				ActiveButton = DressButton;
 				ActiveSprite = DressActive;
-				go2 = DressPanel;
+				panel = DressPanel;
 				break;
 			case "4":
 				ActiveButton = HatButton;
 				ActiveSprite = HatActive;
-				go2 = HatPanel;
+				panel = HatPanel;
 				break;
 			case "5":
 				ActiveButton = GlassesButton;
 				ActiveSprite = GlassesActive;
-				go2 = GlassesPanel;
+				panel = GlassesPanel;
 				break;
 			case "6":
 				ActiveButton = ClothesButton;
 				ActiveSprite = ClothesActive;
-				go2 = ClothesPanel;
+				panel = ClothesPanel;
 				break;
 			case "7":
 				ActiveButton = PantsButton;
 				ActiveSprite = PantsActive;
-				go2 = PantsPanel;
+				panel = PantsPanel;
 				break;
 			case "8":
 				ActiveButton = SuitButton;
 				ActiveSprite = SuitActive;
-				go2 = SuitPanel;
+				panel = SuitPanel;
 				break;
 			default:
 				break;
@@ -422,23 +422,23 @@ public class AvatarShopController : MonoBehaviour
 		MovingTarget = new Vector3(ActiveButton.transform.localPosition.x, -100);
 		ActiveButton.SetActive(false);
 		ActiveSprite.SetActive(true);
-		ActivePanel = go2;
+		ActivePanel = panel;
 		ActivePanel.SetActive(true);
 		if (PrepareDic[go])
 		{
 			return;
 		}
 		PrepareDic[go] = true;
-		StartCoroutine(GenerateItem(go2));
+		StartCoroutine(GenerateItem(panel));
 	}
 	
 	private IEnumerator GenerateItem(GameObject parent)
 	{
 		parent.SetActive(true);
 		LoadingSprite.SetActive(true);
-		int num = 1;
-		int num2 = 0;
-		int num3 = 70;
+		int column = 1;
+		int posX = 0;
+		int posY = 70;
 		ItemType type = ItemType.Face;
 		
 		if (ActiveButton != null)
@@ -460,10 +460,10 @@ public class AvatarShopController : MonoBehaviour
 				continue;
 			if(current.Show == 1)
 				continue;
-			GameObject gameObject = NGUITools.AddChild(parent, this.ItemPrefab);
-			gameObject.transform.localPosition = new Vector3((float)num2, (float)num3);
-			AvatarItemView item = gameObject.GetComponent<AvatarItemView>();
-			gameObject.name = current.ID.ToString();
+			GameObject go = NGUITools.AddChild(parent, this.ItemPrefab);
+			go.transform.localPosition = new Vector3(posX, posY);
+			AvatarItemView item = go.GetComponent<AvatarItemView>();
+			go.name = current.ID.ToString();
 			item.item = current;
 			item.NameLabel.text = current.Name;
 			
@@ -484,7 +484,7 @@ public class AvatarShopController : MonoBehaviour
 			{
 				item.isTry = false;
 				item.PriceLabel.gameObject.SetActive(false);
-				UIEventListener.Get(gameObject).onClick = ChangeClothes;
+				UIEventListener.Get(go).onClick = ChangeClothes;
 				if (DataManager.player.GetAvatarID(current.Type.ToString()) == current.ID)
 				{
 					item.isClothing = true;
@@ -497,7 +497,7 @@ public class AvatarShopController : MonoBehaviour
 				item.isTry = true;
 				item.HaveLabel.SetActive(false);
 				item.PriceLabel.text = current.Price.ToString();
-				UIEventListener.Get(gameObject).onClick = TryChangeClothes;
+				UIEventListener.Get(go).onClick = TryChangeClothes;
 			}
 			
 			UIEventListener.Get(item.CancelButton).onClick = CancelTryChange;
@@ -512,16 +512,16 @@ public class AvatarShopController : MonoBehaviour
 				list.Add(item);
 				ViewDic.Add(parent, list);
 			}
-			num++;
-			if (num < 3)
+			column++;
+			if (column < 3)
 			{
-				num2 += 210;
+				posX += 210;
 			}
 			else
 			{
-				num2 = -210;
-				num3 -= 150;
-				num = 0;
+				posX = -210;
+				posY -= 150;
+				column = 0;
 				yield return new WaitForSeconds(0.01f);
 			}
 		}
@@ -532,15 +532,15 @@ public class AvatarShopController : MonoBehaviour
 	{
 		if (ActiveViewDic.ContainsKey(parent))
 		{
-			 AvatarItemView view2 = ActiveViewDic[parent];
-			if (view2 != null)
+			 AvatarItemView oldView = ActiveViewDic[parent];
+			if (oldView != null)
 			{
-				view2.Selected.SetActive(false);
-				if (view2.isTry)
+				oldView.Selected.SetActive(false);
+				if (oldView.isTry)
 				{
-					view2.BackRotate();
+					oldView.BackRotate();
 				}
-				view2.isClothing = false;
+				oldView.isClothing = false;
 			}
 			ActiveViewDic[parent] = view;
 		}
@@ -581,7 +581,7 @@ public class AvatarShopController : MonoBehaviour
 	public void TryOnBack(System.Action CallBack)
 	{
 		m_TryOnCallBack = CallBack;
-		bool b = true;
+		bool allBought = true;
 		foreach (AvatarItemView view in TryOnDictionary.Values)
 		{
 			if (view == null)
@@ -590,27 +590,27 @@ public class AvatarShopController : MonoBehaviour
 			}
 			if (view.isTry || !(DataManager.player.HaveItem(view.item.ID)))
 			{
-				b = false;
+				allBought = false;
 				break;
 			}
 		}
-		if (b)
+		if (allBought)
 		{
 			Dictionary<string,int> dic = DataManager.player.GetAvatarDic();
-			List<ItemType> List = new List<ItemType>();
+			List<ItemType> nudeTypes = new List<ItemType>();
 			foreach (string S in dic.Keys)
             {
-				List.Add(ConfigManager.Instance.SwitchItemType(S));
+				nudeTypes.Add(ConfigManager.Instance.SwitchItemType(S));
             }
 
 
 			foreach (KeyValuePair<ItemType, int> I in ClothingDic)
             {
 				DataManager.player.SetAvatar(I.Key.ToString(), I.Value);
-				if(List.Contains(I.Key))
-					List.Remove(I.Key);
+				if(nudeTypes.Contains(I.Key))
+					nudeTypes.Remove(I.Key);
             } 
-			foreach (ItemType T in List)
+			foreach (ItemType T in nudeTypes)
             {
                 DataManager.player.SetAvatar(T.ToString(),DataManager.Instance.GetNudeID(T,DataManager.player.IsMale()));
             }
