@@ -104,6 +104,7 @@ public class DataManager : MonoBehaviour {
     /// 是否在旋转模型
     /// </summary>
     public static bool isRotating;
+    private static Dictionary<string, int> eb;
 
     
 
