@@ -70,8 +70,8 @@ public class NetworkManager : MonoBehaviour
 	{
 		ListType = 1;
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)SendTypeRequest);
-		data.Add("PlayerID", (double)DataManager.player.GetPlayerID());
+		data.Add("RequestID", SendTypeRequest);
+		data.Add("PlayerID", DataManager.player.GetPlayerID());
 		data.Add("Type", Type);
 		WWWForm dataForm = new WWWForm();
 		dataForm.AddField("data", data.ToString());
@@ -192,9 +192,9 @@ public class NetworkManager : MonoBehaviour
 	public void SendSearchRequest(string name, int isConfirm, Action callBack, Action<short> errorCallBack)
 	{
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)SearchRequest);
-		data.Add("PlayerID", (double)DataManager.player.GetPlayerID());
-		data.Add("isConfirm", (double)isConfirm);
+		data.Add("RequestID", SearchRequest);
+		data.Add("PlayerID", DataManager.player.GetPlayerID());
+		data.Add("isConfirm", isConfirm);
 		data.Add("SearchName", name);
 		WWWForm form = new WWWForm();
 		form.AddField("data", data.ToString());
@@ -296,11 +296,11 @@ public class NetworkManager : MonoBehaviour
 	{
 		ListType = 1;
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)SendNewPlayer);
-		data.Add("PlayerID", (double)DataManager.player.GetPlayerID());
+		data.Add("RequestID", SendNewPlayer);
+		data.Add("PlayerID", DataManager.player.GetPlayerID());
 		data.Add("Type", AppController.Instance.CurCardType);
-		data.Add("Num", (double)(refresh ? 0 : AppController.Instance.UserCardDataList.Count));
-		data.Add("Size", (double)size);
+		data.Add("Num", refresh ? 0 : AppController.Instance.UserCardDataList.Count);
+		data.Add("Size", size);
 		WWWForm dataForm = new WWWForm();
 		dataForm.AddField("data", data.ToString());
 
@@ -312,9 +312,9 @@ public class NetworkManager : MonoBehaviour
 	public void SendFollowStage(int RoomID, Action callBack, Action<short> errorCallBack)
 	{
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)FollowStageRequest);
-		data.Add("PlayerID", (double)DataManager.player.GetPlayerID());
-		data.Add("RoomID", (double)RoomID);
+		data.Add("RequestID", FollowStageRequest);
+		data.Add("PlayerID", DataManager.player.GetPlayerID());
+		data.Add("RoomID", RoomID);
 		WWWForm dataForm = new WWWForm();
 		dataForm.AddField("data", data.ToString());
 		Request.SendRequest(ServerIP, dataForm, CommonCallBack, ErrorCallBack, callBack, errorCallBack);
@@ -323,8 +323,8 @@ public class NetworkManager : MonoBehaviour
 	public void GetFollowStageList(Action callBack, Action<short> errorCallBack)
 	{
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)FollowStageList);
-		data.Add("PlayerID", (double)DataManager.player.GetPlayerID());
+		data.Add("RequestID", FollowStageList);
+		data.Add("PlayerID", DataManager.player.GetPlayerID());
 		WWWForm dataForm = new WWWForm();
 		dataForm.AddField("data", data.ToString());
 		Request.SendRequest(ServerIP, dataForm, FollowStageListCallBack, ErrorCallBack, callBack, errorCallBack);
@@ -367,12 +367,12 @@ public class NetworkManager : MonoBehaviour
 	public void SendChat(Action callBack, Action<short> errorCallBack, int ToPlayerID, string content, int ActionID = 0, int GiftID = 0 )
 	{
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)SendChatRequest);
-		data.Add("FromID", (double)DataManager.player.GetPlayerID());
-		data.Add("ToID", (double)ToPlayerID);
+		data.Add("RequestID", SendChatRequest);
+		data.Add("FromID", DataManager.player.GetPlayerID());
+		data.Add("ToID", ToPlayerID);
 		data.Add("Content", AppController.Instance.TransferString(content));
-		data.Add("ActionID", (double)ActionID);
-		data.Add("GiftID", (double)GiftID);
+		data.Add("ActionID", ActionID);
+		data.Add("GiftID", GiftID);
 		data.Add("HeadID", DataManager.player.GetHeadID() );
 		data.Add("Name", DataManager.player.GetNickname());
 
@@ -404,8 +404,8 @@ public class NetworkManager : MonoBehaviour
 	public void SendGetChat(Action callBack, Action<short> errorCallBack)
 	{
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)GetChatRequest);
-		data.Add("PlayerID", (double)DataManager.player.GetPlayerID());
+		data.Add("RequestID", GetChatRequest);
+		data.Add("PlayerID", DataManager.player.GetPlayerID());
 
 		WWWForm dataForm = new WWWForm();
 		dataForm.AddField("data", data.ToString());
@@ -484,10 +484,10 @@ public class NetworkManager : MonoBehaviour
 	public void SendSetPlayerCardRequest(Action callBack, Action<short> errorCallBack, string ID ,int i = 0)
 	{
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)CardRequest);
-		data.Add("PlayerID", (double)DataManager.player.GetPlayerID());
+		data.Add("RequestID", CardRequest);
+		data.Add("PlayerID", DataManager.player.GetPlayerID());
 		data.Add("IDList", ID);
-		data.Add("Banner", (double)i);
+		data.Add("Banner", i);
 
 		AppController.Instance.UserCardDataList.Clear();
 		AppController.Instance.CardModelList.Clear();
@@ -537,9 +537,9 @@ public class NetworkManager : MonoBehaviour
 	public void SendChatRoomMessageRequest(Action serviceCallBack , int RoomID)
     {
         JSONObject data = new JSONObject();
-        data.Add("RequestID", (double)ChatRoomMessageRequest);
-        data.Add("PlayerID", (double)DataManager.player.GetPlayerID());
-        data.Add("RoomID", (double)RoomID);
+        data.Add("RequestID", ChatRoomMessageRequest);
+        data.Add("PlayerID", DataManager.player.GetPlayerID());
+        data.Add("RoomID", RoomID);
         WWWForm dataForm = new WWWForm();
         dataForm.AddField("data", data.ToString());
         Request.SendRequest(ServerIP, dataForm, ChatRoomMessageCallBack, ErrorCallBack, serviceCallBack, tempErrorCallBack);
@@ -583,7 +583,7 @@ public class NetworkManager : MonoBehaviour
     public void SendSignin(string mobile, string password, Action serviceCallBack, Action<short> serviceErrorCallBack)
 	{
 		JSONObject request = new JSONObject();
-		request.Add("RequestID", (double)SigninRequest);
+		request.Add("RequestID", SigninRequest);
 		request.Add("Mobile", mobile);
 		request.Add("Password", password);
 		request.Add("DeviceToken", PlayerPrefs.HasKey("Token")? PlayerPrefs.GetString("Token") : string.Empty);
@@ -632,8 +632,8 @@ public class NetworkManager : MonoBehaviour
 	public void SubmitFeedback(string Feedback)
 	{
 		JSONObject request = new JSONObject();
-		request.Add("RequestID", (double)SendFeedback);
-		request.Add("PlayerID", (double)DataManager.player.GetPlayerID());
+		request.Add("RequestID", SendFeedback);
+		request.Add("PlayerID", DataManager.player.GetPlayerID());
 		request.Add("Text", Feedback);
 		WWWForm form = new WWWForm();
 		form.AddField("data", request.ToString());
@@ -644,11 +644,11 @@ public class NetworkManager : MonoBehaviour
 	public void SendReport(int ReportType ,int ReportID ,int ReportReason , Action callBack, Action<short> errorCallBack)
 	{
 		JSONObject request = new JSONObject();
-		request.Add("RequestID", (double)ReportRequest);
-		request.Add("PlayerID", (double)DataManager.player.GetPlayerID());
-		request.Add("ReportType", (double)ReportType);
-		request.Add("ReportID", (double)ReportID);
-		request.Add("ReportReason", (double)ReportReason);
+		request.Add("RequestID", ReportRequest);
+		request.Add("PlayerID", DataManager.player.GetPlayerID());
+		request.Add("ReportType", ReportType);
+		request.Add("ReportID", ReportID);
+		request.Add("ReportReason", ReportReason);
 		WWWForm form = new WWWForm();
 		form.AddField("data", request.ToString());
 
@@ -660,7 +660,7 @@ public class NetworkManager : MonoBehaviour
 	public void SendStageMember(string IDs, Action callBack, Action<short> errorCallBack)
 	{
 		JSONObject request = new JSONObject();
-		request.Add("RequestID", (double)StageMemberRequest);
+		request.Add("RequestID", StageMemberRequest);
 		request.Add("IDList", IDs);
 		WWWForm form = new WWWForm();
 		form.AddField("data", request.ToString());
@@ -725,7 +725,7 @@ public class NetworkManager : MonoBehaviour
 	{
 		string sign = PlayerPrefs.GetString("Mobile") + AddKey;
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)VcodeRequest);
+		data.Add("RequestID", VcodeRequest);
 		data.Add("Sign", AppController.GetMD5(sign));
 		data.Add("AreaCode", "+86");
 		data.Add("Mobile", PlayerPrefs.GetString("Mobile"));
@@ -759,14 +759,14 @@ public class NetworkManager : MonoBehaviour
 	{
 		string sign = PlayerPrefs.GetString("Mobile") + AddKey;
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)RegisterRequest);
+		data.Add("RequestID", RegisterRequest);
 		data.Add("Sign", AppController.GetMD5(sign));
 		data.Add("Mobile", PlayerPrefs.GetString("Mobile"));
 		data.Add("Password", PlayerPrefs.GetString("Password"));
-		data.Add("Gender", (double)DataManager.player.GetGender());
+		data.Add("Gender", DataManager.player.GetGender());
 		data.Add("Nickname", DataManager.player.GetNickname());
 		data.Add("HeadID", DataManager.player.GetHeadID());
-		data.Add("Channel", (double)AppController.CurrentChannel);
+		data.Add("Channel", AppController.CurrentChannel);
 		data.Add("DeviceToken", PlayerPrefs.HasKey("Token") ? PlayerPrefs.GetString("Token") : string.Empty);
 		Birth Bir = DataManager.player.GetBirthday();
 		data.Add("Birthday", Bir.Year + "-" + Bir.Month + "-" + Bir.Day);
@@ -782,8 +782,8 @@ public class NetworkManager : MonoBehaviour
 	{
 		string key = (Platform == 1 ? "QQ" : "WeChat");
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)Check3rdLoginRequest);
-		data.Add("Platform", (double)Platform);
+		data.Add("RequestID", Check3rdLoginRequest);
+		data.Add("Platform", Platform);
 		data.Add("Platform_id", PlayerPrefs.GetString(key));
 
 		WWWForm dataForm = new WWWForm();
@@ -795,13 +795,13 @@ public class NetworkManager : MonoBehaviour
 	{
 		string key = (Platform == 1 ? "QQ" : "WeChat");
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)Reg3rdLoginRequest);
-		data.Add("Platform", (double)Platform);
+		data.Add("RequestID", Reg3rdLoginRequest);
+		data.Add("Platform", Platform);
 		data.Add("Platform_id", PlayerPrefs.GetString(key));
-		data.Add("Gender", (double)DataManager.player.GetGender());
+		data.Add("Gender", DataManager.player.GetGender());
 		data.Add("Nickname", DataManager.player.GetNickname());
 		data.Add("HeadID", DataManager.player.GetHeadID());
-		data.Add("Channel", (double)AppController.CurrentChannel);
+		data.Add("Channel", AppController.CurrentChannel);
 		data.Add("DeviceToken", PlayerPrefs.HasKey("Token") ? PlayerPrefs.GetString("Token") : string.Empty);
 		Birth Bir = DataManager.player.GetBirthday();
 		data.Add("Birthday", Bir.Year + "-" + Bir.Month + "-" + Bir.Day);
@@ -814,8 +814,8 @@ public class NetworkManager : MonoBehaviour
 	{
 		string key = (Platform == 1 ? "QQ" : "WeChat");
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)Login3rdLoginRequest);
-		data.Add("Platform", (double)Platform);
+		data.Add("RequestID", Login3rdLoginRequest);
+		data.Add("Platform", Platform);
 		data.Add("Platform_id", PlayerPrefs.GetString(key));
 
 		WWWForm dataForm = new WWWForm();
@@ -848,10 +848,10 @@ public class NetworkManager : MonoBehaviour
 	public void SendFollow(Action callBack, Action<short> errorCallBack, int PlayerID ,  int Action = 0)
 	{
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)FollowRequest);
-		data.Add("PlayerID", (double)DataManager.player.GetPlayerID());
-		data.Add("FollowID", (double)PlayerID);
-		data.Add("Action", (double)Action);
+		data.Add("RequestID", FollowRequest);
+		data.Add("PlayerID", DataManager.player.GetPlayerID());
+		data.Add("FollowID", PlayerID);
+		data.Add("Action", Action);
 		WWWForm dataForm = new WWWForm();
 		dataForm.AddField("data", data.ToString());
 		Request.SendRequest(ServerIP, dataForm, FollowCallBack, ErrorCallBack, callBack, errorCallBack);
@@ -873,8 +873,8 @@ public class NetworkManager : MonoBehaviour
 	{
 		isGetFans = false;
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)FansRequest);
-		data.Add("PlayerID", (double)DataManager.player.GetPlayerID());
+		data.Add("RequestID", FansRequest);
+		data.Add("PlayerID", DataManager.player.GetPlayerID());
 		WWWForm dataForm = new WWWForm();
 		dataForm.AddField("data", data.ToString());
 		Request.SendRequest(ServerIP, dataForm, FansCallBack, ErrorCallBack, callBack, errorCallBack);
@@ -969,8 +969,8 @@ public class NetworkManager : MonoBehaviour
 	public void SendPlayerInfo(Action callBack, Action<short> errorCallBack)
 	{
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)UpdatePlayerInfoRequest);
-		data.Add("PlayerID", (double)DataManager.player.GetPlayerID());
+		data.Add("RequestID", UpdatePlayerInfoRequest);
+		data.Add("PlayerID", DataManager.player.GetPlayerID());
 		data.Add("Nickname", DataManager.player.GetNickname());
 		data.Add("Birthday", DataManager.player.GetBirthday().Year + "-" + DataManager.player.GetBirthday().Month + "-" + DataManager.player.GetBirthday().Day);
 		data.Add("Location", DataManager.player.GetLocation());
@@ -984,7 +984,7 @@ public class NetworkManager : MonoBehaviour
 	public void SendGetForgotPwdVCode(string Mobile, Action callBack, Action<short> errorCallBack)
 	{
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)GetForgotPwdVcode);
+		data.Add("RequestID", GetForgotPwdVcode);
 		data.Add("Mobile", Mobile);
 
 		WWWForm dataForm = new WWWForm();
@@ -995,7 +995,7 @@ public class NetworkManager : MonoBehaviour
 	public void SendSetNewPwd(string Mobile, string NewPwd, Action callBack, Action<short> errorCallBack)
 	{
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)SubmitSetNewPwd);
+		data.Add("RequestID", SubmitSetNewPwd);
 		data.Add("Mobile", Mobile);
 		data.Add("NewPass", NewPwd);
 
@@ -1017,8 +1017,8 @@ public class NetworkManager : MonoBehaviour
 	public void SendSetNewName(string NickName, Action callBack, Action<short> errorCallBack)
 	{
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)SubmitNewNickName);
-		data.Add("PlayerID", (double)DataManager.player.GetPlayerID());
+		data.Add("RequestID", SubmitNewNickName);
+		data.Add("PlayerID", DataManager.player.GetPlayerID());
 		data.Add("NewName", NickName);
 
 		WWWForm dataForm = new WWWForm();
@@ -1048,8 +1048,8 @@ public class NetworkManager : MonoBehaviour
 		}
 
 		JSONObject request = new JSONObject();
-		request.Add("RequestID", (double)BuyRequest);
-		request.Add("PlayerID", (double)DataManager.player.GetPlayerID());
+		request.Add("RequestID", BuyRequest);
+		request.Add("PlayerID", DataManager.player.GetPlayerID());
 		request.Add("BuyItems", BuyItems);
 
 		WWWForm form = new WWWForm();
@@ -1073,20 +1073,20 @@ public class NetworkManager : MonoBehaviour
 	public void SendSaveAvatar()
 	{
 		JSONObject avatar = new JSONObject();
-		avatar.Add("Face", (double)DataManager.player.GetAvatarID(ItemType.Face.ToString()));
-		avatar.Add("Hair", (double)DataManager.player.GetAvatarID(ItemType.Hair.ToString()));
-		avatar.Add("Mustache", (double)DataManager.player.GetAvatarID(ItemType.Mustache.ToString()));
-		avatar.Add("Hat", (double)DataManager.player.GetAvatarID(ItemType.Hat.ToString()));
-		avatar.Add("Glasses", (double)DataManager.player.GetAvatarID(ItemType.Glasses.ToString()));
-		avatar.Add("Clothes", (double)DataManager.player.GetAvatarID(ItemType.Clothes.ToString()));
-		avatar.Add("Pants", (double)DataManager.player.GetAvatarID(ItemType.Pants.ToString()));
-		avatar.Add("Dress", (double)DataManager.player.GetAvatarID(ItemType.Dress.ToString()));
-		avatar.Add("Suit", (double)DataManager.player.GetAvatarID(ItemType.Suit.ToString()));
-		avatar.Add("Idle", (double)DataManager.player.GetAvatarID(ItemType.Action.ToString()));
+		avatar.Add("Face", DataManager.player.GetAvatarID(ItemType.Face.ToString()));
+		avatar.Add("Hair", DataManager.player.GetAvatarID(ItemType.Hair.ToString()));
+		avatar.Add("Mustache", DataManager.player.GetAvatarID(ItemType.Mustache.ToString()));
+		avatar.Add("Hat", DataManager.player.GetAvatarID(ItemType.Hat.ToString()));
+		avatar.Add("Glasses", DataManager.player.GetAvatarID(ItemType.Glasses.ToString()));
+		avatar.Add("Clothes", DataManager.player.GetAvatarID(ItemType.Clothes.ToString()));
+		avatar.Add("Pants", DataManager.player.GetAvatarID(ItemType.Pants.ToString()));
+		avatar.Add("Dress", DataManager.player.GetAvatarID(ItemType.Dress.ToString()));
+		avatar.Add("Suit", DataManager.player.GetAvatarID(ItemType.Suit.ToString()));
+		avatar.Add("Idle", DataManager.player.GetAvatarID(ItemType.Action.ToString()));
 
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)SaveAvatarRequest);
-		data.Add("PlayerID", (double)DataManager.player.GetPlayerID());
+		data.Add("RequestID", SaveAvatarRequest);
+		data.Add("PlayerID", DataManager.player.GetPlayerID());
 		data.Add("Avatar", avatar);
 
 		WWWForm dataForm = new WWWForm();
@@ -1100,7 +1100,7 @@ public class NetworkManager : MonoBehaviour
 	{
 		string sign = PlayerPrefs.GetString("Mobile") + AddKey;
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)BindPhoneVCodeRequest);
+		data.Add("RequestID", BindPhoneVCodeRequest);
 		data.Add("Sign", AppController.GetMD5(sign));
 		data.Add("AreaCode", "+86");
 		data.Add("Mobile", PlayerPrefs.GetString("Mobile"));
@@ -1113,8 +1113,8 @@ public class NetworkManager : MonoBehaviour
 	public void SendBindPhoneRequest(string Pwd ,Action callBack, Action<short> errorCallBack)
 	{
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)BindPhoneRequest);
-		data.Add("PlayerID", (double)DataManager.player.GetPlayerID());
+		data.Add("RequestID", BindPhoneRequest);
+		data.Add("PlayerID", DataManager.player.GetPlayerID());
 		data.Add("AreaCode", "+86");
 		data.Add("Mobile", PlayerPrefs.GetString("Mobile"));
 		data.Add("Password", Pwd);
@@ -1128,9 +1128,9 @@ public class NetworkManager : MonoBehaviour
 	{
 		string key = (Platform == 1 ? "QQ" : "WeChat");
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)BindThirdPartyAccount);
-		data.Add("PlayerID", (double)DataManager.player.GetPlayerID());
-		data.Add("Platform", (double)Platform);
+		data.Add("RequestID", BindThirdPartyAccount);
+		data.Add("PlayerID", DataManager.player.GetPlayerID());
+		data.Add("Platform", Platform);
 		data.Add("Platform_id", PlayerPrefs.GetString(key));
 
 		WWWForm dataForm = new WWWForm();
@@ -1145,10 +1145,10 @@ public class NetworkManager : MonoBehaviour
 	{
 		DataManager.player.SetCart(ItemID, Quantity, Type);
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)SaveCartRequest);
-		data.Add("PlayerID", (double)DataManager.player.GetPlayerID());
-		data.Add("ItemID", (double)ItemID);
-		data.Add("ItemNum", (double)Quantity);
+		data.Add("RequestID", SaveCartRequest);
+		data.Add("PlayerID", DataManager.player.GetPlayerID());
+		data.Add("ItemID", ItemID);
+		data.Add("ItemNum", Quantity);
 		data.Add("ShopType", Type.ToString());
 
 		WWWForm dataForm = new WWWForm();
@@ -1159,8 +1159,8 @@ public class NetworkManager : MonoBehaviour
 	public void SendGetMoney(Action callBack, Action<short> errorCallBack)
 	{
 		JSONObject data = new JSONObject();
-		data.Add("RequestID", (double)GetMoney);
-		data.Add("PlayerID", (double)DataManager.player.GetPlayerID());
+		data.Add("RequestID", GetMoney);
+		data.Add("PlayerID", DataManager.player.GetPlayerID());
 
 		WWWForm dataForm = new WWWForm();
 		dataForm.AddField("data", data.ToString());
