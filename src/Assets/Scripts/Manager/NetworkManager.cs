@@ -87,8 +87,8 @@ public class NetworkManager : MonoBehaviour
 		if (!RequestSuccess(response, errorCallBack))
 			return;
 		
-		int FlC = 0;
-		int BCl = 0;
+		int followCount = 0;
+		int blackCount = 0;
 		int pos = 0;
 		AppController.Instance._FollowList.Clear();
 		AppController.Instance._BlackList.Clear();
@@ -120,64 +120,64 @@ public class NetworkManager : MonoBehaviour
 				tmpPlayer.SetAvatar(ItemType.Suit.ToString(), int.Parse(item.GetString("AVATAR_SUIT")));
 				tmpPlayer.SetAvatar(ItemType.Action.ToString(), int.Parse(item.GetString("AVATAR_IDLE")));
 
-				UserCardData tmp = new UserCardData();
+				UserCardData card = new UserCardData();
 
 				string FollowState = item.GetString("FollowStatus");
 				switch (FollowState)
 				{
 					case "beFollowed":
-						tmp._FollowStatus = FollowStatus.beFollowed;
+						card._FollowStatus = FollowStatus.beFollowed;
 						break;
 					case "Followed":
-						tmp._FollowStatus = FollowStatus.Followed;
+						card._FollowStatus = FollowStatus.Followed;
 						break;
 					case "MutualFollow":
-						tmp._FollowStatus = FollowStatus.MutualFollow;
+						card._FollowStatus = FollowStatus.MutualFollow;
 						break;
 					case "UnFollow":
-						tmp._FollowStatus = FollowStatus.UnFollow;
+						card._FollowStatus = FollowStatus.UnFollow;
 						break;
 					case "Black":
-						tmp._FollowStatus = FollowStatus.Black;
+						card._FollowStatus = FollowStatus.Black;
 						break;
 				}
-				tmp.player = tmpPlayer;
+				card.player = tmpPlayer;
 				switch (ListType)
 				{
 					case 1:
-						if (tmp._FollowStatus == FollowStatus.Black) {
-							BCl ++;
+						if (card._FollowStatus == FollowStatus.Black) {
+							blackCount ++;
 							continue;
 						} else {
-							tmp.Count = this.tmp + i - BCl;
-							AppController.Instance.UserCardDataList.Add(tmp);
+							card.Count = this.tmp + i - blackCount;
+							AppController.Instance.UserCardDataList.Add(card);
 						}
 						break;
 					case 2:
 					switch (FollowState)
 						{
 							case "Black":
-								AppController.Instance._BlackList.Add(tmp);
-								tmp.Count = pos;
+								AppController.Instance._BlackList.Add(card);
+								card.Count = pos;
 								pos++;
 								break;
 							default:
-								AppController.Instance._FollowList.Add(tmp);
-								tmp.Count = FlC;
-								FlC++;
+								AppController.Instance._FollowList.Add(card);
+								card.Count = followCount;
+								followCount++;
 								break;
 						}
 						break;
 					case 3:
-						AppController.Instance.ChatPlayer = tmp;
+						AppController.Instance.ChatPlayer = card;
 						break;
 					case 4:
 						AppController.Instance.StagePlayerCard.Clear();
-						AppController.Instance.StagePlayerCard.Add(tmp);
+						AppController.Instance.StagePlayerCard.Add(card);
 						break;
 					case 5:
 						AppController.Instance.StageMembersCard.Clear();
-						AppController.Instance.StageMembersCard.Add(tmp);
+						AppController.Instance.StageMembersCard.Add(card);
 						break;
 				}
 			}
@@ -259,32 +259,32 @@ public class NetworkManager : MonoBehaviour
 			tmpPlayer.SetAvatar(ItemType.Suit.ToString(), int.Parse(item.GetString("AVATAR_SUIT")));
 			tmpPlayer.SetAvatar(ItemType.Action.ToString(), int.Parse(item.GetString("AVATAR_IDLE")));
 
-			UserCardData tmp = new UserCardData();
+			UserCardData card = new UserCardData();
 
 			string FollowState = item.GetString("FollowStatus");
 			switch (FollowState)
 			{
 				case "beFollowed":
-					tmp._FollowStatus = FollowStatus.beFollowed;
+					card._FollowStatus = FollowStatus.beFollowed;
 					break;
 				case "Followed":
-					tmp._FollowStatus = FollowStatus.Followed;
+					card._FollowStatus = FollowStatus.Followed;
 					break;
 				case "MutualFollow":
-					tmp._FollowStatus = FollowStatus.MutualFollow;
+					card._FollowStatus = FollowStatus.MutualFollow;
 					break;
 				case "UnFollow":
-					tmp._FollowStatus = FollowStatus.UnFollow;
+					card._FollowStatus = FollowStatus.UnFollow;
 					break;
 				case "Black":
-					tmp._FollowStatus = FollowStatus.Black;
+					card._FollowStatus = FollowStatus.Black;
 					break;
 			}
 
-			tmp.Count = i;
-			tmp.player = tmpPlayer;
-			if (tmp._FollowStatus != FollowStatus.Black) {
-				AppController.Instance.SearchResultList.Add(tmp);
+			card.Count = i;
+			card.player = tmpPlayer;
+			if (card._FollowStatus != FollowStatus.Black) {
+				AppController.Instance.SearchResultList.Add(card);
 			}
 		}
 
