@@ -481,13 +481,13 @@ public class NetworkManager : MonoBehaviour
 	#endregion
 
 	#region Follow
-	public void SendSetPlayerCardRequest(Action callBack, Action<short> errorCallBack, string ID ,int i = 0)
+	public void SendSetPlayerCardRequest(Action callBack, Action<short> errorCallBack, string ID ,int banner = 0)
 	{
 		JSONObject data = new JSONObject();
 		data.Add("RequestID", CardRequest);
 		data.Add("PlayerID", DataManager.player.GetPlayerID());
 		data.Add("IDList", ID);
-		data.Add("Banner", i);
+		data.Add("Banner", banner);
 
 		AppController.Instance.UserCardDataList.Clear();
 		AppController.Instance.CardModelList.Clear();
@@ -550,12 +550,12 @@ public class NetworkManager : MonoBehaviour
         Debug.LogError("Error: " + errorcode);
     }
 
-    void ChatRoomMessageCallBack(string dataStr, Action CallBack, Action<short> ErrorCallBack)
+    void ChatRoomMessageCallBack(string dataStr, Action callBack, Action<short> errorCallBack)
     {
         TempChatList.Clear();
 
         JSONObject response = JSONObject.Parse(dataStr);
-        if (!RequestSuccess(response, ErrorCallBack))
+        if (!RequestSuccess(response, errorCallBack))
             return;
 
         JSONArray array = response.GetArray("RoomChat");
@@ -573,8 +573,8 @@ public class NetworkManager : MonoBehaviour
 
             TempChatList.Add(tmp);
         }
-        if (CallBack != null)
-            CallBack();
+        if (callBack != null)
+            callBack();
     }
 
     #endregion
@@ -831,8 +831,8 @@ public class NetworkManager : MonoBehaviour
 			return;
 		if (response.ContainsKey("Success"))
 		{
-			short Success = (short)response.GetNumber("Success");
-			if(Success != 1)
+			short success = (short)response.GetNumber("Success");
+			if(success != 1)
 			{
 				errorCallBack (errorCode);
 				return;
