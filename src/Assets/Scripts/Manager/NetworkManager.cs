@@ -614,11 +614,11 @@ public class NetworkManager : MonoBehaviour
 	{
 		switch (CmdId)
 		{
-			case 2005:
+			case TCPManager.PushMessagesResponse:
 				Debug.Log("拉取个人消息");
 				SendGetChat(null, null);
 				break;
-			case 2006:
+			case TCPManager.PushSystemMessagesResponse:
 				Debug.Log("拉取系统消息");
 				SendGetChat(null, null);
 				break;
