@@ -888,12 +888,12 @@ public class NetworkManager : MonoBehaviour
 		AppController.Instance.FollowList.Clear();
 		AppController.Instance.FansList.Clear();
 		AppController.Instance.BlackList.Clear();
-		JSONArray Flarray = response.GetArray("Follow");
-		JSONArray Fsarray = response.GetArray("Fans");
-		JSONArray Blarray = response.GetArray("Black");
-		for (int i = 0; i < Flarray.Length; i++)
+		JSONArray followArray = response.GetArray("Follow");
+		JSONArray fansArray = response.GetArray("Fans");
+		JSONArray blackArray = response.GetArray("Black");
+		for (int i = 0; i < followArray.Length; i++)
 		{
-			JSONObject item = Flarray[i].Obj;
+			JSONObject item = followArray[i].Obj;
 			FollowInfo tempInfo = new FollowInfo
 			{
 				Gender = int.Parse(item.GetString("Gender")),
@@ -915,9 +915,9 @@ public class NetworkManager : MonoBehaviour
 					break;
 			}
 		}
-		for (int i = 0; i < Fsarray.Length; i++)
+		for (int i = 0; i < fansArray.Length; i++)
 		{
-			JSONObject item = Fsarray[i].Obj;
+			JSONObject item = fansArray[i].Obj;
 			FollowInfo tempInfo = new FollowInfo
 			{
 				Gender = int.Parse(item.GetString("Gender")),
@@ -939,9 +939,9 @@ public class NetworkManager : MonoBehaviour
 					break;
 			}
 		}
-		for (int i = 0; i < Blarray.Length; i++)
+		for (int i = 0; i < blackArray.Length; i++)
 		{
-			JSONObject item = Blarray[i].Obj;
+			JSONObject item = blackArray[i].Obj;
 			FollowInfo tempInfo = new FollowInfo
 			{
 				Gender = int.Parse(item.GetString("Gender")),
