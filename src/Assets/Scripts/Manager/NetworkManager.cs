@@ -1040,11 +1040,10 @@ public class NetworkManager : MonoBehaviour
 		JSONArray BuyItems = new JSONArray();
 		foreach (var item in CartDic.Values)
 		{
-			JSONObject i = new JSONObject();
-			i.Add("ItemID", item.ID);
-			i.Add("Quantity", item.Quantity);
-			JSONObject data = i;
-			BuyItems.Add(data);
+			JSONObject buyItem = new JSONObject();
+			buyItem.Add("ItemID", item.ID);
+			buyItem.Add("Quantity", item.Quantity);
+			BuyItems.Add(buyItem);
 		}
 
 		JSONObject request = new JSONObject();
