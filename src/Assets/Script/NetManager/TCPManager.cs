@@ -83,11 +83,11 @@ public class TCPManager : MonoBehaviour
         {
             if (m_TaskList.Count > 0)
             {
-                int a = m_TaskList[0];
+                int cmd = m_TaskList[0];
                 m_TaskList.RemoveAt(0);
                 if (mTcpCallback != null)
                 {
-                    mTcpCallback(a);
+                    mTcpCallback(cmd);
                 }
             }
 
