@@ -261,9 +261,9 @@ public class TCPManager : MonoBehaviour
         
         //发送数据
         byte[] SendData = new byte[DataLength + 6];
-        Int16 messageID = IPAddress.HostToNetworkOrder((Int16)TCPVersions);
-        byte[] bmessageID = BitConverter.GetBytes(messageID);
-        bmessageID.CopyTo(SendData, 0);
+        Int16 version = IPAddress.HostToNetworkOrder(TCPVersions);
+        byte[] bversion = BitConverter.GetBytes(version);
+        bversion.CopyTo(SendData, 0);
 
         Int16 cmdID = IPAddress.HostToNetworkOrder(RequestID);
         byte[] bcmdID = BitConverter.GetBytes(cmdID);
@@ -300,8 +300,8 @@ public class TCPManager : MonoBehaviour
         int Offset = 0;
         while (bytelen >= Offset + 6)
         {
-            Int16 messageID = BitConverter.ToInt16(bytes, Offset);
-            messageID = IPAddress.NetworkToHostOrder(messageID);
+            Int16 version = BitConverter.ToInt16(bytes, Offset);
+            version = IPAddress.NetworkToHostOrder(version);
             Offset += 2;
             Int16 cmdld = BitConverter.ToInt16(bytes, Offset);
             cmdld = IPAddress.NetworkToHostOrder(cmdld);
@@ -317,10 +317,10 @@ public class TCPManager : MonoBehaviour
             }
             Offset += 2;
 
-            Debug.Log("接收到的包体长度：" + datalen + "， 命令编号是" + cmdld +", 版本号是 = "+messageID+"," + "包体内容：");
+            Debug.Log("接收到的包体长度：" + datalen + "， 命令编号是" + cmdld +", 版本号是 = "+version+"," + "包体内容：");
 
             BaseResponse recBase = new BaseResponse();
-            recBase.SetVersion(messageID);
+            recBase.SetVersion(version);
             recBase.SetCmdld(cmdld);
             recBase.SetDataLen(datalen);
             switch (recBase.BackCmdld)
