@@ -282,9 +282,9 @@ public class TCPManager : MonoBehaviour
         Socket socket = mSocket;
         if (socket != null && socket.Connected )
         { 
-            IAsyncResult IAsyncResult =  socket.BeginSend(SendData, 0, SendData.Length, SocketFlags.None, MyCallBack, socket);
-            bool s = IAsyncResult.AsyncWaitHandle.WaitOne(5000, true);
-            if (!s)
+            IAsyncResult ar = socket.BeginSend(SendData, 0, SendData.Length, SocketFlags.None, MyCallBack, socket);
+            bool success = ar.AsyncWaitHandle.WaitOne(5000, true);
+            if (!success)
             {
                 socket.Close();
                 Debug.Log("Send Time Out");
