@@ -381,8 +381,7 @@ public class TCPManager : MonoBehaviour
         for (int i = 0; i < Hash.Length; i++)
             s += Hash[i].ToString("x2");
 
-        byte[] chInput = Encoding.ASCII.GetBytes(s);
-        return chInput;
+        return Encoding.ASCII.GetBytes(s);
     }
 
     void SendLogin(byte[] data)
