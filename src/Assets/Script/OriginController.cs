@@ -126,8 +126,7 @@ public class OriginController : MonoBehaviour {
 
     public void sendpath(string Path)
     {
-        string ss = Path;
-        UICamera.mainCamera.GetComponent<ShareController>().OneKeyShare(ss, ShareType);
+        UICamera.mainCamera.GetComponent<ShareController>().OneKeyShare(Path, ShareType);
     }
 
 	void recvMessage(string str)
