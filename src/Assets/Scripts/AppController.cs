@@ -90,15 +90,15 @@ public class AppController : MonoBehaviour
     }
 
     #region 场景切换
-    //b1 = 播放过场动画, b2 = 过场等待贴图加载完成
-    public static void LoadLevel(string name, bool b1 = false, bool b2 = false)
+    //playTransition = 播放过场动画, waitForTex = 过场等待贴图加载完成
+    public static void LoadLevel(string name, bool playTransition = false, bool waitForTex = false)
     {
         LastLevelName = Application.loadedLevelName;
         NextLevelName = name;
-        if (b1 && Instance != null && Instance.TransitionPrefab != null)
+        if (playTransition && Instance != null && Instance.TransitionPrefab != null)
         {
-            TransitionController.waitForTex = b2;
-            if (b2)
+            TransitionController.waitForTex = waitForTex;
+            if (waitForTex)
             {
                 Instance.TexLoaded = false;
             }
