@@ -37,7 +37,7 @@ public class ChatRoomManager : MonoBehaviour
     System.Action<short> m_errorCallBack;
     RoomCallback mCallback;
 
-    bool callBack = false;
+    bool bCallBack = false;
     System.Action TurnCallBack;
     System.Action<int,int, Dictionary<string,int>,short> ChangeCallBack;
     System.Action<ChatMessage> ChatPushCallBack; 
@@ -97,9 +97,9 @@ public class ChatRoomManager : MonoBehaviour
 
     void FixedUpdate()
     {
-        if (callBack)
+        if (bCallBack)
         {
-            callBack = false;
+            bCallBack = false;
             if (m_callBack != null)
             {
                 m_callBack();
@@ -637,7 +637,7 @@ public class ChatRoomManager : MonoBehaviour
     }
     void CheckCallBack()
     {
-        callBack = true;
+        bCallBack = true;
     }
     #endregion
 
