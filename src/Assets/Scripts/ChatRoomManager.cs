@@ -371,13 +371,13 @@ public class ChatRoomManager : MonoBehaviour
         byte[] tmp_vesion = BitConverter.GetBytes(version);
         tmp_vesion.CopyTo(package, 0);
 
-        short backend = IPAddress.HostToNetworkOrder(RequestID);
-        byte[] tmp_backend = BitConverter.GetBytes(backend);
-        tmp_backend.CopyTo(package, 2);
+        short cmdID = IPAddress.HostToNetworkOrder(RequestID);
+        byte[] tmp_cmdID = BitConverter.GetBytes(cmdID);
+        tmp_cmdID.CopyTo(package, 2);
 
         short DataLen = IPAddress.HostToNetworkOrder(datalen);
-        byte[] dataLen = BitConverter.GetBytes(DataLen);
-        dataLen.CopyTo(package, 4);
+        byte[] tmp_dataLen = BitConverter.GetBytes(DataLen);
+        tmp_dataLen.CopyTo(package, 4);
 
         if (datalen > 0)
         {
