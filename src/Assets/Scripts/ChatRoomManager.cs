@@ -516,10 +516,10 @@ public class ChatRoomManager : MonoBehaviour
         }
 
 
-        int result2 = bytelen - offset;
-        Array.Copy(receiveBuffer, offset, receiveBuffer, 0, result2);
+        int remaining = bytelen - offset;
+        Array.Copy(receiveBuffer, offset, receiveBuffer, 0, remaining);
      
-        return result2;
+        return remaining;
     }
 
     /// <summary>
