@@ -978,7 +978,7 @@ public class ChatRoomManager : MonoBehaviour
     {
         short count = (short)ToPlayerID.Count;
         byte[] list = new byte[count * 4 + 2];
-        short tmp = IPAddress.HostToNetworkOrder((short)count);
+        short tmp = IPAddress.HostToNetworkOrder(count);
         byte[] count_bytes = BitConverter.GetBytes(tmp);
         count_bytes.CopyTo(list, 0);
         for (int i = 0; i < count; i++)
