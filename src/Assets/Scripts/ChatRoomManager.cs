@@ -1021,14 +1021,14 @@ public class ChatRoomManager : MonoBehaviour
     void ReceivePlayerID(int PlayerID, bool bEnter)
     {
         //非自己发送的进入/离开指令
-        bool IsExit = StageSettingCtrl.StageMembers.Contains(PlayerID);
-        Debug.Log(IsExit.ToString() + PlayerID);
-        if (!bEnter&&IsExit)
+        bool IsMember = StageSettingCtrl.StageMembers.Contains(PlayerID);
+        Debug.Log(IsMember.ToString() + PlayerID);
+        if (!bEnter&&IsMember)
         {
             StageSettingCtrl.StageMembers.Remove(PlayerID);
             Debug.Log("Remove" + PlayerID);
         }
-        else if (bEnter && !IsExit)
+        else if (bEnter && !IsMember)
         {
             if (PlayerID != DataManager.player.GetPlayerID())
             {
