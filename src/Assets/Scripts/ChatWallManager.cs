@@ -222,10 +222,10 @@ public class ChatWallManager : MonoBehaviour {
         }
     }
    
-    private void Paser(byte[] bytes, int i)
+    private void Paser(byte[] bytes, int length)
     {
-        char[] chars = new char[RevDecoder.GetCharCount(bytes, 0, i)];
-        RevDecoder.GetChars(bytes, 0, i, chars, 0);
+        char[] chars = new char[RevDecoder.GetCharCount(bytes, 0, length)];
+        RevDecoder.GetChars(bytes, 0, length, chars, 0);
         ReturnString = new string(chars);
         Debug.Log("收到 ：" + ReturnString);
         if (isLogin)
