@@ -37,7 +37,7 @@ public class ChatRoomManager : MonoBehaviour
     System.Action<short> m_errorCallBack;
     RoomCallback mCallback;
 
-    bool callBack = false;
+    bool bCallBack = false;
     System.Action TurnCallBack;
     System.Action<int,int, Dictionary<string,int>,short> ChangeCallBack;
     System.Action<ChatMessage> ChatPushCallBack; 
@@ -97,9 +97,9 @@ public class ChatRoomManager : MonoBehaviour
 
     void FixedUpdate()
     {
-        if (callBack)
+        if (bCallBack)
         {
-            callBack = false;
+            bCallBack = false;
             if (m_callBack != null)
             {
                 m_callBack();
@@ -371,13 +371,13 @@ public class ChatRoomManager : MonoBehaviour
         byte[] tmp_vesion = BitConverter.GetBytes(version);
         tmp_vesion.CopyTo(package, 0);
 
-        short backend = IPAddress.HostToNetworkOrder(RequestID);
-        byte[] tmp_backend = BitConverter.GetBytes(backend);
-        tmp_backend.CopyTo(package, 2);
+        short cmdID = IPAddress.HostToNetworkOrder(RequestID);
+        byte[] tmp_cmdID = BitConverter.GetBytes(cmdID);
+        tmp_cmdID.CopyTo(package, 2);
 
         short DataLen = IPAddress.HostToNetworkOrder(datalen);
-        byte[] dataLen = BitConverter.GetBytes(DataLen);
-        dataLen.CopyTo(package, 4);
+        byte[] tmp_dataLen = BitConverter.GetBytes(DataLen);
+        tmp_dataLen.CopyTo(package, 4);
 
         if (datalen > 0)
         {
@@ -516,10 +516,10 @@ public class ChatRoomManager : MonoBehaviour
         }
 
 
-        int result2 = bytelen - offset;
-        Array.Copy(receiveBuffer, offset, receiveBuffer, 0, result2);
+        int remaining = bytelen - offset;
+        Array.Copy(receiveBuffer, offset, receiveBuffer, 0, remaining);
      
-        return result2;
+        return remaining;
     }
 
     /// <summary>
@@ -637,7 +637,7 @@ public class ChatRoomManager : MonoBehaviour
     }
     void CheckCallBack()
     {
-        callBack = true;
+        bCallBack = true;
     }
     #endregion
 
@@ -978,7 +978,7 @@ public class ChatRoomManager : MonoBehaviour
     {
         short count = (short)ToPlayerID.Count;
         byte[] list = new byte[count * 4 + 2];
-        short tmp = IPAddress.HostToNetworkOrder((short)count);
+        short tmp = IPAddress.HostToNetworkOrder(count);
         byte[] count_bytes = BitConverter.GetBytes(tmp);
         count_bytes.CopyTo(list, 0);
         for (int i = 0; i < count; i++)
@@ -1021,14 +1021,14 @@ public class ChatRoomManager : MonoBehaviour
     void ReceivePlayerID(int PlayerID, bool bEnter)
     {
         //非自己发送的进入/离开指令
-        bool IsExit = StageSettingCtrl.StageMembers.Contains(PlayerID);
-        Debug.Log(IsExit.ToString() + PlayerID);
-        if (!bEnter&&IsExit)
+        bool IsMember = StageSettingCtrl.StageMembers.Contains(PlayerID);
+        Debug.Log(IsMember.ToString() + PlayerID);
+        if (!bEnter&&IsMember)
         {
             StageSettingCtrl.StageMembers.Remove(PlayerID);
             Debug.Log("Remove" + PlayerID);
         }
-        else if (bEnter && !IsExit)
+        else if (bEnter && !IsMember)
         {
             if (PlayerID != DataManager.player.GetPlayerID())
             {

@@ -83,11 +83,11 @@ public class TCPManager : MonoBehaviour
         {
             if (m_TaskList.Count > 0)
             {
-                int a = m_TaskList[0];
+                int cmd = m_TaskList[0];
                 m_TaskList.RemoveAt(0);
                 if (mTcpCallback != null)
                 {
-                    mTcpCallback(a);
+                    mTcpCallback(cmd);
                 }
             }
 
@@ -261,9 +261,9 @@ public class TCPManager : MonoBehaviour
         
         //发送数据
         byte[] SendData = new byte[DataLength + 6];
-        Int16 messageID = IPAddress.HostToNetworkOrder((Int16)TCPVersions);
-        byte[] bmessageID = BitConverter.GetBytes(messageID);
-        bmessageID.CopyTo(SendData, 0);
+        Int16 version = IPAddress.HostToNetworkOrder(TCPVersions);
+        byte[] bversion = BitConverter.GetBytes(version);
+        bversion.CopyTo(SendData, 0);
 
         Int16 cmdID = IPAddress.HostToNetworkOrder(RequestID);
         byte[] bcmdID = BitConverter.GetBytes(cmdID);
@@ -282,9 +282,9 @@ public class TCPManager : MonoBehaviour
         Socket socket = mSocket;
         if (socket != null && socket.Connected )
         { 
-            IAsyncResult IAsyncResult =  socket.BeginSend(SendData, 0, SendData.Length, SocketFlags.None, MyCallBack, socket);
-            bool s = IAsyncResult.AsyncWaitHandle.WaitOne(5000, true);
-            if (!s)
+            IAsyncResult ar = socket.BeginSend(SendData, 0, SendData.Length, SocketFlags.None, MyCallBack, socket);
+            bool success = ar.AsyncWaitHandle.WaitOne(5000, true);
+            if (!success)
             {
                 socket.Close();
                 Debug.Log("Send Time Out");
@@ -300,8 +300,8 @@ public class TCPManager : MonoBehaviour
         int Offset = 0;
         while (bytelen >= Offset + 6)
         {
-            Int16 messageID = BitConverter.ToInt16(bytes, Offset);
-            messageID = IPAddress.NetworkToHostOrder(messageID);
+            Int16 version = BitConverter.ToInt16(bytes, Offset);
+            version = IPAddress.NetworkToHostOrder(version);
             Offset += 2;
             Int16 cmdld = BitConverter.ToInt16(bytes, Offset);
             cmdld = IPAddress.NetworkToHostOrder(cmdld);
@@ -317,10 +317,10 @@ public class TCPManager : MonoBehaviour
             }
             Offset += 2;
 
-            Debug.Log("接收到的包体长度：" + datalen + "， 命令编号是" + cmdld +", 版本号是 = "+messageID+"," + "包体内容：");
+            Debug.Log("接收到的包体长度：" + datalen + "， 命令编号是" + cmdld +", 版本号是 = "+version+"," + "包体内容：");
 
             BaseResponse recBase = new BaseResponse();
-            recBase.SetVersion(messageID);
+            recBase.SetVersion(version);
             recBase.SetCmdld(cmdld);
             recBase.SetDataLen(datalen);
             switch (recBase.BackCmdld)
@@ -381,8 +381,7 @@ public class TCPManager : MonoBehaviour
         for (int i = 0; i < Hash.Length; i++)
             s += Hash[i].ToString("x2");
 
-        byte[] chInput = Encoding.ASCII.GetBytes(s);
-        return chInput;
+        return Encoding.ASCII.GetBytes(s);
     }
 
     void SendLogin(byte[] data)
