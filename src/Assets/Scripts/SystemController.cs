@@ -96,13 +96,13 @@ public class SystemController : MonoBehaviour {
     }
 
     void ClearMessage(GameObject go) {
-        string pYce = Application.persistentDataPath + "/ChatMessage" + DataManager.player.GetPlayerID() + ".txt";
-        if (File.Exists(pYce)) {
-            File.Delete(pYce);
+        string messagePath = Application.persistentDataPath + "/ChatMessage" + DataManager.player.GetPlayerID() + ".txt";
+        if (File.Exists(messagePath)) {
+            File.Delete(messagePath);
         }
-        string xYml = Application.persistentDataPath + "/ChatXML" + DataManager.player.GetPlayerID() + ".txt";
-        if (File.Exists(xYml)) {
-            File.Delete(xYml);
+        string xmlPath = Application.persistentDataPath + "/ChatXML" + DataManager.player.GetPlayerID() + ".txt";
+        if (File.Exists(xmlPath)) {
+            File.Delete(xmlPath);
         }
         AppController.Instance.CloseConfirmTips(go);
     }
