@@ -27,7 +27,7 @@ public class SelectReport : MonoBehaviour {
         string Type = string.Empty;
         for (int i = 0; i < Reports.Length; i++)
         {
-            if (Reports[i].@value)
+            if (Reports[i].value)
             {
                 ReportReason = i;
                 switch (ReportType)
@@ -60,7 +60,7 @@ public class SelectReport : MonoBehaviour {
         AppController.Instance.CloseConfirmTips(BackBtn);
         foreach (UIToggle item in Reports)
         {
-            item.@value = false;
+            item.value = false;
         }
         AppController.Instance.WaitMoveInPanel(ReportSucessPanel.gameObject, new Vector3(640, 0, -600), new Vector3(0, 0, -600 * transform.root.localScale.z));
         AppController.Instance.WaitMoveOutPanel(gameObject, new Vector3(0, 0, -600), new Vector3(-650 * transform.root.localScale.x, 0, -600 * transform.root.localScale.z),0.2f);

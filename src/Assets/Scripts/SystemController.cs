@@ -75,7 +75,7 @@ public class SystemController : MonoBehaviour {
     private Dictionary<string, GameObject> PanelDictionary = new Dictionary<string, GameObject>();
     void ChangePanel(GameObject go)
     {
-        Input.@value = string.Empty;
+        Input.value = string.Empty;
         AppController.Instance.WaitMoveOutPanel(MainPanel.gameObject, Vector3.zero, new Vector3(-650 * transform.root.localScale.x, 0, 0));
         AppController.Instance.WaitMoveInPanel(PanelDictionary[go.name], new Vector3(650, 0, 0), Vector3.zero);
         OpenPanel = go.name;
@@ -126,11 +126,11 @@ public class SystemController : MonoBehaviour {
 
     void ClickSubmitBtn(GameObject go)
     {
-        if (Input.@value == string.Empty)
+        if (Input.value == string.Empty)
         {
             return;
         }
-        NetworkManager.Instance.SubmitFeedback(Input.@value);
+        NetworkManager.Instance.SubmitFeedback(Input.value);
         ReturnMainPanel(HelpBackBtn);
         AppController.Instance.ShowTips("提交成功！");
     }
