@@ -74,8 +74,8 @@ public class ContactController : MonoBehaviour
 	#region 初始化
 	private void Init()
 	{
-		NetworkManager.Instance.SendFans(new System.Action(FocusCallBack), new System.Action<short>(ErrorCallBack));
-		NetworkManager.Instance.GetFollowStageList(new System.Action(GetStageCallBack), new System.Action<short>(ErrorCallBack));
+		NetworkManager.Instance.SendFans(FocusCallBack, ErrorCallBack);
+		NetworkManager.Instance.GetFollowStageList(GetStageCallBack, ErrorCallBack);
 		NickNameLabel.text = DataManager.player.GetNickname();
 		AppController.Instance.LoadTexture(HeadTexture, DataManager.player.GetHeadID(), 0 , DataManager.player.GetGender());
 		ScrollBar.value = 0f;
