@@ -417,18 +417,18 @@ public class ContactController : MonoBehaviour
 	
 	private void FocusCallBack()
 	{
-		string Testid = string.Empty;
+		string IDList = string.Empty;
 		foreach(FollowInfo info in AppController.Instance.FollowList)
 		{
-			Testid += info.PlayerID + ",";
+			IDList += info.PlayerID + ",";
 		}
 		foreach(FollowInfo info in AppController.Instance.BlackList)
 		{
-			Testid += info.PlayerID + ",";
+			IDList += info.PlayerID + ",";
 		}
-		Testid = Testid.TrimEnd(',');
+		IDList = IDList.TrimEnd(',');
 		NetworkManager.Instance.ListType=2;
-		NetworkManager.Instance.SendSetPlayerCardRequest(()=>{ GetInfoCallBack(); } , (errorCode) => ErrorCallBack(errorCode) , Testid, 0);
+		NetworkManager.Instance.SendSetPlayerCardRequest(()=>{ GetInfoCallBack(); } , (errorCode) => ErrorCallBack(errorCode) , IDList, 0);
 	}
 	
 	private void GetInfoCallBack()
