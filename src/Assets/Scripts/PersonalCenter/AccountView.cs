@@ -96,8 +96,8 @@ public class AccountView : MonoBehaviour {
     private void BindThirdSucess() {
         AppController.Instance.WaitMoveInPanel(BindSucessPanel.gameObject, new Vector3(-650, 0, 0), Vector3.zero, 0.2f);
         AppController.Instance.WaitMoveOutPanel(this.gameObject, Vector3.zero, new Vector3(650 * this.transform.root.localScale.x, 0, 0), 0.2f);
-        string Platform = this.Platform == (int)ThirdParty.QQ ? "QQ" : "WeChat";
-        BindSucessPanel.InfoLabel.text = "您的" + Platform + "号";
+        string platform = Platform == (int)ThirdParty.QQ ? "QQ" : "WeChat";
+        BindSucessPanel.InfoLabel.text = "您的" + platform + "号";
         AppController.Instance.Bind.Add(this.Platform);
     }
 
