@@ -176,7 +176,7 @@ public class SigninController : MonoBehaviour
         {
             switch (PlayerPrefs.GetInt("LastLoginWay"))
             {
-                case 0://手机号登陆
+                case (int)ThirdParty.Phone://手机号登陆
                     if (PlayerPrefs.HasKey("Mobile") && PlayerPrefs.HasKey("Password"))
                     {
 
@@ -187,20 +187,20 @@ public class SigninController : MonoBehaviour
                         LoadingPanel.SetActive(false);
                     }
                     break;
-                case 1://QQ登陆
+                case (int)ThirdParty.QQ://QQ登陆
                     if (PlayerPrefs.HasKey("QQ"))
                     {
-                        NetworkManager.Instance.SendLoginThirdLogin(SigninCallBack, ErrorCallBack,1);
+                        NetworkManager.Instance.SendLoginThirdLogin(SigninCallBack, ErrorCallBack, (int)ThirdParty.QQ);
                     }
                     else
                     {
                         LoadingPanel.SetActive(false);
                     }
                     break;
-                case 3://微信登陆
+                case (int)ThirdParty.WeChat://微信登陆
                     if (PlayerPrefs.HasKey("WeChat"))
                     {
-                        NetworkManager.Instance.SendLoginThirdLogin(SigninCallBack, ErrorCallBack, 3);
+                        NetworkManager.Instance.SendLoginThirdLogin(SigninCallBack, ErrorCallBack, (int)ThirdParty.WeChat);
                     }
                     else
                     {
@@ -249,7 +249,7 @@ public class SigninController : MonoBehaviour
         SigninButtonLabel.text = "登录中...";
         AutoLogin = false;
 
-        LastLoginWay = 0;
+        LastLoginWay = (int)ThirdParty.Phone;
         PlayerPrefs.SetInt("LastLoginWay", LastLoginWay);
 
         NetworkManager.Instance.SendSignin(UsernameInput.value, PasswordInput.value, SigninCallBack, ErrorCallBack);
@@ -737,7 +737,7 @@ public class SigninController : MonoBehaviour
 
    void Click3rdLoginBtn(GameObject go)
     {
-        Platform = (go == QQBtn) ? 1 : 3;//平台，1=qq，3=微信
+        Platform = (go == QQBtn) ? (int)ThirdParty.QQ : (int)ThirdParty.WeChat;//平台，1=qq，3=微信
         string PlatformStr = (go == QQBtn) ? "qq" : "wechat";
         b3rdPartyLogin = true;
 
@@ -769,7 +769,7 @@ public class SigninController : MonoBehaviour
         }
 
         string openIdLog = data.GetString("openId");
-        string str = (Platform == 1) ? "QQ" : "WeChat";
+        string str = (Platform == (int)ThirdParty.QQ) ? "QQ" : "WeChat";
 
         PlayerPrefs.SetString(str, openIdLog);
 
