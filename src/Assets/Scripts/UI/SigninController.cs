@@ -813,7 +813,7 @@ public class SigninController : MonoBehaviour
                     + System.DateTime.Now.Hour
                     + System.DateTime.Now.Minute
                     + System.DateTime.Now.Second
-                    + UnityEngine.Random.Range(0, 9999).ToString().PadLeft(4, '0') + ".png"; ;
+                    + UnityEngine.Random.Range(0, 9999).ToString().PadLeft(4, '0') + ".png";
 
             byte[] bytes = _www.bytes;
             string DestFilePath = Application.persistentDataPath + Name;
