@@ -768,10 +768,10 @@ public class SigninController : MonoBehaviour
             DataManager.player = new Player();
         }
 
-        string openIdLog = data.GetString("openId");
-        string str = (Platform == (int)ThirdParty.QQ) ? "QQ" : "WeChat";
+        string openId = data.GetString("openId");
+        string key = (Platform == (int)ThirdParty.QQ) ? "QQ" : "WeChat";
 
-        PlayerPrefs.SetString(str, openIdLog);
+        PlayerPrefs.SetString(key, openId);
 
         _3rdHeadUrl = data.GetString("icon");
 
