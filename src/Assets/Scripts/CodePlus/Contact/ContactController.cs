@@ -278,12 +278,10 @@ public class ContactController : MonoBehaviour
 			have=true;
 			newnum=ViewDic[PlayerID].info.NewNum;
 			view=ViewDic[PlayerID];
-			Vector3 vec = view.transform.localPosition;
-			float y = vec.y;
+			float y = view.transform.localPosition.y;
 			foreach(Transform child in MessageParent.transform)
 			{
-				Vector3 vec2 = child.transform.localPosition;
-				if(vec2.y > y)
+				if(child.transform.localPosition.y > y)
 				{
 					child.transform.localPosition = child.transform.localPosition + new Vector3(0f,-140f);
 				}
@@ -357,11 +355,9 @@ public class ContactController : MonoBehaviour
 		yield return new WaitForSeconds(0.2f);
 		foreach(Transform child in MessageParent.transform)
 		{
-			Vector3 vec = child.localPosition;
-			if(vec.y < y)
+			if(child.localPosition.y < y)
 			{
-				GameObject go = child.gameObject;
-				iTween.MoveAdd(go,new Vector3(0,156f * transform.root.localScale.x),0.2f);
+				iTween.MoveAdd(child.gameObject,new Vector3(0,156f * transform.root.localScale.x),0.2f);
 			}
 		}
 		if(MessageParent.transform.childCount == 0)
