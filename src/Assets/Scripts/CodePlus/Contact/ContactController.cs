@@ -74,8 +74,8 @@ public class ContactController : MonoBehaviour
 	#region 初始化
 	private void Init()
 	{
-		NetworkManager.Instance.SendFans(new System.Action(FocusCallBack), new System.Action<short>(ErrorCallBack));
-		NetworkManager.Instance.GetFollowStageList(new System.Action(GetStageCallBack), new System.Action<short>(ErrorCallBack));
+		NetworkManager.Instance.SendFans(FocusCallBack, ErrorCallBack);
+		NetworkManager.Instance.GetFollowStageList(GetStageCallBack, ErrorCallBack);
 		NickNameLabel.text = DataManager.player.GetNickname();
 		AppController.Instance.LoadTexture(HeadTexture, DataManager.player.GetHeadID(), 0 , DataManager.player.GetGender());
 		ScrollBar.value = 0f;
@@ -278,12 +278,10 @@ public class ContactController : MonoBehaviour
 			have=true;
 			newnum=ViewDic[PlayerID].info.NewNum;
 			view=ViewDic[PlayerID];
-			Vector3 vec = view.transform.localPosition;
-			float y = vec.y;
+			float y = view.transform.localPosition.y;
 			foreach(Transform child in MessageParent.transform)
 			{
-				Vector3 vec2 = child.transform.localPosition;
-				if(vec2.y > y)
+				if(child.transform.localPosition.y > y)
 				{
 					child.transform.localPosition = child.transform.localPosition + new Vector3(0f,-140f);
 				}
@@ -357,11 +355,9 @@ public class ContactController : MonoBehaviour
 		yield return new WaitForSeconds(0.2f);
 		foreach(Transform child in MessageParent.transform)
 		{
-			Vector3 vec = child.localPosition;
-			if(vec.y < y)
+			if(child.localPosition.y < y)
 			{
-				GameObject go = child.gameObject;
-				iTween.MoveAdd(go,new Vector3(0,156f * transform.root.localScale.x),0.2f);
+				iTween.MoveAdd(child.gameObject,new Vector3(0,156f * transform.root.localScale.x),0.2f);
 			}
 		}
 		if(MessageParent.transform.childCount == 0)
@@ -417,18 +413,18 @@ public class ContactController : MonoBehaviour
 	
 	private void FocusCallBack()
 	{
-		string Testid = string.Empty;
+		string IDList = string.Empty;
 		foreach(FollowInfo info in AppController.Instance.FollowList)
 		{
-			Testid += info.PlayerID + ",";
+			IDList += info.PlayerID + ",";
 		}
 		foreach(FollowInfo info in AppController.Instance.BlackList)
 		{
-			Testid += info.PlayerID + ",";
+			IDList += info.PlayerID + ",";
 		}
-		Testid = Testid.TrimEnd(',');
+		IDList = IDList.TrimEnd(',');
 		NetworkManager.Instance.ListType=2;
-		NetworkManager.Instance.SendSetPlayerCardRequest(()=>{ GetInfoCallBack(); } , (errorCode) => ErrorCallBack(errorCode) , Testid, 0);
+		NetworkManager.Instance.SendSetPlayerCardRequest(()=>{ GetInfoCallBack(); } , (errorCode) => ErrorCallBack(errorCode) , IDList, 0);
 	}
 	
 	private void GetInfoCallBack()
