@@ -74,9 +74,9 @@ public class ChatWallController : MonoBehaviour
 			yield return new WaitForSeconds(1f);
 		}
 		
-		GameObject tem = NGUITools.AddChild(PreParent, TimekeepingLabel.gameObject);
-		tem.transform.localPosition = Vector3.zero;
-		TimekeepingLabel = tem.GetComponent<UILabel>();
+		GameObject labelCopy = NGUITools.AddChild(PreParent, TimekeepingLabel.gameObject);
+		labelCopy.transform.localPosition = Vector3.zero;
+		TimekeepingLabel = labelCopy.GetComponent<UILabel>();
 		StartCoroutine(TimeKeeping());
 	}
 
@@ -199,9 +199,9 @@ public class ChatWallController : MonoBehaviour
 		OnlineNum.text = onlinenum;
 	}
 
-	void mChatCallback(string str, int i)
+	void mChatCallback(string str, int type)
 	{
-		switch (i)
+		switch (type)
 		{
 			case -1:
 				if (CanShowTxt)
