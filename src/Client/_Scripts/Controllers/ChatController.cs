@@ -377,8 +377,7 @@ public class ChatController : MonoBehaviour
 	private IEnumerator WaitOne(ChatItemView item)
 	{
 		yield return new WaitForFixedUpdate();
-		float temp = item.ChatContentBG.height;
-		y = y - 30 - temp;
+		y = y - 30 - item.ChatContentBG.height;
 		if (ChatObjects.Count > MoveLimit)
 			StartCoroutine(WaitForBar());
 	}
