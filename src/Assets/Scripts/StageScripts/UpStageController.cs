@@ -91,8 +91,7 @@ public class UpStageController : MonoBehaviour
         m_ShowingID = m_NewPlayerID;
         if (WaitingButton.activeSelf)
         {
-            int temp = int.Parse(LineLabel.text);
-            LineLabel.text = (temp - 1).ToString();
+            LineLabel.text = (int.Parse(LineLabel.text) - 1).ToString();
         }
         m_NewTurn = false;
         if (model != null)
