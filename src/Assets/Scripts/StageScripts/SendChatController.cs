@@ -8,7 +8,7 @@ public class SendChatController : MonoBehaviour
     private float fPosY;
     private int iMsgNum;
     private Vector3 ChatParentTargetPos;
-	private bool flag=false;
+	private bool bMeasurePending=false;
 	public static bool bReady = false;
 	public UIInput input;
     public GameObject SendButton;
@@ -21,7 +21,7 @@ public class SendChatController : MonoBehaviour
     private Color Blue = new Color(143/255f, 235/255f, 255/255f);
     private Color Yellow = new Color(255/255f, 222/255f, 132/255f);
     private Color Purple = new Color(255/255f, 151/255f, 253/255f);
-    private ChatInStage tView;
+    private ChatInStage pendingView;
     private List<GameObject> ChatObjList = new List<GameObject>();
  
     // Use this for initialization
@@ -111,18 +111,18 @@ public class SendChatController : MonoBehaviour
 
     private bool CheckChatList()
     {
-		if(flag)
+		if(bMeasurePending)
         {
-			float dlt = tView.MessageBG.localSize.y + 50;
-			var collider = tView.MessageBG.GetComponent<BoxCollider>();
+			float dlt = pendingView.MessageBG.localSize.y + 50;
+			var collider = pendingView.MessageBG.GetComponent<BoxCollider>();
 			collider.size += new Vector3(0, 20);
             if (fPosY <= -280)
             {
                 ChatParentTargetPos += new Vector3(0, dlt);   
             }
             fPosY -= dlt;
-            tView = null;
-            flag = false;
+            pendingView = null;
+            bMeasurePending = false;
             return false;
         }
 
@@ -141,8 +141,8 @@ public class SendChatController : MonoBehaviour
         view.FromID = data.FromID;
         if (StageSettingCtrl.ChatHeadInfoDic.ContainsKey(view.FromID))
         {
-            Player temp = StageSettingCtrl.ChatHeadInfoDic[view.FromID];
-            AppController.Instance.LoadTexture(view.Head, temp.GetHeadID(), 0, temp.GetGender());
+            Player player = StageSettingCtrl.ChatHeadInfoDic[view.FromID];
+            AppController.Instance.LoadTexture(view.Head, player.GetHeadID(), 0, player.GetGender());
             view.SetHead = true;
         }
         else
@@ -160,8 +160,8 @@ public class SendChatController : MonoBehaviour
         circle.color = col;
         obj.transform.localPosition = new Vector3(0, fPosY);
         iMsgNum++;
-        flag = true;
-        tView = view;
+        bMeasurePending = true;
+        pendingView = view;
         newChatList.RemoveAt(0);
 
         ChatObjList.Add(obj);
@@ -176,12 +176,12 @@ public class SendChatController : MonoBehaviour
     {
         foreach (Transform child in ChatParent.transform)
         {
-            ChatInStage temp = child.GetComponent<ChatInStage>();
-            if (temp != null && !temp.SetHead && StageSettingCtrl.ChatHeadInfoDic.ContainsKey(temp.FromID))
+            ChatInStage view = child.GetComponent<ChatInStage>();
+            if (view != null && !view.SetHead && StageSettingCtrl.ChatHeadInfoDic.ContainsKey(view.FromID))
             {
-                Player tp = StageSettingCtrl.ChatHeadInfoDic[temp.FromID];
-                AppController.Instance.LoadTexture(temp.Head, tp.GetHeadID(), 0, tp.GetGender());
-                temp.SetHead = true;
+                Player player = StageSettingCtrl.ChatHeadInfoDic[view.FromID];
+                AppController.Instance.LoadTexture(view.Head, player.GetHeadID(), 0, player.GetGender());
+                view.SetHead = true;
             }
         }
     }
