@@ -21,7 +21,7 @@ public class StageSettingCtrl : MonoBehaviour
     public static Dictionary<int, Player> ChatHeadInfoDic = new Dictionary<int, Player>();
 
     private int y;
-    private int tmp;
+    private int shownCount;
 
     private void Start()
     {
@@ -122,7 +122,7 @@ public class StageSettingCtrl : MonoBehaviour
                 ids += StageMembers[i].ToString() + ',';
             }
             ids = ids.TrimEnd(',');
-            tmp = StageMembersList.Count;
+            shownCount = StageMembersList.Count;
             NetworkManager.Instance.StageMemberType = 2;
             NetworkManager.Instance.SendStageMember(ids, AddStageMember, ErrorBack);
         }
@@ -135,7 +135,7 @@ public class StageSettingCtrl : MonoBehaviour
 
     private void AddStageMember()
     {
-        for (int i = tmp; i < StageMembersList.Count; i++)
+        for (int i = shownCount; i < StageMembersList.Count; i++)
         {
             GameObject obj = NGUITools.AddChild(MemberParent, MemberPrefab);
             obj.transform.localPosition = new Vector3(0, y);
