@@ -40,25 +40,25 @@ public class StageListController : MonoBehaviour {
         }
 
         int startY = 358;
-        foreach (ChatRoom temp in DataManager.Instance.ChatRoomList)
+        foreach (ChatRoom room in DataManager.Instance.ChatRoomList)
         {
             GameObject obj = NGUITools.AddChild(ListParent, ListPrefab);
             obj.transform.localPosition = new Vector3(0, startY);
             startY -= 138;
-            StageListItem temp2 = obj.GetComponent<StageListItem>();
-            temp2.Room = temp;
-            temp2.LikeIcon.SetActive(temp.Follow);
-            temp2.NameLabel.text = temp.Name;
-            temp2.NumLabel.text = temp.Online + "/" + temp.MaxLimit;
-            AppController.Instance.LoadTexture(temp2.HeadTex, temp.RoomHeadID, 1, 1);
-            UIEventListener.Get(temp2.IntoBtn).onClick = IntoRoom;
+            StageListItem item = obj.GetComponent<StageListItem>();
+            item.Room = room;
+            item.LikeIcon.SetActive(room.Follow);
+            item.NameLabel.text = room.Name;
+            item.NumLabel.text = room.Online + "/" + room.MaxLimit;
+            AppController.Instance.LoadTexture(item.HeadTex, room.RoomHeadID, 1, 1);
+            UIEventListener.Get(item.IntoBtn).onClick = IntoRoom;
         }
     }
 
     private void IntoRoom(GameObject go)
     {
-        StageListItem temp = go.GetComponentInParent<StageListItem>();
-        StageController.CurrentRoom = temp.Room;
+        StageListItem item = go.GetComponentInParent<StageListItem>();
+        StageController.CurrentRoom = item.Room;
         StageSettingCtrl.StageMembers.Clear();
         StageSettingCtrl.ChatHeadInfoDic.Clear();
         ChatRoomManager.Instance.ConnectToServer(DataManager.player.GetPlayerID(), StageController.CurrentRoom.ID, ConnectCallBack);
