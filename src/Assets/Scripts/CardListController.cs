@@ -159,13 +159,13 @@ public class CardListController : MonoBehaviour {
 
             TmpCard.transform.parent = UserCardParent.transform;
             TmpCard.transform.localScale = Vector3.one;
-            UserCard j = TmpCard.GetComponent<UserCard>();
+            UserCard userCard = TmpCard.GetComponent<UserCard>();
             TmpCard.transform.localPosition = new Vector3((552) * (i - center), 0);
             TmpCard.GetComponent<BoxCollider>().enabled = (bShow && !Single);
-            j._Data = List[WhichOne + i - center];
-            j._Controller = this;
-            j.ReportPanel = _Ctrl.ReportPanel;
-            j.Init();
+            userCard._Data = List[WhichOne + i - center];
+            userCard._Controller = this;
+            userCard.ReportPanel = _Ctrl.ReportPanel;
+            userCard.Init();
 
             CardList.Add(TmpCard);
         }
@@ -209,13 +209,13 @@ public class CardListController : MonoBehaviour {
         {
             foreach (GameObject Card in CardList)
             {
-                UserCard j = Card.GetComponent<UserCard>();
-                if (j._Data.Count > (AppController.Instance.TalvoToIndex + 2) && (AppController.Instance.TalvoToIndex - 2) >= 0)
+                UserCard userCard = Card.GetComponent<UserCard>();
+                if (userCard._Data.Count > (AppController.Instance.TalvoToIndex + 2) && (AppController.Instance.TalvoToIndex - 2) >= 0)
                 {
                     if (bSet)
                     {
-                        j._Data = AppController.Instance.UserCardDataList[AppController.Instance.TalvoToIndex - 2];
-                        j.Init();
+                        userCard._Data = AppController.Instance.UserCardDataList[AppController.Instance.TalvoToIndex - 2];
+                        userCard.Init();
                         Card.transform.localPosition = new Vector3(Card.transform.localPosition.x - 2760, 0);
                         break;
                     }
@@ -226,13 +226,13 @@ public class CardListController : MonoBehaviour {
         {
             foreach (GameObject Card in CardList)
             {
-                UserCard j = Card.GetComponent<UserCard>();
-                if (j._Data.Count < (AppController.Instance.TalvoToIndex - 2) && (AppController.Instance.TalvoToIndex + 2) <= (AppController.Instance.UserCardDataList.Count - 1))
+                UserCard userCard = Card.GetComponent<UserCard>();
+                if (userCard._Data.Count < (AppController.Instance.TalvoToIndex - 2) && (AppController.Instance.TalvoToIndex + 2) <= (AppController.Instance.UserCardDataList.Count - 1))
                 {
                     if(bSet)
                     {
-                        j._Data = AppController.Instance.UserCardDataList[AppController.Instance.TalvoToIndex + 2];
-                        j.Init();
+                        userCard._Data = AppController.Instance.UserCardDataList[AppController.Instance.TalvoToIndex + 2];
+                        userCard.Init();
 
                         Card.transform.localPosition = new Vector3(Card.transform.localPosition.x + 2760, 0);
                         break;
@@ -304,9 +304,9 @@ public class CardListController : MonoBehaviour {
         }
 
         bool bFollow = (List[Index]._FollowStatus == FollowStatus.Followed || List[Index]._FollowStatus == FollowStatus.MutualFollow)?false:true;
-        foreach (GameObject j in CardList)
+        foreach (GameObject obj in CardList)
         {
-            UserCard Card = j.GetComponent<UserCard>();
+            UserCard Card = obj.GetComponent<UserCard>();
             if (Card._Data == List[Index])
             {
                 Card.FansCount.text = List[Index].player.GetFansNum().ToString();
