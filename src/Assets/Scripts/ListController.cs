@@ -48,19 +48,19 @@ public class ListController : MonoBehaviour {
                     Destroy(Child.gameObject);
             };
         }
-        int Count = bDelete ? 0 : NetworkManager.Instance.tmp;
-        for (int i = Count; i < AppController.Instance.UserCardDataList.Count; i++)
+        int start = bDelete ? 0 : NetworkManager.Instance.tmp;
+        for (int i = start; i < AppController.Instance.UserCardDataList.Count; i++)
         {
             GameObject TmpList = NGUITools.AddChild(UserListParent, UserListPrefab);
             TmpList.transform.localScale = Vector3.one;
             TmpList.transform.localPosition = new Vector3(0, PosY);
             PosY -= SpaceY;
-            UserList j = TmpList.GetComponent<UserList>();
-            j._Data = AppController.Instance.UserCardDataList[i];
-            j.Init();
+            UserList item = TmpList.GetComponent<UserList>();
+            item._Data = AppController.Instance.UserCardDataList[i];
+            item.Init();
 
    
-            UIEventListener.Get(TmpList).onClick = j.LookCard;
+            UIEventListener.Get(TmpList).onClick = item.LookCard;
  
         }
         LoadMore.transform.localPosition = new Vector3(0, PosY);
