@@ -67,8 +67,8 @@ public class BehaviorView : MonoBehaviour
             return;
         }
         MainController.OnClickExpression(null);
-        int n = int.Parse(go.name);
-        BehaviorInfo info = AppController.Instance.BehaviorDictionary[n];
+        int id = int.Parse(go.name);
+        BehaviorInfo info = AppController.Instance.BehaviorDictionary[id];
 		string chatcont = (Random.Range(0, 2) == 0 ? "巴拉拉能量！" : "吃我一招") + info.Name + "之术!";
 		fcoin = DataManager.player.GetFCoin();
 		NetworkManager.Instance.SendChat(ChangeCallBack, ErrorCallBack, ChatController.ChatInfo.player.GetPlayerID(), chatcont, info.ID, 0);
@@ -98,22 +98,22 @@ public class BehaviorView : MonoBehaviour
         AnimationClip eneClip = null;
         string eneName = string.Empty;
         string myName = string.Empty;
-        PlayerAnimCtrl script = MainController.MyModel.GetComponent<PlayerAnimCtrl>();
-        AnimatorOverrideController OvrAnimCtrl = script.OvrAnimCtrl;
-        PlayerAnimCtrl script1 = MainController.PVPModel.GetComponent<PlayerAnimCtrl>();
-        AnimatorOverrideController OvrAnimCtrl1 = script1.OvrAnimCtrl; 
+        PlayerAnimCtrl myModel = MainController.MyModel.GetComponent<PlayerAnimCtrl>();
+        AnimatorOverrideController myOvrCtrl = myModel.OvrAnimCtrl;
+        PlayerAnimCtrl eneModel = MainController.PVPModel.GetComponent<PlayerAnimCtrl>();
+        AnimatorOverrideController eneOvrCtrl = eneModel.OvrAnimCtrl; 
 
         if ((mySex == "M" ? DataManager.Instance.MaleAnimDic : DataManager.Instance.FemaleAnimDic).ContainsKey(MyAnimName))
         {
             myClip = (mySex == "M" ? DataManager.Instance.MaleAnimDic : DataManager.Instance.FemaleAnimDic)[MyAnimName];
-            OvrAnimCtrl["PVP00" + (iambe ? "2" : "1")] = myClip;
+            myOvrCtrl["PVP00" + (iambe ? "2" : "1")] = myClip;
             myName = (iambe ? "Be" : "Can") + "PVP";
             myAnim = true;
         }
         if ((eneSex == "M" ? DataManager.Instance.MaleAnimDic : DataManager.Instance.FemaleAnimDic).ContainsKey(EnemyAnimName))
         {
             eneClip = (eneSex == "M" ? DataManager.Instance.MaleAnimDic : DataManager.Instance.FemaleAnimDic)[EnemyAnimName];
-            OvrAnimCtrl1["PVP00" + (iambe ? "1" : "2")] = eneClip;
+            eneOvrCtrl["PVP00" + (iambe ? "1" : "2")] = eneClip;
             eneName = (iambe ? "Can" : "Be") + "PVP";
             eneAnim = true;
         }
@@ -149,34 +149,34 @@ public class BehaviorView : MonoBehaviour
 
         if (myAnim)
         {
-            script.AnimCtrl.SetTrigger(myName);
-            script.ActionID = ActionID;
-            script.isMe = true;
-            script.AnimTime = myClip.length > 0 ? myClip.length : 3;
-            StartCoroutine(SetAnimFalse(myClip.length, script.AnimCtrl, myName));
+            myModel.AnimCtrl.SetTrigger(myName);
+            myModel.ActionID = ActionID;
+            myModel.isMe = true;
+            myModel.AnimTime = myClip.length > 0 ? myClip.length : 3;
+            StartCoroutine(SetAnimFalse(myClip.length, myModel.AnimCtrl, myName));
         }
         else
         {
-            script.ActionID = ActionID;
-            script.isMe = true;
-            script.CheckAnimMove();
+            myModel.ActionID = ActionID;
+            myModel.isMe = true;
+            myModel.CheckAnimMove();
         }
-        script.imBe = iambe;
+        myModel.imBe = iambe;
         if (eneAnim)
         {
-            script1.AnimCtrl.SetTrigger(eneName);
-            script1.ActionID = ActionID;
-            script1.isMe = false;
-            script1.AnimTime = eneClip.length > 0 ? eneClip.length : 3;
-            StartCoroutine(SetAnimFalse(eneClip.length, script1.AnimCtrl, eneName));
+            eneModel.AnimCtrl.SetTrigger(eneName);
+            eneModel.ActionID = ActionID;
+            eneModel.isMe = false;
+            eneModel.AnimTime = eneClip.length > 0 ? eneClip.length : 3;
+            StartCoroutine(SetAnimFalse(eneClip.length, eneModel.AnimCtrl, eneName));
         }
         else
         {
-            script1.ActionID = ActionID;
-            script1.isMe = false;
-            script1.CheckAnimMove();
+            eneModel.ActionID = ActionID;
+            eneModel.isMe = false;
+            eneModel.CheckAnimMove();
         }
-        script1.imBe = iambe;
+        eneModel.imBe = iambe;
 
         yield return new WaitForSeconds(longtime);
 
