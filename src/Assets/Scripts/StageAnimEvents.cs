@@ -9,7 +9,7 @@ public class StageAnimEvents : MonoBehaviour
 	//	state 
 	private bool bVolumeUp = false;
 	
-	private float time;
+	private float pauseUntil;
 	private int pause;
 	
 	// Use this for initialization
@@ -73,7 +73,7 @@ public class StageAnimEvents : MonoBehaviour
 		{
 			if(pause == 1)
 			{
-				if(Time.time<time)
+				if(Time.time<pauseUntil)
 				{
 					return;
 				}
@@ -88,7 +88,7 @@ public class StageAnimEvents : MonoBehaviour
 				if(audio.volume<=0.05f&&pause ==0)
 				{
 					pause = 1;
-					time = Time.time+1;
+					pauseUntil = Time.time+1;
 				}
 			}
 			else
