@@ -48,7 +48,7 @@ public class ListController : MonoBehaviour {
                     Destroy(Child.gameObject);
             };
         }
-        int start = bDelete ? 0 : NetworkManager.Instance.tmp;
+        int start = bDelete ? 0 : NetworkManager.Instance.PrevCardCount;
         for (int i = start; i < AppController.Instance.UserCardDataList.Count; i++)
         {
             GameObject TmpList = NGUITools.AddChild(UserListParent, UserListPrefab);

@@ -33,7 +33,7 @@ public class MainSceneUI : MonoBehaviour {
     }
     public void ClickFindButton()
     {
-        NetworkManager.Instance.tmp = 0;
+        NetworkManager.Instance.PrevCardCount = 0;
         AppController.Instance.UserCardDataList.Clear();
         NetworkManager.Instance.SendType("Hot", TypeCallBack, ErrorCallBack);
     }

@@ -50,7 +50,7 @@ public class NetworkManager : MonoBehaviour
 
 	#region Variations
 	[HideInInspector]
-	public int tmp;
+	public int PrevCardCount;
 	[HideInInspector]
 	public int ListType;
 	#endregion
@@ -93,7 +93,7 @@ public class NetworkManager : MonoBehaviour
 		AppController.Instance._FollowList.Clear();
 		AppController.Instance._BlackList.Clear();
 
-		tmp = AppController.Instance.UserCardDataList.Count;
+		PrevCardCount = AppController.Instance.UserCardDataList.Count;
 
 		if (response.ContainsKey("List"))
 		{
@@ -149,7 +149,7 @@ public class NetworkManager : MonoBehaviour
 							blackCount ++;
 							continue;
 						} else {
-							card.Count = this.tmp + i - blackCount;
+							card.Count = PrevCardCount + i - blackCount;
 							AppController.Instance.UserCardDataList.Add(card);
 						}
 						break;
